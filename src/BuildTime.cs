@@ -1,0 +1,9 @@
+using UnityEngine;
+using TMPro;
+
+[ExecuteInEditMode]
+public class BuildTime : MonoBehaviour
+{
+  public TextMeshProUGUI text;
+  public string buildName;
+}

@@ -1,0 +1,77 @@
+using UnityEngine;
+using System;
+using UnityEngine.UI;
+
+/// <summary>
+/// Test effect that runs the stack's splendour from fabStart up to fabEnd over increaseDuration and
+/// grows the mandala along a curve when doIt is set.
+/// </summary>
+public class IncreaseFab : MonoBehaviour
+{
+    public bool doIt;
+
+    private bool _doIt;
+
+    private float startTime;
+
+    public float increaseDuration = 0.7f;
+
+    public int fabStart = 3;
+
+    public int fabEnd = 21;
+
+    public BeastImageStack stack;
+
+    public AnimationCurve mandalaScale;
+
+    public Animator animator;
+
+    public Image flash;
+
+    public Image mandala;
+
+    private void Start()
+    {
+        animator.SetInteger("state", 2);
+        animator.speed = UnityEngine.Random.Range(0.8f, 1.3f);
+        stack.SetParts(stack.debugCreateFromBeastDefinition, fabStart);
+        float num = 0f;
+        mandala.transform.localScale = new Vector3(num, num, num);
+    }
+
+    private void Update()
+    {
+        // A rising edge on doIt starts the run; clearing doIt stops it.
+        if (doIt && !_doIt)
+        {
+            startTime = Time.time;
+            _doIt = true;
+        }
+
+        if (!doIt && _doIt)
+        {
+            _doIt = false;
+        }
+
+        if (_doIt)
+        {
+            float num = (Time.time - startTime) / increaseDuration;
+            if (num > 1f)
+            {
+                // Past the end the run stops next frame, so this frame can reach fabEnd.
+                doIt = false;
+            }
+
+            // Linear in progress, e.g. halfway from 3 to 21 gives 12.
+            float num2 = num * ((float)fabEnd - (float)fabStart) + (float)fabStart;
+            // Parts are only rebuilt when the whole level changes.
+            if (Mathf.FloorToInt(num2) != stack.fabulousness)
+            {
+                stack.SetParts(stack.debugCreateFromBeastDefinition, Mathf.FloorToInt(num2));
+            }
+
+            float num3 = mandalaScale.Evaluate(num);
+            mandala.transform.localScale = new Vector3(num3, num3, num3);
+        }
+    }
+}

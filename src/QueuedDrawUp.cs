@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using UnityEngine.Serialization;
+using Image = UnityEngine.UI.Image;
+using Random = UnityEngine.Random;
+
+[System.Serializable]
+public class QueuedDrawUp
+{
+    public CompetitivePlayerManager.CompetitivePlayer player;
+    public QueuedDrawUp(CompetitivePlayerManager.CompetitivePlayer competitivePlayer)
+    {
+        this.player = competitivePlayer;
+    }
+}
