@@ -1,6 +1,3 @@
-using Metrics.Adapters;
-using OBeast;
-using OBeast.GuessTheBeast;
 using UnityEngine;
 
 [System.Serializable]

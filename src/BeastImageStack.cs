@@ -1,16 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using SVGImporter;
-using OBeast.Metrics;
-using OBeast;
 using System;
-using Coffee.UIExtensions;
-using Merge;
-using Metrics.Adapters;
 using UnitySpineImporter;
 
 [ExecuteInEditMode]

@@ -1,4 +1,3 @@
-using Dustpan.UI;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SVGImporter;
 using UnityEngine;
-using Yields;
 
 /// <summary>
 /// Owns the live star tokens under this transform plus the empty placeholders, and drives their

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// Root of everything visible during the game. Exposes many things that EnqueueableBasicUICallbacks

@@ -1,4 +1,3 @@
-using MobileKit.Unity;
 using UnityEngine;
 
 /// <summary>
