@@ -420,8 +420,7 @@ namespace UnityEngine
             foreach (var f in AllFields(src.GetType()))
             {
                 if (f.IsInitOnly) continue;
-                if (IsSerialized(f)) f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, 0));
-                else if (IsEngineState(f)) f.SetValue(dst, f.GetValue(src));
+                if (IsSerialized(f) || IsEngineState(f)) f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, 0, f.GetValue(dst)));
             }
         }
 
@@ -433,7 +432,7 @@ namespace UnityEngine
                 && f.DeclaringType != typeof(Behaviour) && f.DeclaringType != typeof(Transform) && f.DeclaringType != typeof(GameObject);
         }
 
-        static object CopyValue(object value, Type declared, Dictionary<object, object> map, int depth)
+        static object CopyValue(object value, Type declared, Dictionary<object, object> map, int depth, object existing = null)
         {
             if (value == null) return null;
             if (value is Object uo)
@@ -458,10 +457,10 @@ namespace UnityEngine
             if (type.IsValueType || IsSerializableClass(type))
             {
                 if (type.IsValueType && type.Assembly == typeof(Engine).Assembly) return value;
-                var copy = type.IsValueType ? value : CreateUninitialised(type);
+                var copy = type.IsValueType ? value : existing != null && existing.GetType() == type ? existing : CreateUninitialised(type);
                 if (type.IsValueType) { copy = RuntimeHelpers.GetObjectValue(value); }
                 foreach (var f in AllFields(type))
-                    if (!f.IsInitOnly && (IsSerialized(f) || type.IsValueType)) f.SetValue(copy, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1));
+                    if (!f.IsInitOnly && (IsSerialized(f) || type.IsValueType)) f.SetValue(copy, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1, type.IsValueType ? null : f.GetValue(copy)));
                 return copy;
             }
             return value;

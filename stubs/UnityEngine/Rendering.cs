@@ -255,7 +255,7 @@ namespace UnityEngine
             state = stateName;
             stateStart = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime);
         }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(stateNameHash.ToString(), layer, normalizedTime); }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(stateNameHash == StringToHash(state) ? state : stateNameHash.ToString(), layer, normalizedTime); }
         public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play(stateName, layer, normalizedTime); }
         public void Rebind() { parameters.Clear(); triggers.Clear(); }
         public void Update(float deltaTime) { stateStart -= deltaTime; }
