@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// The five lists are parallel: index i in each one describes the same single-beast transfer, so

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 [System.Serializable]
 public class ApplyMiracleResurrectionShowableEvent : BaseShowableEvent

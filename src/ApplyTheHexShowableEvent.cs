@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using BeastModel;
+using static BeastModel;
 using UnityEngine;
 
 /// <summary>

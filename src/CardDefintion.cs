@@ -140,12 +140,12 @@ public class CardDefintion : ScriptableObject
     /// Finds the player holding a card with this uid that uses this definition; returns null when
     /// no hand matches.
     /// </summary>
-    public CompetitivePlayerManager.CompetitivePlayer GetPlayer(ulong uid)
+    public CompetitivePlayer GetPlayer(ulong uid)
     {
         return (from p in GameManager.instance.playerManager.players
                 where (from c in p.cardsInHand
                        where c.uid == uid && c.cardDefinition == this
                        select c).Any<Card>()
-                select p).FirstOrDefault<CompetitivePlayerManager.CompetitivePlayer>();
+                select p).FirstOrDefault<CompetitivePlayer>();
     }
 }

@@ -5,10 +5,10 @@ using UnityEngine;
 public class CompleteMobyBrickMinigameShowableEvent : BaseSuccessAddBeastShowableEvent
 {
     private readonly UIBeast _uiBeast;
-    private readonly BeastModel.Beast _beast;
+    private readonly Beast _beast;
     private readonly Vector3 _finalWorldPosition;
 
-    public CompleteMobyBrickMinigameShowableEvent(UIBeast uiBeast, BeastModel.Beast beast, Vector3 finalWorldPosition) : base(beast.definition)
+    public CompleteMobyBrickMinigameShowableEvent(UIBeast uiBeast, Beast beast, Vector3 finalWorldPosition) : base(beast.definition)
     {
         _uiBeast = uiBeast;
         _beast = beast;

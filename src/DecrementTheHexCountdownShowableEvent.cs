@@ -1,5 +1,5 @@
 using System.Collections;
-using BeastModel;
+using static BeastModel;
 using UnityEngine;
 
 [System.Serializable]

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 [System.Serializable]
 public class DetonateImmuneCocoonShowableEvent : BaseSuccessAddBeastShowableEvent

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using BeastModel;
+using static BeastModel;
 using UnityEngine;
 
 /// <summary>

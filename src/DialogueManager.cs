@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 public class DialogueManager : MonoBehaviour
 {

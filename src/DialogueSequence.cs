@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// Serialized by Unity through the public underscore fields; the read-only properties keep callers

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// One dialogue line: who speaks, how it is shown, and an optional localization key.

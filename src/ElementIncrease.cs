@@ -1,4 +1,4 @@
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// Records one element-driven pop change on a beast, both capped and uncapped, with the override

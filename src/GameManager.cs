@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AmazonFireTV;
-using BluetoothManagerBoth;
+using static BluetoothManagerBoth;
 using UINavigation; // For UINavigationManager.
 using UnityEngine;
 using UnityEngine.Analytics; // For Analytics.

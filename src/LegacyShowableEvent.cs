@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// A plain data record for events; which fields are set depends on type, and the rest stay at their

@@ -10,14 +10,14 @@ using Random = UnityEngine.Random;
 public class PlayedCard
 {
     public CardDefintion card;
-    public CompetitivePlayerManager.CompetitivePlayer player;
+    public CompetitivePlayer player;
     public CardManager.CardActionState actionState;
     public BeastModel.Element selectedPlayer;
     /// <summary>
     /// Filled in tap order; its count drives which selection prompt is shown.
     /// </summary>
     public List<Beast> selectedBeasts;
-    public PlayedCard(CardDefintion card, CompetitivePlayerManager.CompetitivePlayer player)
+    public PlayedCard(CardDefintion card, CompetitivePlayer player)
     {
         this.card = card;
         this.player = player;

@@ -8,8 +8,8 @@ using Random = UnityEngine.Random;
 [System.Serializable]
 public class QueuedDrawUp
 {
-    public CompetitivePlayerManager.CompetitivePlayer player;
-    public QueuedDrawUp(CompetitivePlayerManager.CompetitivePlayer competitivePlayer)
+    public CompetitivePlayer player;
+    public QueuedDrawUp(CompetitivePlayer competitivePlayer)
     {
         this.player = competitivePlayer;
     }

@@ -5,9 +5,9 @@ public class SuccessAddMobyBrickShowableEvent : BaseSuccessAddBeastShowableEvent
 {
     private readonly MobyBrickManager _mobyBrickManager;
     private readonly UIBeast _uiBeast;
-    private readonly BeastModel.Beast _beast;
+    private readonly Beast _beast;
 
-    public SuccessAddMobyBrickShowableEvent(MobyBrickManager mobyBrickManager, UIBeast uiBeast, BeastModel.Beast beast) : base(beast.definition)
+    public SuccessAddMobyBrickShowableEvent(MobyBrickManager mobyBrickManager, UIBeast uiBeast, Beast beast) : base(beast.definition)
     {
         _mobyBrickManager = mobyBrickManager;
         _uiBeast = uiBeast;

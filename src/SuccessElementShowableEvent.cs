@@ -1,4 +1,4 @@
-using BeastModel;
+using static BeastModel;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using BaseDurational;
+using static BaseDurational;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

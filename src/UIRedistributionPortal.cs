@@ -1,5 +1,5 @@
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 public class UIRedistributionPortal : MonoBehaviour
 {

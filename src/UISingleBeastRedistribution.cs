@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using BeastModel;
+using static BeastModel;
 
 /// <summary>
 /// One source-to-destination population transfer through the portal; destroying it ends its outward

@@ -35,7 +35,7 @@ public class UITurnIndicators : MonoBehaviour
     /// Exactly one region shows the turn step and the other two are drawn inactive; a region
     /// outside Air, Land and Sea changes nothing.
     /// </summary>
-    public void Set(CompetitivePlayerManager.CompetitivePlayer player, GameManager.TurnStep turnStep)
+    public void Set(CompetitivePlayer player, GameManager.TurnStep turnStep)
     {
         switch (player.region)  
         {

@@ -111,6 +111,8 @@ namespace UnityEngine
         public static string deviceUniqueIdentifier { get; set; } = "00000000";
         public static string operatingSystem { get; set; } = Environment.OSVersion.ToString();
         public static bool supportsAccelerometer { get; set; }
+        /// <summary>The device's answer to whether it supports augmented reality; this host has none.</summary>
+        public static bool supportsAR { get; set; }
         public static DeviceType deviceType { get; set; } = DeviceType.Desktop;
         public static int systemMemorySize { get { return 4096; } }
     }
