@@ -457,8 +457,7 @@ namespace UnityEngine
             if (type.IsValueType || IsSerializableClass(type))
             {
                 if (type.IsValueType && type.Assembly == typeof(Engine).Assembly) return value;
-                var copy = type.IsValueType ? value : existing != null && existing.GetType() == type ? existing : CreateUninitialised(type);
-                if (type.IsValueType) { copy = RuntimeHelpers.GetObjectValue(value); }
+                var copy = type.IsValueType ? RuntimeHelpers.GetObjectValue(value) : existing != null && existing.GetType() == type ? existing : CreateUninitialised(type);
                 foreach (var f in AllFields(type))
                     if (!f.IsInitOnly && (IsSerialized(f) || type.IsValueType)) f.SetValue(copy, CopyValue(f.GetValue(value), f.FieldType, map, depth + 1, type.IsValueType ? null : f.GetValue(copy)));
                 return copy;

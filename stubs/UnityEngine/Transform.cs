@@ -63,7 +63,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) { return Find(path); }
         public bool IsChildOf(Transform other) { for (var t = this; t != null; t = t.parentTransform) if (t == other) return true; return false; }
         public void DetachChildren() { foreach (var c in new List<Transform>(children)) c.SetParent(null); }
 
@@ -104,7 +103,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 v) { return rotation * v; }
         public Vector3 InverseTransformDirection(Vector3 v) { return Quaternion.Inverse(rotation) * v; }
 
-        public void Translate(Vector3 v) { localPos += v; }
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { Rotate(eulers.x, eulers.y, eulers.z, relativeTo); }
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
         {
@@ -118,7 +116,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
     }
 
     public sealed class RectTransform : Transform
