@@ -68,13 +68,13 @@ public class ApplyBoobyTrapShowableEvent : BaseShowableEvent {
         }
 
         boobyTrap.Activate(
-            maybeBeast: maybeBeast,
-            uiBeast: maybeUIBeast,
-            isGolden: false,
-            duration: time,
-            flashInWaitTime: time * 0.5f,
-            destroyWaitTime: time,
-            lightsRestWaitTime: time * 0.5f
+            maybeTargetBeast: maybeBeast,
+            maybeUIBeast: maybeUIBeast,
+            cardActivation: false,
+            fadeInDuration: time,
+            scaleDuration: time * 0.5f,
+            fadeOutDuration: time,
+            explosionDuration: time * 0.5f
         );
         return boobyTrap;
     }

@@ -96,9 +96,9 @@ public class ApplyCascadeShowableEvent : BaseShowableEvent {
         int beastIndex,
         float cascadeDistanceDelay,
         float volumeRamp) {
-        // A zero change gives black stars but spawns none, since the loop runs Abs(popChange)
+        // A zero change gives anti stars but spawns none, since the loop runs Abs(popChange)
         // times.
-        Star.Variety starVariety = Math.Sign(popChange) > 0 ? Star.Variety.White : Star.Variety.Black;
+        Star.Variety starVariety = Math.Sign(popChange) > 0 ? Star.Variety.Normal : Star.Variety.Anti;
 
         for (int i = 0; i < Math.Abs(popChange); i++) {
             var star = uiManager.FadeInStar(uiBeast.transform, starVariety, volumeRamp);

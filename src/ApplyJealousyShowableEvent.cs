@@ -139,11 +139,11 @@ public class ApplyJealousyShowableEvent : ApplyCascadeShowableEvent {
     }
 
     private Star CreateStar(UIManager uiManager, Beast beast, UIBeast uiBeast, Vector3 destination, float time) {
-        // Cursed beasts send golden stars.
-        var variety = beast.identity.cursed ? Star.Variety.Golden : Star.Variety.White;
+        // Cursed beasts send cursed stars.
+        var variety = beast.identity.cursed ? Star.Variety.Cursed : Star.Variety.Normal;
         var star = uiManager.uiWorld.stars.CreateStar(uiBeast.transform.position, variety);
         star.SetDestination(destination);
-        star.SetTangents(Star.TangentHintState.Beast, Star.TangentHintState.Miracle, destinationBoost: true, randomBoost: true);
+        star.SetTangents(Star.TangentHintState.Beast, Star.TangentHintState.Miracle);
         star.SetTimeToTarget(1.0f);
         star.ComplicateCurve();
         star.StartMoving(time);

@@ -63,7 +63,7 @@ public class ApplyLeechLifeShowableEvent : BaseShowableEvent
         for (int i = 0; i < _leechedScore; i++)
         {
             Star star = stars.CreateStar(_uiLoserBeast.transform.position, 
-                _loserBeast.identity.cursed ? Star.Variety.Dark : Star.Variety.Normal);
+                _loserBeast.identity.cursed ? Star.Variety.Cursed : Star.Variety.Normal);
             stars.MatchDepth(uiLeech.transform.position + Vector3.back * STAR_SPACING);
             star.SetDestination(uiLeech.mouthPosition);
             star.SetTangents(Star.TangentHintState.Null, Star.TangentHintState.Null);

@@ -39,12 +39,12 @@ public abstract class BaseShowableEvent
     }
 
     /// <summary>
-    /// Each step shows for 4 time-scaled seconds; non-guardian steps show their step type between
+    /// Each step shows for 4 time-scaled seconds; pictogram steps show their step type between
     /// dots instead of localized text.
     /// </summary>
     protected IEnumerator ShowDialogue(UIManager uiManager, DialogueSequence dialogueSequence)    {
         foreach (var step in dialogueSequence.steps) {
-            if (step.stepType == DialogueStepType.Guardian) {
+            if (step.stepType == DialogueStep.StepType.Text) {
                 uiManager.ShowGuardianSpeech(step.speaker, Localizer.Value(step.maybeLocalizationKey));
                 yield return new Delay(uiManager.T(4));
                 uiManager.HideGuardianSpeech();

@@ -62,7 +62,7 @@ public class BattlesRequirementsToggle : MonoBehaviour
     private void InitLegendaryRequirements()
     {
         // Any other requirements value leaves _active at its serialized setting.
-        if (GameManager.instance.legendaryRequirements == GameManager.LegendaryRequirements.Default)
+        if (GameManager.instance.legendaryRequirements == GameManager.LegendaryRequirements.RequirementsOn)
             _active = true;
         else if (GameManager.instance.legendaryRequirements == GameManager.LegendaryRequirements.RequirementsOff)
             _active = false;

@@ -128,12 +128,11 @@ public class CardActionHelper
 
             var allCards = cardManager.cards;
 
-            // Candidate replacements leave out Replica, Pure Chaos itself, the card being played
+            // Candidate replacements leave out Pure Chaos itself, the card being played
             // and the card being replaced. An unlockable card only qualifies once the player has
             // seen it.
             var cardWhitelistForPureChaos = allCards
-                .Where(c => c.action != CardDefinition.CardAction.Replica &&
-                            c.action != CardDefinition.CardAction.PureChaos &&
+                .Where(c => c.action != CardDefinition.CardAction.PureChaos &&
                             c.action != card.card.action &&
                             c.action != entryToChange.card.action)
                 .Where(c => persistenceManager.cardsSeen.Contains(c.action) ||

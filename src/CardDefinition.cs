@@ -129,10 +129,10 @@ public class CardDefinition : ScriptableObject
         var persistenceManager = GameManager.instance.persistenceManager;
         
         IEnumerable<PieceManager.Piece> pieces =  pieceManager.pieceAssetss
-            .Where(pa => pa.category == PieceManager.Category.Action || pa.category == PieceManager.Category.Dragon || pa.category == PieceManager.Category.Element || pa.category == PieceManager.Category.Miracle)
+            .Where(pa => pa.category == PieceManager.Category.Action || pa.category == PieceManager.Category.Beast || pa.category == PieceManager.Category.Element || pa.category == PieceManager.Category.Miracle)
             .Where(pa => !pieceManager.unlockablePieces.Contains(pa.type) || persistenceManager.piecesSeen.Contains(pa.type)) 
             .Where(pa => !pieceManager.legendaryPieces.Contains(pa.type)) 
-            .OrderBy(pa => pa.category == PieceManager.Category.Dragon ? 1 : pa.category == PieceManager.Category.Element ? 2 : pa.category == PieceManager.Category.Action ? 3 : 4)
+            .OrderBy(pa => pa.category == PieceManager.Category.Beast ? 1 : pa.category == PieceManager.Category.Element ? 2 : pa.category == PieceManager.Category.Action ? 3 : 4)
             .Select(pa => pa.type);
         // In use counts placed pieces plus stack entries presenting that piece as Placed or
         // Presented; for Celestial Challenge, entries already Challenged count too, so a

@@ -120,7 +120,7 @@ public class CardDefintion : ScriptableObject
         {
             List<Beast> beasts = beastModel.beasts;
             List<Beast> list = (from b in beasts
-                                where b.extinct && !beastModel.IsBeastShielded(b)
+                                where b.extinct && !GameManager.instance.immuneCocoonManager.DoesBeastHaveImmuneCocoon(b)
                                 select b).ToList<Beast>();
             return list;
         }

@@ -863,10 +863,10 @@ public class CompetitiveSoundtrackManager : MonoBehaviour
         source.volume = 0f;
         source.Play();
         var tween = new AutoTween(
-            monoBehaviour: this,
-            tweenTime: duration,
-            startVal: 0f,
-            endVal: 1f);
+            parent: this,
+            duration: duration,
+            start: 0f,
+            end: 1f);
         tween.onTweenUpdate += t =>
         {
             source.volume = Mathf.Lerp(
@@ -885,10 +885,10 @@ public class CompetitiveSoundtrackManager : MonoBehaviour
         // up.
         float initialVolume = source.volume;
         var tween = new AutoTween(
-            monoBehaviour: this,
-            tweenTime: duration,
-            startVal: 0f,
-            endVal: 1f);
+            parent: this,
+            duration: duration,
+            start: 0f,
+            end: 1f);
         tween.onTweenUpdate += t =>
         {
             source.volume = Mathf.Lerp(

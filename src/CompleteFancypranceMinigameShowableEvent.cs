@@ -121,7 +121,7 @@ public class CompleteFancypranceMinigameShowableEvent : BaseSuccessAddBeastShowa
                 // not across all of them.
                 int globalStarIndex = i;
 
-                Star.Variety starVariety = ei.uncappedChangeDueToElement >= 0 ? Star.Variety.IncreasePop : Star.Variety.DecreasePop;
+                Star.Variety starVariety = ei.uncappedChangeDueToElement >= 0 ? Star.Variety.Normal : Star.Variety.Anti;
 
                 beastDestinations.Add(new Stars.BeastCountDurations
                 {

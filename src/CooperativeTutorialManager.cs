@@ -292,7 +292,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 			state = TutorialState.Extinction;
 			tutorialSectionsSeen.Add(state);
 			beastForExtinctionWarning = GameManager.instance.beastModel.beasts.MinBy((Beast b) => b.pop);
-			GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Center, Localizer.Value("menu.tutorial.extinction1", new Dictionary<string, string>
+			GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Text, Localizer.Value("menu.tutorial.extinction1", new Dictionary<string, string>
 			{
 				{
 					"warthog",
@@ -763,7 +763,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 	private void _StartYouCanBoostThem()
 	{
 		ClearEventListeners();
-		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.CenterSmall, Localizer.Value("menu.tutorial.jealousy.boost", new Dictionary<string, string>
+		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Text, Localizer.Value("menu.tutorial.jealousy.boost", new Dictionary<string, string>
 		{
 			{
 				"warthog",
@@ -802,7 +802,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 		ClearEventListeners();
 		state = TutorialState.ExtinctionDead;
 		tutorialSectionsSeen.Add(state);
-		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Center, Localizer.Value("menu.tutorial.extinctionDead", new Dictionary<string, string>
+		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Text, Localizer.Value("menu.tutorial.extinctionDead", new Dictionary<string, string>
 		{
 			{
 				"warthog",
@@ -818,7 +818,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 		ClearEventListeners();
 		state = TutorialState.ExtinctionRecovered;
 		tutorialSectionsSeen.Add(state);
-		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Center, Localizer.Value("menu.tutorial.extinctionRecovered", new Dictionary<string, string>
+		GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Text, Localizer.Value("menu.tutorial.extinctionRecovered", new Dictionary<string, string>
 		{
 			{
 				"warthog",

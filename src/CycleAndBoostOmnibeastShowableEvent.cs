@@ -33,7 +33,7 @@ public class CycleAndBoostOmnibeastShowableEvent : BaseShowableEvent
         // Zoom in
         if (_competitive)
         {
-            uiManager.worldCamera.LerpToBeast(_uiBeast, uiManager.T(0.7f), zoomToBeastsFab: false);
+            uiManager.worldCamera.LerpToBeast(_uiBeast, uiManager.T(0.7f), withOffset: false);
             yield return new Delay(uiManager.T(0.7f));
         }
         else
@@ -42,7 +42,7 @@ public class CycleAndBoostOmnibeastShowableEvent : BaseShowableEvent
             // shown again at the end, so both branches have to stay paired.
             GameManager.instance.uiManager.uiWorld.scoreDisplay.Hide();
             uiManager.uiWorld.HideAllBut(_uiBeast);
-            uiManager.worldCamera.CutToBeast(_uiBeast, zoomToBeastsFab: false);
+            uiManager.worldCamera.CutToBeast(_uiBeast, withOffset: false);
         }
 
         // Start omnibeast marker glow
@@ -80,7 +80,7 @@ public class CycleAndBoostOmnibeastShowableEvent : BaseShowableEvent
             star.SetDestination(_uiBeast.transform.position);
             star.SetTangents(Star.TangentHintState.BoostFab, Star.TangentHintState.BoostFab);
             star.SetTimeToTarget(1f);
-            star.StartMoving(startTimeOffset: starHalfDuration + starInterval * i +
+            star.StartMoving(duration: starHalfDuration + starInterval * i +
                                               Random.Range(-starInterval / 3f, starInterval / 3f));
             // Volume rises from 0.5 toward 1 as stars land, e.g. 0.5, 0.6, 0.7, 0.8, 0.9 for five
             // stars.
@@ -93,7 +93,7 @@ public class CycleAndBoostOmnibeastShowableEvent : BaseShowableEvent
 
                 // Bump score and beast entering particles at the same time
                 uiManager.UpdateScoreDisplayAndBeast(1, _beast.element, _uiBeast);
-                _uiBeast.PlayStarsEnterParticles(effect: null, starVariety: Star.Variety.Normal);
+                _uiBeast.PlayStarsEnterParticles(element: null, variety: Star.Variety.Normal);
             };
         }
 

@@ -216,6 +216,14 @@ public static class Extensions
         return transform;
     }
 
+    /// <summary>
+    /// The nearest component of that type on the transform's parents, not on the transform itself.
+    /// </summary>
+    public static T GetComponentInAncestors<T>(this Transform transform) where T : Component
+    {
+        return transform.parent == null ? null : transform.parent.GetComponentInParent<T>();
+    }
+
     // Vectors
 
     public static Vector3 WithX(this Vector3 v, float x)

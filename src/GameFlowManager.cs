@@ -207,7 +207,7 @@ public class GameFlowManager : MonoBehaviour
 
     void OnNewTurnStep(TurnStepManager.TurnStep turnStep)
     {
-        if (turnStep == TurnStepManager.TurnStep.TurnStart)
+        if (turnStep == TurnStepManager.TurnStep.Action)
         {
             GameManager.instance.weatherManager.AdvanceTurn();
             GameManager.instance.hotbellyManager.AdvanceTurns();

@@ -775,7 +775,7 @@ public class GameManager : MonoBehaviour {
         this.turn++;
         this.SetState(State.GameBeforePiece);
 
-        uiManager.RemoveConstellationCameraTarget();
+        uiManager.RemoveConstellationCameraTarget(0.7f);
 
         onGameBeforePiece?.Invoke();
     }
@@ -783,7 +783,7 @@ public class GameManager : MonoBehaviour {
     public void EnterPlacementCycleAtGamePiecePresented() {
         this.SetState(State.GamePiecePresented);
 
-        uiManager.AddConstellationCameraTarget();
+        uiManager.AddConstellationCameraTarget(0.7f);
     }
 
     /// <summary>

@@ -433,6 +433,33 @@ public partial class Miracle
         }
     }
 
+    /// <summary>
+    /// Live while a piece is presented; passes when the piece is placed on its first attempt, and
+    /// fails as soon as its placement timer starts a second time (it was cancelled before).
+    /// </summary>
+    private void UpdatePlacedCleanly()
+    {
+        if (_presenceState != PresenceState.ForegroundRunning)
+        {
+            return;
+        }
+        if (state == State.BeforeLive && GameManager.instance.state == GameManager.State.GamePiecePresented)
+        {
+            SetState(State.Live);
+        }
+        else if (state == State.Live)
+        {
+            if (GameManager.instance.piecePlacementManager.placementAttempts > 1)
+            {
+                Fail();
+            }
+            else if (GameManager.instance.state == GameManager.State.GamePiecePlayed)
+            {
+                Pass();
+            }
+        }
+    }
+
     private void UpdateHitMoons()
     {
         if (state == State.Live)
@@ -654,7 +681,7 @@ public partial class Miracle
         // until it clears.
         switch (cardManager.state)
         {
-            case CardManager.State.None:
+            case CardManager.State.Idle:
                 {
                     // we care about paused becoming running
                     if (_presenceState == PresenceState.ForegroundPaused)

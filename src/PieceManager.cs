@@ -217,8 +217,7 @@ public class PieceManager : MonoBehaviour
     
     public void TryPresentingPieceFromRFID(ulong uid, int blockID, int weight, bool readWrite, BluetoothInterface.NFCErrorCode error, int batchNumber)
 	{
-		// A service-not-supported status is treated like success, so the tag's data is still used.
-		if (error == BluetoothInterface.NFCErrorCode.STATUS_OK || error == BluetoothInterface.NFCErrorCode._service_not_supported)
+		if (error == BluetoothInterface.NFCErrorCode.STATUS_OK)
 		{
 			if (readWrite)
 			{

@@ -5,7 +5,7 @@ using System.Collections;
 /// </summary>
 public class PiecePlacedToApplyLaterShowableEvent : BaseShowableEvent {
     public override IEnumerator Play(UIManager uiManager, SfxManager sfxManager, CompetitiveSoundtrackManager competitiveSoundtrackManager, DialogueManager dialogueManager, CompetitivePlayer currentPlayer, float guardianCutInDuration) {
-        var panDownFromConstellation = ShowableEventManager.PanDownFromConstellation(uiManager, zoomedOut: false, zoom: true);
+        var panDownFromConstellation = ShowableEventManager.PanDownFromConstellation(uiManager, false, true);
         while (panDownFromConstellation.MoveNext()) {
             yield return panDownFromConstellation.Current;
         }

@@ -11,7 +11,7 @@ public class PlayedCard
 {
     public CardDefintion card;
     public CompetitivePlayer player;
-    public CardManager.CardActionState actionState;
+    public CardManager.State actionState;
     public BeastModel.Element selectedPlayer;
     /// <summary>
     /// Filled in tap order; its count drives which selection prompt is shown.
@@ -30,7 +30,7 @@ public class PlayedCard
     {
         get
         {
-            if (this.actionState == CardManager.CardActionState.Confirmed)
+            if (this.actionState == CardManager.State.Confirmed)
                 return new CardDefintion.CardAction?(this.card.action);
             return null;
         }

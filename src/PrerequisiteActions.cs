@@ -36,7 +36,7 @@ public class PrerequisiteActions
     /// </summary>
     public bool EvaluateConditions()
     {
-        if (GameManager.instance.persistenceManager.respectLegendaryRequirements == LegendaryRequirementBehavior.respect)
+        if (GameManager.instance.persistenceManager.respectLegendaryRequirements == GameManager.LegendaryRequirements.RequirementsOn)
         {
             foreach (Condition condition in _listOfConditions)
             {

@@ -25,13 +25,13 @@ public class SelectBoobyTrapArtefactShowableEvent : BaseShowableEvent {
 
         UIBoobyTrapEffect boobyTrap = Object.Instantiate(uiManager.uiWorld.competitive.boobyTrapEffectPrefab, uiManager.uiWorld.transform);
         boobyTrap.Activate(
-            maybeBeast: null,
-            uiBeast: null,
-            isGolden: true,
-            duration: uiManager.T(1f),
-            flashInWaitTime: uiManager.T(0.3f),
-            destroyWaitTime: uiManager.T(0.3f),
-            lightsRestWaitTime: uiManager.T(0.3f)
+            maybeTargetBeast: null,
+            maybeUIBeast: null,
+            cardActivation: true,
+            fadeInDuration: uiManager.T(1f),
+            scaleDuration: uiManager.T(0.3f),
+            fadeOutDuration: uiManager.T(0.3f),
+            explosionDuration: uiManager.T(0.3f)
         );
 
         yield return new Delay(uiManager.T(1.3f));

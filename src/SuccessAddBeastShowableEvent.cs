@@ -27,7 +27,7 @@ public class SuccessAddBeastShowableEvent : BaseSuccessAddBeastShowableEvent
         CompetitiveSoundtrackManager competitiveSoundtrackManager, DialogueManager dialogueManager,
         CompetitivePlayer currentPlayer, float guardianCutInDuration)
     {
-        uiManager.ShowConstellation(_beast.pop);
+        uiManager.ShowConstellation(_beast.pop, 0, 0);
         
         // Wait for zoom out
         IEnumerator panDownFromConstellation =
@@ -60,7 +60,7 @@ public class SuccessAddBeastShowableEvent : BaseSuccessAddBeastShowableEvent
 
                 if (!_skipping)
                 {
-                    _uiBeast.PlayStarsEnterParticles(effect: null, starVariety: Star.Variety.Normal);
+                    _uiBeast.PlayStarsEnterParticles(element: null, variety: Star.Variety.Normal);
                 }
 
                 pop++;

@@ -23,7 +23,7 @@ public class SuccessAddCompetitiveOmnibeastShowableEvent : BaseSuccessAddBeastSh
         entrance.Init(uiManager);
 
         // Panning and stars deployment sequence
-        uiManager.ShowConstellation(_beast.pop);
+        uiManager.ShowConstellation(_beast.pop, 0, 0);
         uiManager.uiWorld.constellation.FadeOutSockets(uiManager.T(0.7f));
         competitiveSoundtrackManager.ChangeToLegendaryEntranceSnapshot(0.5f);
 

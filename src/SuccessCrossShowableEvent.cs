@@ -104,11 +104,11 @@ public class SuccessCrossShowableEvent : BaseSuccessAddBeastShowableEvent
         yield return new Delay(uiManager.T(.1f));
         if (!_skipping)
         {
-            _fromCrossUIBeast1.PlayStarsEnterParticles(null, starVariety: Star.Variety.Normal);
+            _fromCrossUIBeast1.PlayStarsEnterParticles(null, variety: Star.Variety.Normal);
         }
         if (!_skipping)
         {
-            _fromCrossUIBeast2.PlayStarsEnterParticles(null, starVariety: Star.Variety.Normal);
+            _fromCrossUIBeast2.PlayStarsEnterParticles(null, variety: Star.Variety.Normal);
         }
 
         uiManager.uiWorld.scanSelectSprite.DoneSelecting();
@@ -117,7 +117,7 @@ public class SuccessCrossShowableEvent : BaseSuccessAddBeastShowableEvent
 
         // The wait below matches the slowest migrating star.
         var duration = beastDestinations.Max(d => d.duration);
-        uiManager.uiWorld.stars.TravelToBeastsStaggered(beastDestinations, save: true);
+        uiManager.uiWorld.stars.TravelToBeastsStaggered(beastDestinations, hideOnTarget: true);
 
         // A cursed result takes the parents' points back off, over 1s of scaled time.
         if (_cursed)
@@ -161,7 +161,7 @@ public class SuccessCrossShowableEvent : BaseSuccessAddBeastShowableEvent
             // Leaving this block shows the other beasts again, even if a step inside it throws.
             using (uiManager.uiWorld.HideAllButForBlock(_uiBeast))
             {
-                uiManager.worldCamera.CutToBeast(_uiBeast, zoomToBeastsFab: true);
+                uiManager.worldCamera.CutToBeast(_uiBeast, withOffset: true);
 
                 // A sound failure is logged and the reveal goes on.
                 try

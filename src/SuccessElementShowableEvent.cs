@@ -154,8 +154,8 @@ public class SuccessElementShowableEvent : BaseShowableEvent
                 overwrittenElementIncreases.Add(new ElementIncrease(ei.overiddenElementEffect.AsElement(), ei.beast, ei.uiBeast, ei.overiddenElementEffect, ei.overriddenChangeDueToElement, ei.overriddenChangeDueToElement, ei.elementGrouping, ei.overiddenElementEffect, ei.overriddenChangeDueToElement));
             }
             int numberOfStars = uiManager.uiWorld.stars.stars.Count;
-            uiManager.uiWorld.stars.ClearStars(clearEvent: true);
-            uiManager.uiWorld.stars.CreateStars(uiManager.uiWorld.competitive.GetGuardian(_benefittingPlayer.region).elementEffectMarker.transform.position, numberOfStars);
+            uiManager.uiWorld.stars.ClearStars(callPathEnd: true);
+            uiManager.uiWorld.stars.CreateStars(uiManager.uiWorld.competitive.GetGuardian(_benefittingPlayer.region).elementEffectMarker.transform.position, numberOfStars, 0, 0);
             _elementIncreases = overwrittenElementIncreases;
             GameManager.instance.sfxManager.PlayDefinitionWithName("InYourElementStarEmit");
         }
@@ -199,7 +199,7 @@ public class SuccessElementShowableEvent : BaseShowableEvent
 
         yield return new Delay(duration);
         yield return new Delay(uiManager.T(0.3f));
-        uiManager.uiWorld.stars.ClearStars(clearEvent: true);
+        uiManager.uiWorld.stars.ClearStars(callPathEnd: true);
 
         // The tutorial can hold the sequence here, before the UI's list of increases is cleared.
         WaitForContinue pausedForTut = GameManager.instance.cooperativeTutorialManager.EndOfElementBoost(_elementIncreases);

@@ -85,7 +85,7 @@ public class UIBecomeFab : MonoBehaviour {
 		
 		string part1, part2;
 		Localizer.SplitString(fabString, "beast", out part1, out part2);
-		textSandwich.SetText(fabString);
+		textSandwich.SetText(part1, part2);
 
 		stack.SetParts(beast.definition, beast.definition.startChangeAfterPop);
 		stack.gameObject.SetActive(true);

@@ -108,7 +108,7 @@ public class UIBestiaryAncestorButton : MonoBehaviour
 		// Starts collapsed; it only grows when the list is showing and not flipping, otherwise a
 		// later ScaleIn call drives it.
 		scaler.localScale = new Vector3(0f, 0f, 0f);
-		if (bestiaryManager.state == UIBestiaryManager.State.LIST && !bestiaryManager.flipping)
+		if (bestiaryManager.state == UIBestiaryManager.State.BeastList && !bestiaryManager.flipping)
 		{
 			scaleTween.Start(1.5f, 0f, 1f);
 		}
@@ -128,7 +128,8 @@ public class UIBestiaryAncestorButton : MonoBehaviour
 		}
 		// The callback runs after parts are set and rechecks on-screen state, because the tile may
 		// have scrolled while waiting.
-		stack.SetPartsFromBeastDefinitionPersisted(beast, playIdleOnceFinished: true, delegate
+		stack.playIdleOnceFinished = true;
+		stack.SetPartsFromBeastDefinitionPersisted(beast, false, delegate
 		{
 			if (stack != null)
 			{

@@ -131,7 +131,7 @@ public class UIBestiaryButton : MonoBehaviour
 		// here, ScaleIn brings them up later.
 		label.alpha = 0f;
 		scaler.localScale = new Vector3(0f, 0f, 0f);
-		if (bestiaryManager.state == UIBestiaryManager.State.LIST && !bestiaryManager.flipping)
+		if (bestiaryManager.state == UIBestiaryManager.State.BeastList && !bestiaryManager.flipping)
 		{
 			scaleTween.Start(1.5f, 0f, 1f);
 		}
@@ -150,7 +150,8 @@ public class UIBestiaryButton : MonoBehaviour
 		}
 		// The completion callback rechecks visibility, since scrolling may have happened while
 		// parts loaded.
-		maybeStack.SetPartsFromBeastDefinitionPersisted(beast, playIdleOnceFinished: true, delegate
+		maybeStack.playIdleOnceFinished = true;
+		maybeStack.SetPartsFromBeastDefinitionPersisted(beast, false, delegate
 		{
 			if (maybeStack != null)
 			{

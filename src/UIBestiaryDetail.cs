@@ -251,7 +251,8 @@ public class UIBestiaryDetail : MonoBehaviour
 		beast.state = PersistenceManager.BeastState.Found;
 		currentBeast = beast;
 		beastStack.gameObject.SetActive(value: true);
-		beastStack.SetPartsFromBeastDefinitionPersisted(beast, playIdleOnceFinished: false, delegate
+		beastStack.playIdleOnceFinished = false;
+		beastStack.SetPartsFromBeastDefinitionPersisted(beast, false, delegate
 		{
 			beastStack.PlayAnimation("idle");
 		}, null);

@@ -121,7 +121,7 @@ public class UICameraManager : MonoBehaviour
     {
         _constellationCameraTargetTimer.running = true;
         _constellationCameraTargetTimer.startTime = Time.time;
-        _constellationCameraTargetTimer.duration = new BaseDurational.Duration(T(delay));
+        _constellationCameraTargetTimer.duration = T(delay);
         _constellationCameraTargetTimer.onTimerEndOnce += () => AddCameraTarget(CameraTarget.Constellation, duration);
     }
     

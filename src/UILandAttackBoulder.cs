@@ -110,7 +110,7 @@ public class UILandAttackBoulder : MonoBehaviour
 					// lethal amount leaves the display unchanged.
 					if (uIBeast.displayPop - _damage > 0)
 					{
-						uIBeast.SetPop(uIBeast.displayPop - _damage, animateIcons: false, overrideEmotion: false, playParticles: false);
+						uIBeast.SetPop(uIBeast.displayPop - _damage, false, false, false);
 					}
 					_cloudParticleSystem.Stop();
 					_dustParticleSystem.Stop();

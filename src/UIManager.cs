@@ -801,7 +801,7 @@ public class UIManager : MonoBehaviour
         var star = uiWorld.stars.CreateStar (vecFrom, (Star.Variety)fromScore);
         // The star flies from the beast to a random offset within the configured fade-out range.
         star.SetDestination(star.transform.position + new Vector3(UnityEngine.Random.Range(uiWorld.stars.fadeOutOffsetXMin, uiWorld.stars.fadeOutOffsetXMax), UnityEngine.Random.Range(uiWorld.stars.fadeOutOffsetYMin, uiWorld.stars.fadeOutOffsetYMax), 0));
-        star.SetTangents(Star.TangentHintState.Beast, Star.TangentHintState.FadeOut, inverse1: true, inverse2: true);
+        star.SetTangents(Star.TangentHintState.Beast, Star.TangentHintState.FadeOut);
         star.SetTimeToTarget(1);
         star.ComplicateCurve();
         star.StartMoving(T(2));
@@ -824,9 +824,9 @@ public class UIManager : MonoBehaviour
         // Starts at a random offset around the target and flies into it, which mirrors
         // FadeOutStar.
         var star = uiWorld.stars.CreateStar (target.position + new Vector3 (UnityEngine.Random.Range (uiWorld.stars.fadeOutOffsetXMin, uiWorld.stars.fadeOutOffsetXMax), UnityEngine.Random.Range (uiWorld.stars.fadeOutOffsetYMin, uiWorld.stars.fadeOutOffsetYMax), 0), variety);
-        star.SetParticleTrailColor(variety: variety);
+        star.SetParticleTrailColor(null, variety);
         star.SetDestination(target.position);
-        star.SetTangents(Star.TangentHintState.FadeIn, Star.TangentHintState.Beast, inverse1: true, inverse2: true);
+        star.SetTangents(Star.TangentHintState.FadeIn, Star.TangentHintState.Beast);
         star.SetTimeToTarget(1);
         star.ComplicateCurve();
         star.StartMoving(T(2));
@@ -1424,7 +1424,7 @@ public class UIManager : MonoBehaviour
 
     public void OnPressStartTutorial()
     {
-        GameManager.instance.StartTutorial();
+        GameManager.instance.StartTutorial(false);
     }
 
     public void OnPressOutboundPrompt()

@@ -25,7 +25,7 @@ public class UIOutboundPromptManager : MonoBehaviour {
     void OnInit() {
         RemoteConfigurationManager remoteConfig = GameManager.instance.remoteConfigurationManager;
         _outboundButtonGO.SetActive(false);
-        if (GameManager.instance.gameType == GameManager.GameType.MAIN) {
+        if (GameManager.instance.gameType == GameManager.GameType.Coop) {
             // Configuration may not be already fetched
             if (!remoteConfig.ConfigurationReady) {
                 GameManager.instance.remoteConfigurationManager.onConfigurationReady += OnConfigurationReady;

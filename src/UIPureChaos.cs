@@ -67,7 +67,7 @@ public class UIPureChaos : MonoBehaviour {
 
   public void ShowOldArtefact(PieceManager.Piece piece, CompetitivePlayer player) {
     GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverridePieceStackEntry(piece);
-    GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(piece, player, false, refreshRandomArtefactAlpha: true);
+    GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(piece, player, false, true);
   }
 
   /// <summary>
@@ -108,14 +108,14 @@ public class UIPureChaos : MonoBehaviour {
       var randomPiece = potentialPieces.PickRandom();
 
       GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverridePieceStackEntry(randomPiece);
-      GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(randomPiece, player, false, refreshRandomArtefactAlpha: true);
+      GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(randomPiece, player, false, true);
       _scaleTween.Update();
       yield return new Delay(_delayTween.Update());
       GameManager.instance.sfxManager.PlayDefinitionWithName("CardCaveArtefactScroll", 1.0f);
     }
 
     GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverridePieceStackEntry(newPiece);
-    GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(newPiece, player, false, refreshRandomArtefactAlpha: true);
+    GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.OverrideTitleTextForArtefact(newPiece, player, false, true);
     GameManager.instance.uiManager.uiWorld.competitive.uiCardArea.ResetStackScale();
   }
 

@@ -19,7 +19,7 @@ public class UISelectCompetitivePlayers : MonoBehaviour {
     public void OnPressStart() {
         // Rechecked on press, since the button's visibility only updates on toggle changes.
         if (IsValid()) {
-            GameManager.instance.ActuallyStartCompetitiveGame(RegionsSelected());
+            GameManager.instance.ActuallyStartCompetitiveGame(RegionsSelected(), true, true);
         }
     }
 

@@ -230,7 +230,7 @@ public partial class UIWorld : MonoBehaviour
         beasts.ForEach(b => b.Hide());
     }
 
-    public void HideAllBut(UIBeast[] bs)
+    public void HideAllBut(params UIBeast[] bs)
     {
         // Except also drops duplicates, but each UIBeast appears in beasts only once.
         beasts.Except(bs).ToList().ForEach(b => b.Hide());
@@ -245,7 +245,7 @@ public partial class UIWorld : MonoBehaviour
     /// Hides only figures that are currently active and restores exactly those. Disposing the
     /// result will not show a figure that was already hidden.
     /// </summary>
-    public IDisposable HideAllButForBlock(UIBeast[] bs)
+    public IDisposable HideAllButForBlock(params UIBeast[] bs)
     {
         List<UIBeast> hiddenBeasts = new List<UIBeast>();
         foreach(UIBeast uiBeast in beasts.Except(bs))

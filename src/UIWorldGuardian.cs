@@ -153,8 +153,6 @@ public class UIWorldGuardian : MonoBehaviour {
 
 	public void SetReaction (GuardianReaction reaction) {
 		switch (reaction) {
-			case GuardianReaction.None:
-				break;
 			case GuardianReaction.Curious:
 				_guardianRig.PlayCuriousAnimation();
 				break;

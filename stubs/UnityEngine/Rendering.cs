@@ -90,6 +90,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public bool Create() { return true; }
         public void Release() { }
+        public void DiscardContents() { }
         public static RenderTexture GetTemporary(int width, int height, int depth = 0) { return new RenderTexture(width, height, depth); }
         public static void ReleaseTemporary(RenderTexture temp) { }
     }
@@ -385,31 +386,31 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
-    public struct MinMaxCurve
-    {
-        public ParticleSystemCurveMode mode;
-        public float constant, constantMin, constantMax, curveMultiplier;
-        public AnimationCurve curve;
-        public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; this.constant = constantMin = constantMax = constant; curveMultiplier = 1; curve = null; }
-        public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constant = max; constantMin = min; constantMax = max; curveMultiplier = 1; curve = null; }
-        public MinMaxCurve(float multiplier, AnimationCurve curve) { mode = ParticleSystemCurveMode.Curve; constant = constantMin = constantMax = 0; curveMultiplier = multiplier; this.curve = curve; }
-        public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-        public float Evaluate(float time) { return mode == ParticleSystemCurveMode.Curve && curve != null ? curve.Evaluate(time) * curveMultiplier : constant; }
-    }
-
-    public struct MinMaxGradient
-    {
-        public ParticleSystemGradientMode mode;
-        public Color color, colorMin, colorMax;
-        public Gradient gradient;
-        public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; this.color = colorMin = colorMax = color; gradient = null; }
-        public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; color = max; colorMin = min; colorMax = max; gradient = null; }
-        public MinMaxGradient(Gradient gradient) { mode = ParticleSystemGradientMode.Gradient; color = colorMin = colorMax = Color.white; this.gradient = gradient; }
-        public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
-    }
-
     public class ParticleSystem : Component
     {
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode;
+            public float constant, constantMin, constantMax, curveMultiplier;
+            public AnimationCurve curve;
+            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; this.constant = constantMin = constantMax = constant; curveMultiplier = 1; curve = null; }
+            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constant = max; constantMin = min; constantMax = max; curveMultiplier = 1; curve = null; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { mode = ParticleSystemCurveMode.Curve; constant = constantMin = constantMax = 0; curveMultiplier = multiplier; this.curve = curve; }
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
+            public float Evaluate(float time) { return mode == ParticleSystemCurveMode.Curve && curve != null ? curve.Evaluate(time) * curveMultiplier : constant; }
+        }
+
+        public struct MinMaxGradient
+        {
+            public ParticleSystemGradientMode mode;
+            public Color color, colorMin, colorMax;
+            public Gradient gradient;
+            public MinMaxGradient(Color color) { mode = ParticleSystemGradientMode.Color; this.color = colorMin = colorMax = color; gradient = null; }
+            public MinMaxGradient(Color min, Color max) { mode = ParticleSystemGradientMode.TwoColors; color = max; colorMin = min; colorMax = max; gradient = null; }
+            public MinMaxGradient(Gradient gradient) { mode = ParticleSystemGradientMode.Gradient; color = colorMin = colorMax = Color.white; this.gradient = gradient; }
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+        }
+
         internal readonly Settings settings = new Settings();
         internal sealed class Settings
         {

@@ -145,6 +145,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        public static bool backButtonLeavesApp { get; set; }
         static int downFrame = -1;
         /// <summary>The player presses a key: down for the next frame, held until released.</summary>
         public static void Press(KeyCode key) { down.Add(key); held.Add(key); downFrame = Time.frameCount + 1; }
