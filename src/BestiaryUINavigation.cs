@@ -45,8 +45,8 @@ public class BestiaryUINavigation : MonoBehaviour
     void Update()
     {
         // Runs before the null check on m_controller, so the behaviour is driven every frame the
-        // script is alive.
-        m_controllerBehaviour.Update();
+        // script is alive; without a controller there is none until the script is gone.
+        m_controllerBehaviour?.Update();
 
         if (m_controller)
         {

@@ -35,9 +35,9 @@ public class MainMenuUINavigation : MonoBehaviour
 
     void Update()
     {
-        // Assumes Start created the behaviour. The script is destroyed at the end of the frame
-        // when no controller exists.
-        m_controllerBehaviour.Update();
+        // Start created the behaviour, unless no controller exists; the script is then destroyed
+        // at the end of the frame.
+        m_controllerBehaviour?.Update();
     }
 
     void OnEnable()

@@ -40,8 +40,8 @@ public class OnMainButtonPressed : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Assumes a controller exists; with none this throws every frame.
-        if(UINavigationManager.Instance.CurrentController.GetMainButtonDown())
+        // Off a TV there is no controller and nothing to press.
+        if(UINavigationManager.Instance.CurrentController != null && UINavigationManager.Instance.CurrentController.GetMainButtonDown())
         {
             m_onTouchpadPressed.Invoke();
         }

@@ -102,7 +102,7 @@ public class PiecePresentingManager : MonoBehaviour
 		GameManager.instance.onGameEnd += OnEndGame;
 	}
 
-	private void Destroy()
+	private void OnDestroy()
 	{
 		GameManager.instance.onGameEnd -= OnEndGame;
 	}
