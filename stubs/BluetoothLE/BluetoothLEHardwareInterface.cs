@@ -44,6 +44,8 @@ public abstract class SimulatedPeripheral
     public virtual byte[] Read(string service, string characteristic) { return new byte[0]; }
     public virtual void Write(string service, string characteristic, byte[] data, bool withResponse) { }
     public virtual void OnSubscribed(string service, string characteristic) { }
+    /// <summary>Called once a frame, for what the device does over time (a stream of readings).</summary>
+    public virtual void Tick() { }
 
     public bool IsSubscribed(string characteristic) { return subscribed.Contains(characteristic); }
     /// <summary>Sends a notification to the app if it subscribed to that characteristic.</summary>
@@ -109,9 +111,10 @@ public static class BluetoothLEHardwareInterface
 
     public static void StopScan() { scanning = false; scanFound = null; scanAdvertising = null; }
 
-    /// <summary>Each frame while scanning: devices in range that advertise a wanted service are reported (found once, advertising every 0.1 s).</summary>
+    /// <summary>Each frame: the devices tick; while scanning, devices in range that advertise a wanted service are reported (found once, advertising every 0.1 s).</summary>
     internal static void Tick()
     {
+        foreach (var p in Peripherals.ToList()) p.Tick();
         if (!scanning) return;
         bool report = Time.realtimeSinceStartup - lastAdvertisingReport >= 0.1f;
         if (report) lastAdvertisingReport = Time.realtimeSinceStartup;
@@ -220,6 +223,9 @@ public static class BluetoothLEHardwareInterface
         var copy = (byte[])data.Clone();
         Later(() => { if (links.Contains(link)) listener(characteristic, copy); });
     }
+
+    /// <summary>Forgets the links and the scan: a fresh plugin for a fresh player (Engine.Reset).</summary>
+    public static void Reset() { links.Clear(); StopScan(); initialized = false; script = null; }
 
     public static void OpenSettings() { Debug.Log("[Bluetooth] OpenSettings"); }
     public static bool GuidedAccessEnabled() { return false; }

@@ -81,7 +81,7 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = asset;
-            sceneSlot = Engine.SceneForNewObjects;
+            sceneSlot = asset ? null : Engine.SceneForNewObjects;
             var t = Engine.NewComponent(typeof(Transform), this);
             components.Add(t);
             Engine.Register(this);

@@ -1,0 +1,180 @@
+// The player's stand-in for what the Unity inspector holds in the scenes: the object references of each
+// component. A reference to a manager or another one-of-a-kind object points at the one that the scenes hold;
+// any other reference gets a blank placeholder object of that type under the component (a "...Prefab" one
+// as an asset outside the scene), filled the same way a few levels down. Missing art is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static class Inspector
+    {
+        const int MaxDepth = 6;
+        static int building;
+
+        /// <summary>Fields that the game's own loading code fills from another scene; they stay empty here.</summary>
+        static readonly HashSet<string> LeftToTheGame = new HashSet<string>
+        {
+            "GameManager.uiManager", "GameManager.zeroWeight", "GameManager.remoteConfigurationManager", "GameManager.arManager",
+            "UIManager.uiWorld", "UIManager.volcano", "UIManager.tutorialVolcanoOverlay", "UIManager.competitiveGameOver",
+            "UIManager.cooperativeGameOver", "UIManager.bestiary", "UIManager.bestiaryGO", "UIManager.creditsGO",
+            "UIManager.parentalLock", "UIManager.appSettings", "UIManager.appSettingsGO", "UIManager.sendTicket",
+            "UIManager.platformDisconnected", "UIManager.zeroWeight", "UIManager.warningScreensCamera", "UIManager.uiBecomeFab",
+            "UIManager.preConnect", "UIManager.uiPreConnect", "UIWorld.competitive", "MusicManager.config",
+        };
+
+        /// <summary>While set, placeholders are assets, as what the managers of "globals" reference are prefabs.</summary>
+        public static bool AssetsOnly;
+
+        /// <summary>The one-of-a-kind objects built so far, by type.</summary>
+        public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
+
+        static bool IsShared(Type t)
+        {
+            return t.Name.EndsWith("Manager") || t == typeof(UIWorld) || t == typeof(WorldCamera) || t == typeof(BluetoothInterface);
+        }
+
+        /// <summary>Adds a one-of-a-kind component on its own object in the scene being built.</summary>
+        public static T Add<T>() where T : Component { return (T)Add(typeof(T)); }
+
+        public static Component Add(Type type)
+        {
+            var go = new GameObject(type.Name);
+            go.AddComponent<RectTransform>();
+            var c = go.AddComponent(type);
+            Register(c);
+            return c;
+        }
+
+        public static void Register(Component c)
+        {
+            for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType) Shared[t] = c;
+        }
+
+        /// <summary>Fills the empty object references of the component and of the placeholders it gets.</summary>
+        public static void Fill(Object target, int depth = 0)
+        {
+            if (depth > MaxDepth) return;
+            foreach (var f in Fields(target.GetType()))
+            {
+                var current = f.GetValue(target);
+                if (current is Array array && array.Length == 0 && (typeof(Object).IsAssignableFrom(f.FieldType.GetElementType())))
+                {
+                    // an inspector array holds at least the one element that the code reaches
+                    var element = Make(f.FieldType.GetElementType(), f.Name, (target as Component)?.gameObject, depth);
+                    if (element == null) continue;
+                    var one = Array.CreateInstance(f.FieldType.GetElementType(), 1);
+                    one.SetValue(element, 0);
+                    f.SetValue(target, one);
+                    continue;
+                }
+                if (current is Object o ? o != null : current != null) continue;
+                if (LeftToTheGame.Contains(f.DeclaringType.Name + "." + f.Name)) continue;
+                var value = Make(f.FieldType, f.Name, (target as Component)?.gameObject, depth);
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        /// <summary>The type itself, or for an abstract one the first concrete type derived from it.</summary>
+        static Type Concrete(Type type)
+        {
+            return !type.IsAbstract ? type : type.Assembly.GetTypes().Concat(typeof(GameManager).Assembly.GetTypes())
+                .FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t));
+        }
+
+        static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (var t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.GetCustomAttribute<NonSerializedAttribute>() == null && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) yield return f;
+        }
+
+        static object Make(Type type, string name, GameObject owner, int depth)
+        {
+            bool asset = owner == null || AssetsOnly || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            if (type == typeof(GameObject))
+            {
+                var go = asset ? Engine.Prefab(name, g => g.AddComponent<RectTransform>()) : Child(owner, name);
+                go.AddComponent<Animator>();
+                return go;
+            }
+            if (type == typeof(Transform) || type == typeof(RectTransform))
+            {
+                return (asset ? Engine.Prefab(name, go => go.AddComponent<RectTransform>()) : Child(owner, name)).transform;
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (IsShared(type))
+                {
+                    Component shared;
+                    if (Shared.TryGetValue(type, out shared)) return shared;
+                    if (type.IsAbstract || building > 0) return null;
+                    shared = Add(type);
+                    Fill(shared);
+                    return shared;
+                }
+                type = Concrete(type);
+                // beasts on the world are made by the game itself (UIWorld.AddBeast)
+                if (type == null || depth >= MaxDepth || type == typeof(UIBeast)) return null;
+                if (asset)
+                {
+                    Component made = null;
+                    building++;
+                    try { Engine.Prefab(name, go => { go.AddComponent<RectTransform>(); made = go.AddComponent(type); Blank(made); Fill(made, depth + 1); }); }
+                    finally { building--; }
+                    return made;
+                }
+                var c = Child(owner, name).AddComponent(type);
+                Blank(c);
+                Fill(c, depth + 1);
+                return c;
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && depth < MaxDepth)
+            {
+                var so = ScriptableObject.CreateInstance(type);
+                so.name = name;
+                Fill(so, depth + 1);
+                return so;
+            }
+            if (type == typeof(SVGImporter.SVGAsset)) return BlankArt();
+            if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var blank = (Object)Activator.CreateInstance(type);
+                blank.name = name;
+                return blank;
+            }
+            return null;
+        }
+
+        /// <summary>Blank art, as wide as the screen.</summary>
+        static SVGImporter.SVGAsset BlankArt()
+        {
+            var art = ScriptableObject.CreateInstance<SVGImporter.SVGAsset>();
+            art.bounds = new Bounds(Vector3.zero, new Vector3(UIManager.SCREEN_OUTER_WIDTH, UIManager.SCREEN_OUTER_WIDTH, 0));
+            return art;
+        }
+
+        static void Blank(Component c)
+        {
+            if (c is UnityEngine.UI.Button)
+            {
+                c.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+                c.gameObject.AddComponent<Animator>();
+            }
+            if (c is SVGImporter.SVGRenderer renderer && renderer.vectorGraphics == null) renderer.vectorGraphics = BlankArt();
+            if (c is SVGImporter.SVGImage image && image.vectorGraphics == null) image.vectorGraphics = BlankArt();
+        }
+
+        static GameObject Child(GameObject owner, string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(owner.transform, false);
+            return go;
+        }
+    }
+}

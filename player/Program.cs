@@ -1,0 +1,117 @@
+// The start: stands in for the Unity player. It builds the scenes (Scenes), opens the first one, which holds only
+// QuickLoader, runs the frame loop on simulated time and carries out the commands of a script (README.md).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public class Session
+    {
+        public readonly SimulatedBase Base = new SimulatedBase();
+        readonly TextWriter output;
+
+        public Session(string dataFolder, string persistentFolder, TextWriter output)
+        {
+            this.output = output;
+            Engine.Reset();
+            BluetoothLEHardwareInterface.Reset();
+            BluetoothLEHardwareInterface.Peripherals.Clear();
+            BluetoothLEHardwareInterface.Peripherals.Add(Base);
+            Directory.CreateDirectory(persistentFolder);
+            Application.persistentDataPath = persistentFolder;
+            Scenes.Register(new GameData(dataFolder));
+            Engine.LoadScene(Scenes.First, false);
+            Engine.Frame();
+        }
+
+        /// <summary>Carries out one command line; false on quit. A line that can't be carried out says why.</summary>
+        public bool Execute(string line)
+        {
+            var words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return true;
+            try
+            {
+                switch (words[0])
+                {
+                    case "tag": Base.PresentTag(int.Parse(words[1]), int.Parse(words[2])); Engine.Frame(); break;
+                    case "card": Base.PresentCard(int.Parse(words[1])); Engine.Frame(); break;
+                    case "weight": Base.Weight = int.Parse(words[1]); break;
+                    case "battery": Base.SendBattery(int.Parse(words[1])); Engine.Frame(); break;
+                    case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case "call": Call(words[1], words.Skip(2).ToArray()); Engine.Frame(); break;
+                    case "key":
+                        var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
+                        Input.Press(key); Engine.Frame(); Input.Release(key); Engine.Frame();
+                        break;
+                    case "show": output.WriteLine(Show()); break;
+                    case "quit": return false;
+                    default: output.WriteLine("unknown command: " + words[0]); break;
+                }
+            }
+            catch (Exception e)
+            {
+                var cause = e is TargetInvocationException t ? t.InnerException : e;
+                output.WriteLine("can't carry out '" + line.Trim() + "': " + cause.Message + " " + (cause.StackTrace ?? "").Split('\n')[0].Trim());
+            }
+            return true;
+        }
+
+        /// <summary>What a tap on a button wired to Type.Method does, on the active instance.</summary>
+        static void Call(string target, string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            var type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == target.Substring(0, dot))
+                ?? throw new ArgumentException("no type " + target.Substring(0, dot));
+            var instance = Object.FindObjectsOfType(type).Cast<Component>()
+                .OrderByDescending(c => c.gameObject.activeInHierarchy).FirstOrDefault()
+                ?? throw new InvalidOperationException("no " + type.Name + " in the open scenes");
+            var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length)
+                ?? throw new MissingMethodException(type.Name + "." + target.Substring(dot + 1) + " with " + args.Length + " arguments");
+            var values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            method.Invoke(instance, values);
+        }
+
+        /// <summary>What the screen would tell.</summary>
+        public static string Show()
+        {
+            var gm = GameManager.instance;
+            if (gm == null) return "loading";
+            var lines = new List<string>
+            {
+                "state: " + gm.state + (gm.platformDisconnected ? " (base disconnected)" : "") + (gm.collapseManager.collapsed ? " (collapsed)" : ""),
+                "mode: " + gm.gameType + (gm.competitive ? " " + gm.competitiveGameType : ""),
+                "base: " + (gm.bluetooth.connected ? "connected" : "not connected"),
+                "turn: " + gm.turn,
+                "score: " + gm.scoreManager.score,
+            };
+            if (gm.beastModel.beasts != null && gm.beastModel.beasts.Count > 0)
+                lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : ""))));
+            if (gm.playerManager.players.Count > 0)
+                lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : ""))));
+            return string.Join(Environment.NewLine, lines);
+        }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var persistent = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), "persistent");
+            var session = new Session(GameData.Find(), persistent, Console.Out);
+            var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                Console.Out.WriteLine("> " + line);
+                if (!session.Execute(line)) break;
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// The player's scene builders: for each scene name, the objects that the scene holds, with their components and
+// references set as the inspector would (Inspector.Fill), and the game data read from data/ (GameData).
+using System.Linq;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        public const string First = "quick_loader";
+
+        public static void Register(GameData data)
+        {
+            Inspector.Shared.Clear();
+            Engine.RegisterScene(First, () => new GameObject("QuickLoader").AddComponent<QuickLoader>());
+            Engine.RegisterScene("globals", () =>
+            {
+                Inspector.Add<BluetoothManagerBoth>();
+                var gameManager = Inspector.Add<GameManager>();
+                Inspector.AssetsOnly = true;
+                Inspector.Fill(gameManager);
+                Inspector.AssetsOnly = false;
+                data.Apply(gameManager);
+                Screen<ZeroWeight>();
+            });
+            Engine.RegisterScene("font_changer", () => Inspector.Fill(Inspector.Add<Localization.FontChangeManager>()));
+            Engine.RegisterScene("main", () =>
+            {
+                Inspector.Add<WorldCamera>().gameObject.AddComponent<Camera>();
+                Inspector.Fill(Inspector.Shared[typeof(WorldCamera)]);
+                Inspector.Fill(Inspector.Add<UIManager>());
+            });
+            Engine.RegisterScene("volcano", () => Screen<UIVolcano>());
+            Engine.RegisterScene("game_over", () =>
+            {
+                Screen<UICooperativeGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
+                Screen<UICompetitiveGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
+            });
+            Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Add<UIBestiaryManager>()));
+            Engine.RegisterScene("settings_screens", () =>
+            {
+                Screen<UIAppSettings>();
+                Screen<UICredits>();
+                var parentalLock = Screen<UIParentalLock>();
+                parentalLock.asterisks = Enumerable.Range(0, 4).Select(i => new GameObject("asterisk").AddComponent<SVGImporter.SVGImage>()).ToArray();
+                Screen<UISendTicket>();
+            });
+            Engine.RegisterScene("warning_screens", () =>
+            {
+                Screen<UIPlatformDisappeared>();
+                Screen<UIBatteryLevel>();
+                Screen<UIWarningScreensCamera>();
+            });
+            Engine.RegisterScene("game", () => Inspector.Fill(Inspector.Add<UIWorld>()));
+            Engine.RegisterScene("game_battles", () =>
+            {
+                var world = Inspector.Add<UIWorld>();
+                world.competitive = Screen<UIWorldCompetitive>();
+                Inspector.Fill(world);
+            });
+            Engine.RegisterScene("beasts", () => new GameObject("BeastHolder").AddComponent<BeastHolder>().beastDefs = data.beasts.ToList());
+            Engine.RegisterScene("sound", () =>
+            {
+                var holder = new GameObject("SoundHolder").AddComponent<SoundHolder>();
+                Inspector.Fill(holder);
+                holder.sfxDefs = data.sounds.ToList();
+            });
+            Engine.RegisterResource("PreConnect", Engine.Prefab("PreConnect", go => { go.AddComponent<RectTransform>(); Inspector.Fill(go.AddComponent<UIPreConnect>()); }));
+            Engine.RegisterResource("strings", data.strings);
+        }
+
+        /// <summary>A screen on its own object; the game hides it when it resets.</summary>
+        static T Screen<T>() where T : Component
+        {
+            var screen = new GameObject(typeof(T).Name).AddComponent<T>();
+            Inspector.Fill(screen);
+            return screen;
+        }
+    }
+}
