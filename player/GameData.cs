@@ -1,8 +1,10 @@
 // The game data that Unity keeps in assets, read from data/ (JSON) into the project's ScriptableObjects and the
-// managers' inspector lists. References between definitions are written as the other definition's uid.
+// managers' inspector lists and values. References between definitions are written as the other definition's uid.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using UnityEngine;
@@ -14,9 +16,17 @@ namespace Player
         public List<BeastDefinition> beasts = new List<BeastDefinition>();
         public List<SoundEffectDefinition> sounds = new List<SoundEffectDefinition>();
         public TextAsset strings;
+        public GenericSoundtrackDefinition[] genericSoundtracks;
+        public RegionSoundtrackDefinition[] regionSoundtracks;
+        public BeastSoundtrackDefinition[] soundtracks;
         readonly string folder;
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
+
+        class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
+        class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
+        class MusicEntry { public List<string> generic; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
+        class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; }
 
         public GameData(string folder)
         {
@@ -29,19 +39,101 @@ namespace Player
                 sound.gain = 1f;
                 sounds.Add(sound);
             }
+            var music = Read<MusicEntry>("music.json");
+            genericSoundtracks = music.generic.Select(name => Soundtrack<GenericSoundtrackDefinition>(name)).ToArray();
+            regionSoundtracks = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea }
+                .SelectMany(region => music.regionLevels.Select(level =>
+                {
+                    var def = Soundtrack<RegionSoundtrackDefinition>(region + " " + level);
+                    def.region = region;
+                    def.level = level;
+                    return def;
+                })).ToArray();
+            soundtracks = music.soundtracks.Select(e =>
+            {
+                var def = ScriptableObject.CreateInstance<BeastSoundtrackDefinition>();
+                def.name = e.name;
+                def.defType = e.defType;
+                def.chordType = e.chordType;
+                def.targetElement = e.targetElement;
+                def.clips.Add(new AudioClip { name = e.name, length = 8f });
+                return def;
+            }).ToArray();
+            var entries = Read<List<BeastEntry>>("beasts.json");
+            var byUid = new Dictionary<string, BeastDefinition>();
+            foreach (var e in entries)
+            {
+                var b = ScriptableObject.CreateInstance<BeastDefinition>();
+                b.name = b.uid = e.uid;
+                b.piece = e.piece ?? default(PieceManager.Piece);
+                b.element = e.element;
+                b.startPop = e.startPop;
+                b.isAGhost = e.isAGhost;
+                b.isLegendary = e.isLegendary;
+                byUid[e.uid] = b;
+                beasts.Add(b);
+            }
+            foreach (var e in entries)
+            {
+                var b = byUid[e.uid];
+                if (e.fromCross1 != null) b.fromCross1 = byUid[e.fromCross1];
+                if (e.fromCross2 != null) b.fromCross2 = byUid[e.fromCross2];
+                if (e.fromMigrate != null) b.fromMigrate = byUid[e.fromMigrate];
+            }
+        }
+
+        /// <summary>A soundtrack with a blank minute-long clip.</summary>
+        static T Soundtrack<T>(string name) where T : GenericSoundtrackDefinition
+        {
+            var def = ScriptableObject.CreateInstance<T>();
+            def.name = name;
+            def.clip = new AudioClip { name = name, length = 60f };
+            return def;
         }
 
         T Read<T>(string file) { return JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(folder, file)), Options); }
 
-        /// <summary>Sets the inspector data of the managers in "globals".</summary>
+        /// <summary>Sets the inspector data of the managers in "globals": pieces and the values in settings.json.</summary>
         public void Apply(GameManager gameManager)
         {
+            var pieces = Read<List<PieceEntry>>("pieces.json");
+            var pieceManager = gameManager.pieceManager;
+            pieceManager.mappings = pieces.Select(p => new PieceManager.BlockToPieceMapping { blockID = p.blockID, type = p.type }).ToList();
+            pieceManager.boxPieceToCountMapping = pieces.Select(p => new PieceManager.PieceToCountMapping { type = p.type, count = p.count }).ToList();
+            pieceManager.pieceAssetss = pieces.Select(p => new PieceManager.PieceAssets { type = p.type, category = p.category, constellationPrefab = Constellation(p.type.ToString()) }).ToList();
+            foreach (var setting in Read<Dictionary<string, JsonElement>>("settings.json"))
+            {
+                var parts = setting.Key.Split('.');
+                Component target;
+                var type = typeof(GameManager).Assembly.GetType(parts[0]);
+                if (!Inspector.Shared.TryGetValue(type, out target)) throw new InvalidDataException("settings.json: no " + parts[0]);
+                var field = type.GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                field.SetValue(target, setting.Value.Deserialize(field.FieldType, Options));
+            }
+        }
+
+        /// <summary>A blank constellation with eight star sockets.</summary>
+        static ConstellationPrefab Constellation(string name)
+        {
+            ConstellationPrefab constellation = null;
+            Engine.Prefab(name, go =>
+            {
+                constellation = go.AddComponent<ConstellationPrefab>();
+                for (int i = 0; i < 8; i++)
+                {
+                    var socket = new GameObject("socket" + i).AddComponent<StarSocket>();
+                    socket.transform.SetParent(go.transform, false);
+                    socket.transform.localPosition = new Vector3(40 * i, 20 * (i % 3), 0);
+                }
+                Inspector.Fill(constellation);
+            });
+            return constellation;
         }
 
         /// <summary>The data folder: the nearest "data" folder above the working directory or the program.</summary>
         public static string Find()
         {
-            foreach (var start in new[] { Directory.GetCurrentDirectory(), System.AppContext.BaseDirectory })
+            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                     if (File.Exists(Path.Combine(dir.FullName, "data", "strings.json"))) return Path.Combine(dir.FullName, "data");
             throw new DirectoryNotFoundException("data/strings.json not found");

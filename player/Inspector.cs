@@ -30,6 +30,13 @@ namespace Player
         /// <summary>While set, placeholders are assets, as what the managers of "globals" reference are prefabs.</summary>
         public static bool AssetsOnly;
 
+        /// <summary>Object prefabs that the code instantiates and then asks for a component.</summary>
+        static readonly Dictionary<string, Type> PrefabComponents = new Dictionary<string, Type>
+        {
+            { "starPrefab", typeof(Star) }, { "antiStarPrefab", typeof(Star) }, { "cursedStarPrefab", typeof(Star) },
+            { "uiBeastPrefab", typeof(UIBeast) }, { "miraclePrefab", typeof(UIMiracle) },
+        };
+
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
 
@@ -74,6 +81,8 @@ namespace Player
                 }
                 if (current is Object o ? o != null : current != null) continue;
                 if (LeftToTheGame.Contains(f.DeclaringType.Name + "." + f.Name)) continue;
+                // the instance that the game makes from the sibling prefab field
+                if (target.GetType().GetField(f.Name + "Prefab", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null) continue;
                 var value = Make(f.FieldType, f.Name, (target as Component)?.gameObject, depth);
                 if (value != null) f.SetValue(target, value);
             }
@@ -98,6 +107,9 @@ namespace Player
             bool asset = owner == null || AssetsOnly || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(GameObject))
             {
+                Type component;
+                if (PrefabComponents.TryGetValue(name, out component))
+                    return Engine.Prefab(name, g => { g.AddComponent<RectTransform>(); g.AddComponent<Animator>(); var c = g.AddComponent(component); Blank(c); Fill(c, depth + 1); });
                 var go = asset ? Engine.Prefab(name, g => g.AddComponent<RectTransform>()) : Child(owner, name);
                 go.AddComponent<Animator>();
                 return go;

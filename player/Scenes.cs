@@ -51,22 +51,44 @@ namespace Player
                 Screen<UIBatteryLevel>();
                 Screen<UIWarningScreensCamera>();
             });
-            Engine.RegisterScene("game", () => Inspector.Fill(Inspector.Add<UIWorld>()));
-            Engine.RegisterScene("game_battles", () =>
-            {
-                var world = Inspector.Add<UIWorld>();
-                world.competitive = Screen<UIWorldCompetitive>();
-                Inspector.Fill(world);
-            });
+            Engine.RegisterScene("game", () => World(false));
+            Engine.RegisterScene("game_battles", () => World(true));
             Engine.RegisterScene("beasts", () => new GameObject("BeastHolder").AddComponent<BeastHolder>().beastDefs = data.beasts.ToList());
             Engine.RegisterScene("sound", () =>
             {
                 var holder = new GameObject("SoundHolder").AddComponent<SoundHolder>();
                 Inspector.Fill(holder);
                 holder.sfxDefs = data.sounds.ToList();
+                holder.genericSoundtrackDefs = data.genericSoundtracks;
+                holder.regionSoundtrackDefs = data.regionSoundtracks;
+                holder.soundtrackDefs = data.soundtracks;
             });
             Engine.RegisterResource("PreConnect", Engine.Prefab("PreConnect", go => { go.AddComponent<RectTransform>(); Inspector.Fill(go.AddComponent<UIPreConnect>()); }));
             Engine.RegisterResource("strings", data.strings);
+        }
+
+        /// <summary>The world, with six beast slots a region in three fill priorities; the battles half in battles.</summary>
+        static void World(bool battles)
+        {
+            var world = Inspector.Add<UIWorld>();
+            if (battles) world.competitive = Screen<UIWorldCompetitive>();
+            world.airSlots = Slots(world, BeastModel.Element.Air);
+            world.landSlots = Slots(world, BeastModel.Element.Land);
+            world.seaSlots = Slots(world, BeastModel.Element.Sea);
+            Inspector.Fill(world);
+        }
+
+        static System.Collections.Generic.List<UIBeastSlot> Slots(UIWorld world, BeastModel.Element region)
+        {
+            return Enumerable.Range(0, 6).Select(i =>
+            {
+                var slot = new GameObject(region + " slot " + i).AddComponent<UIBeastSlot>();
+                slot.transform.SetParent(world.transform, false);
+                slot.transform.localPosition = new Vector3(200 * (int)region + 30 * i, 40 * i, 0);
+                slot.region = region;
+                slot.fillPriority = (UIBeastSlot.FillPriority)(i / 2);
+                return slot;
+            }).ToList();
         }
 
         /// <summary>A screen on its own object; the game hides it when it resets.</summary>

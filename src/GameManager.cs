@@ -493,7 +493,7 @@ public class GameManager : MonoBehaviour {
     public void SendCoopGameStartAnalytics() {
         Dictionary<string, object> dictionary = new Dictionary<string, object> {};
         AddGameStartGenericEventParameters(dictionary);
-        Analytics.CustomEvent("CompetitiveNewGame", dictionary);
+        Analytics.CustomEvent("CoopNewGame", dictionary);
     }
 
     public void SendCompetitiveGameStartAnalytics() {
