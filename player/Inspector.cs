@@ -31,11 +31,14 @@ namespace Player
         public static bool AssetsOnly;
 
         /// <summary>Object prefabs that the code instantiates and then asks for a component.</summary>
-        static readonly Dictionary<string, Type> PrefabComponents = new Dictionary<string, Type>
+        static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>
         {
-            { "starPrefab", typeof(Star) }, { "antiStarPrefab", typeof(Star) }, { "cursedStarPrefab", typeof(Star) },
-            { "uiBeastPrefab", typeof(UIBeast) }, { "miraclePrefab", typeof(UIMiracle) },
+            { "starPrefab", new[] { typeof(Star) } }, { "antiStarPrefab", new[] { typeof(Star) } }, { "cursedStarPrefab", new[] { typeof(Star) } },
+            { "uiBeastPrefab", new[] { typeof(UIBeast) } }, { "miraclePrefab", new[] { typeof(UIMiracle) } },
+            { "touchedLayoutPrefab", Layout }, { "extinctLayoutPrefab", Layout }, { "endangeredLayoutPrefab", Layout },
+            { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
         };
+        static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
@@ -69,7 +72,7 @@ namespace Player
             foreach (var f in Fields(target.GetType()))
             {
                 var current = f.GetValue(target);
-                if (current is Array array && array.Length == 0 && (typeof(Object).IsAssignableFrom(f.FieldType.GetElementType())))
+                if (current is Array array && array.Length == 0 && (typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) || f.FieldType.GetElementType() == typeof(AnimationCurve)))
                 {
                     // an inspector array holds at least the one element that the code reaches
                     var element = Make(f.FieldType.GetElementType(), f.Name, (target as Component)?.gameObject, depth);
@@ -107,9 +110,14 @@ namespace Player
             bool asset = owner == null || AssetsOnly || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(GameObject))
             {
-                Type component;
-                if (PrefabComponents.TryGetValue(name, out component))
-                    return Engine.Prefab(name, g => { g.AddComponent<RectTransform>(); g.AddComponent<Animator>(); var c = g.AddComponent(component); Blank(c); Fill(c, depth + 1); });
+                Type[] components;
+                if (PrefabComponents.TryGetValue(name, out components))
+                    return Engine.Prefab(name, g =>
+                    {
+                        g.AddComponent<RectTransform>();
+                        g.AddComponent<Animator>();
+                        foreach (var component in components) { var c = g.AddComponent(component); Blank(c); Fill(c, depth + 1); }
+                    });
                 var go = asset ? Engine.Prefab(name, g => g.AddComponent<RectTransform>()) : Child(owner, name);
                 go.AddComponent<Animator>();
                 return go;
@@ -153,6 +161,7 @@ namespace Player
                 return so;
             }
             if (type == typeof(SVGImporter.SVGAsset)) return BlankArt();
+            if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
             if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 var blank = (Object)Activator.CreateInstance(type);

@@ -77,6 +77,11 @@ namespace Player
             method.Invoke(instance, values);
         }
 
+        static string Shown(UIBeast uiBeast)
+        {
+            return uiBeast == null ? " (not on the world)" : !uiBeast.gameObject.activeInHierarchy ? " (hidden)" : uiBeast.displayPop != uiBeast.beast.pop ? " (showing " + uiBeast.displayPop + ")" : "";
+        }
+
         /// <summary>What the screen would tell.</summary>
         public static string Show()
         {
@@ -90,8 +95,10 @@ namespace Player
                 "turn: " + gm.turn,
                 "score: " + gm.scoreManager.score,
             };
+            if (gm.uiManager != null && gm.uiManager.InUISequence()) lines.Add("showing a sequence");
+            if (gm.uiManager != null && gm.uiManager.tutorialOverlay.visible) lines.Add("tutorial: " + gm.cooperativeTutorialManager.state);
             if (gm.beastModel.beasts != null && gm.beastModel.beasts.Count > 0)
-                lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : ""))));
+                lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : "") + Shown(gm.uiManager.uiWorld.GetUIBeastForBeast(b)))));
             if (gm.playerManager.players.Count > 0)
                 lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : ""))));
             return string.Join(Environment.NewLine, lines);

@@ -72,6 +72,9 @@ namespace Player
         {
             var world = Inspector.Add<UIWorld>();
             if (battles) world.competitive = Screen<UIWorldCompetitive>();
+            world.game = new GameObject("game");
+            world.game.AddComponent<RectTransform>().sizeDelta = new Vector2(UIManager.SCREEN_OUTER_WIDTH, 1000);
+            world.game.transform.SetParent(world.transform, false);
             world.airSlots = Slots(world, BeastModel.Element.Air);
             world.landSlots = Slots(world, BeastModel.Element.Land);
             world.seaSlots = Slots(world, BeastModel.Element.Sea);
@@ -84,7 +87,7 @@ namespace Player
             {
                 var slot = new GameObject(region + " slot " + i).AddComponent<UIBeastSlot>();
                 slot.transform.SetParent(world.transform, false);
-                slot.transform.localPosition = new Vector3(200 * (int)region + 30 * i, 40 * i, 0);
+                slot.transform.localPosition = new Vector3(400 * ((int)region - 1) + 50 * i, 60 * i - 200, 0);
                 slot.region = region;
                 slot.fillPriority = (UIBeastSlot.FillPriority)(i / 2);
                 return slot;
@@ -94,7 +97,9 @@ namespace Player
         /// <summary>A screen on its own object; the game hides it when it resets.</summary>
         static T Screen<T>() where T : Component
         {
-            var screen = new GameObject(typeof(T).Name).AddComponent<T>();
+            var go = new GameObject(typeof(T).Name);
+            go.AddComponent<RectTransform>();
+            var screen = go.AddComponent<T>();
             Inspector.Fill(screen);
             return screen;
         }

@@ -143,6 +143,7 @@ public class ShowableEventManager
                     se.uiBeast.HideZoomedUI();
                     uiManager.worldCamera.CutToMainScreen();
                 }
+                uiManager.UpdateScoreDisplay(-se.uiBeast.displayPop, se.beast.element);
                 se.uiBeast.MakeExtinct();
                 break;
             case LegacyShowableEvent.Type.CantUseBlock:
@@ -163,6 +164,7 @@ public class ShowableEventManager
                 uiManager.UpdateScoreDisplay(se.pointsIncrease, BeastModel.Element.Air);
                 break;
             case LegacyShowableEvent.Type.SuccessMigrate:
+                uiWorld.stars.ClearStars(true);
                 uiWorld.stars.CreateStars(se.sourceUIBeast1.transform.position, se.beast.identity.cursed ? 0 : se.beast.pop, 0, se.beast.identity.cursed ? se.beast.pop : 0);
                 uiManager.UpdateScoreDisplayAndBeastAndDecoration(-se.sourceUIBeast1.displayPop, se.sourceBeast1.element, se.sourceUIBeast1, uiManager.T(1f));
                 uiWorld.RemoveBeast(se.sourceUIBeast1);

@@ -25,6 +25,7 @@ namespace UnityEngine
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly HashSet<MonoBehaviour> unstarted = new HashSet<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<AsyncOperation> pendingOperations = new List<AsyncOperation>();
@@ -71,7 +72,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in objects) go.destroyed = true;
-            objects.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
+            objects.Clear(); behaviours.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
             scenes.Clear(); deferred.Clear(); deferDepth = 0; fixedTime = 0; loadingScene = null;
             Time.Reset();
         }
@@ -137,7 +138,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform)) return go.transform;
             var c = NewComponent(type, go);
             go.components.Add(c);
-            if (c is MonoBehaviour mb) behaviours.Add(mb);
+            if (c is MonoBehaviour mb) { behaviours.Add(mb); unstarted.Add(mb); }
             if (go.activeInHierarchy)
             {
                 if (deferDepth > 0) deferred.Add(go);
@@ -231,18 +232,20 @@ namespace UnityEngine
             Time.Advance(FrameStep);
             foreach (var op in pendingOperations.ToList()) { pendingOperations.Remove(op); op.Complete(); }
 
-            foreach (var b in Live()) if (!b.started && b.isActiveAndEnabled) { b.started = true; SendMessage(b, "Start"); }
+            foreach (var b in unstarted.ToList())
+                if (b.destroyed) unstarted.Remove(b);
+                else if (!b.started && b.isActiveAndEnabled) { b.started = true; unstarted.Remove(b); SendMessage(b, "Start"); }
             while (fixedTime + FixedStep <= Time.time)
             {
                 fixedTime += FixedStep;
                 Time.inFixed = true;
-                foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) SendMessage(b, "FixedUpdate");
+                Send("FixedUpdate");
                 Time.inFixed = false;
                 RunCoroutines(CoroutinePhase.Fixed);
             }
-            foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) SendMessage(b, "Update");
+            Send("Update");
             RunCoroutines(CoroutinePhase.Update);
-            foreach (var b in Live()) if (b.started && b.isActiveAndEnabled) SendMessage(b, "LateUpdate");
+            Send("LateUpdate");
             RunCoroutines(CoroutinePhase.EndOfFrame);
             ProcessDestroys();
         }
@@ -255,6 +258,13 @@ namespace UnityEngine
         }
 
         static List<MonoBehaviour> Live() { return behaviours.Where(b => !b.destroyed).ToList(); }
+
+        /// <summary>Sends a per-frame message to the started, active behaviours that have it.</summary>
+        static void Send(string message)
+        {
+            foreach (var b in behaviours.ToArray())
+                if (!b.destroyed && b.started && FindMessage(b.GetType(), message) != null && b.isActiveAndEnabled) SendMessage(b, message);
+        }
 
         // ---- coroutines ----
         internal enum CoroutinePhase { Update, Fixed, EndOfFrame }
@@ -349,7 +359,7 @@ namespace UnityEngine
             {
                 if (wasActive) Sleep(b);
                 if (b.awoken) SendMessage(b, "OnDestroy");
-                if (b is MonoBehaviour mb) { StopAllCoroutines(mb); behaviours.Remove(mb); }
+                if (b is MonoBehaviour mb) { StopAllCoroutines(mb); behaviours.Remove(mb); unstarted.Remove(mb); }
             }
             c.destroyed = true;
         }
@@ -402,7 +412,7 @@ namespace UnityEngine
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.owner = go;
                 go.components.Add(copy);
-                if (copy is MonoBehaviour mb) behaviours.Add(mb);
+                if (copy is MonoBehaviour mb) { behaviours.Add(mb); unstarted.Add(mb); }
                 if (c is Behaviour sb && !sb.enabled) ((Behaviour)copy).enabled = false;
                 map[c] = copy;
             }
