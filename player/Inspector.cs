@@ -128,10 +128,10 @@ namespace Player
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
+                Component shared;
+                if (Shared.TryGetValue(type, out shared)) return shared;
                 if (IsShared(type))
                 {
-                    Component shared;
-                    if (Shared.TryGetValue(type, out shared)) return shared;
                     if (type.IsAbstract || building > 0) return null;
                     shared = Add(type);
                     Fill(shared);
@@ -172,7 +172,7 @@ namespace Player
         }
 
         /// <summary>Blank art, as wide as the screen.</summary>
-        static SVGImporter.SVGAsset BlankArt()
+        public static SVGImporter.SVGAsset BlankArt()
         {
             var art = ScriptableObject.CreateInstance<SVGImporter.SVGAsset>();
             art.bounds = new Bounds(Vector3.zero, new Vector3(UIManager.SCREEN_OUTER_WIDTH, UIManager.SCREEN_OUTER_WIDTH, 0));

@@ -13,11 +13,11 @@ namespace Player
     public class Session
     {
         public readonly SimulatedBase Base = new SimulatedBase();
-        readonly TextWriter output;
+        public readonly TextWriter Output;
 
         public Session(string dataFolder, string persistentFolder, TextWriter output)
         {
-            this.output = output;
+            Output = output;
             Engine.Reset();
             BluetoothLEHardwareInterface.Reset();
             BluetoothLEHardwareInterface.Peripherals.Clear();
@@ -48,15 +48,15 @@ namespace Player
                         var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
                         Input.Press(key); Engine.Frame(); Input.Release(key); Engine.Frame();
                         break;
-                    case "show": output.WriteLine(Show()); break;
+                    case "show": Output.WriteLine(Show()); break;
                     case "quit": return false;
-                    default: output.WriteLine("unknown command: " + words[0]); break;
+                    default: Output.WriteLine("unknown command: " + words[0]); break;
                 }
             }
             catch (Exception e)
             {
                 var cause = e is TargetInvocationException t ? t.InnerException : e;
-                output.WriteLine("can't carry out '" + line.Trim() + "': " + cause.Message + " " + (cause.StackTrace ?? "").Split('\n')[0].Trim());
+                Output.WriteLine("can't carry out '" + line.Trim() + "': " + cause.Message + " " + (cause.StackTrace ?? "").Split('\n')[0].Trim());
             }
             return true;
         }

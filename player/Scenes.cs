@@ -16,6 +16,9 @@ namespace Player
             Engine.RegisterScene("globals", () =>
             {
                 Inspector.Add<BluetoothManagerBoth>();
+                Inspector.Add<BeastModel>();
+                Inspector.Add<JukeRandomness>();
+                Inspector.Add<DebugUI>();
                 var gameManager = Inspector.Add<GameManager>();
                 Inspector.AssetsOnly = true;
                 Inspector.Fill(gameManager);
@@ -30,7 +33,7 @@ namespace Player
                 Inspector.Fill(Inspector.Shared[typeof(WorldCamera)]);
                 Inspector.Fill(Inspector.Add<UIManager>());
             });
-            Engine.RegisterScene("volcano", () => Screen<UIVolcano>());
+            Engine.RegisterScene("volcano", () => Screen<UIVolcano>().sideAssets = Enumerable.Range(0, 6).Select(i => Inspector.BlankArt()).ToArray());
             Engine.RegisterScene("game_over", () =>
             {
                 Screen<UICooperativeGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();

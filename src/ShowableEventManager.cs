@@ -137,11 +137,14 @@ public class ShowableEventManager
                 sfxManager.PlayDefinitionWithName("Extinct");
                 if (!skipping)
                 {
-                    uiManager.worldCamera.CutToBeast(se.uiBeast);
-                    se.uiBeast.ShowExtinctZoomedUI(se.beast.name, Localizer.Value("game.zoom.itsadead" + UnityEngine.Random.Range(1, 10)));
-                    yield return new Delay(uiManager.T(2f));
-                    se.uiBeast.HideZoomedUI();
-                    uiManager.worldCamera.CutToMainScreen();
+                    using (uiWorld.HideAllButForBlock(se.uiBeast))
+                    {
+                        uiManager.worldCamera.CutToBeast(se.uiBeast);
+                        se.uiBeast.ShowExtinctZoomedUI(se.beast.name, Localizer.Value("game.zoom.itsadead" + UnityEngine.Random.Range(1, 10)));
+                        yield return new Delay(uiManager.T(2f));
+                        se.uiBeast.HideZoomedUI();
+                        uiManager.worldCamera.CutToMainScreen();
+                    }
                 }
                 uiManager.UpdateScoreDisplay(-se.uiBeast.displayPop, se.beast.element);
                 se.uiBeast.MakeExtinct();
@@ -180,11 +183,14 @@ public class ShowableEventManager
                 uiWorld.stars.ClearStars(true);
                 if (!skipping)
                 {
-                    uiManager.worldCamera.CutToBeast(se.uiBeast);
-                    se.uiBeast.ShowNewCrossedMigratedBeastZoomedUI(se.beast.name, Localizer.Value("game.havemigrated", new Dictionary<string, string> { { "frombeast", se.sourceBeast1.name } }));
-                    yield return new Delay(uiManager.T(3f));
-                    se.uiBeast.HideZoomedUI();
-                    uiManager.worldCamera.CutToMainScreen();
+                    using (uiWorld.HideAllButForBlock(se.uiBeast))
+                    {
+                        uiManager.worldCamera.CutToBeast(se.uiBeast);
+                        se.uiBeast.ShowNewCrossedMigratedBeastZoomedUI(se.beast.name, Localizer.Value("game.havemigrated", new Dictionary<string, string> { { "frombeast", se.sourceBeast1.name } }));
+                        yield return new Delay(uiManager.T(3f));
+                        se.uiBeast.HideZoomedUI();
+                        uiManager.worldCamera.CutToMainScreen();
+                    }
                 }
                 break;
             case LegacyShowableEvent.Type.MiracleReroll:

@@ -71,7 +71,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, coroutine and the clocks: a fresh player.</summary>
         public static void Reset()
         {
-            foreach (var go in objects) go.destroyed = true;
+            foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); behaviours.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
             scenes.Clear(); deferred.Clear(); deferDepth = 0; fixedTime = 0; loadingScene = null;
             Time.Reset();

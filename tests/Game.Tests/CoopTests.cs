@@ -1,0 +1,82 @@
+using System.IO;
+using System.Linq;
+using Player;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void StartFindsTheBaseShowsTheIntroThenTheMainMenuAndSaves()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "game-tests", "start");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        var session = Play.Start(folder);
+        session.Run("wait 1");
+        Assert.Equal(GameManager.State.PreConnect, Play.Game.state);
+        session.Run("wait 13");
+        Assert.True(Play.Game.bluetooth.connected);
+        Assert.Equal(GameManager.State.TutorialIntro, Play.Game.state);
+        session.Run("call UITutorialIntro.QuitTutorial", "wait 1");
+        Assert.Equal(GameManager.State.MainMenu, Play.Game.state);
+        Assert.True(File.Exists(Path.Combine(folder, "persistence.json")));
+    }
+}
+
+public class CoopTests
+{
+    /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends.</summary>
+    static void Place(Session session, int blockId, int tagWeight, int baseWeight)
+    {
+        session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait 40");
+    }
+
+    [Fact]
+    public void PiecesMakeBeastsScoreAndACollapseLeftTooLongEndsTheGameWithTheScoreSaved()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "game-tests", "coop");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        var session = Play.AtMainMenu(folder);
+        session.Run("call UISplash.OnPressStart", "wait 2");
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+
+        Place(session, 1, 700, 700);
+        var beast = Assert.Single(Play.Game.beastModel.beasts);
+        Assert.Equal("Boulderback", beast.definition.uid);
+        Assert.Equal(3, Play.Game.scoreManager.score);
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.Equal(1, Play.Game.turn);
+
+        session.Run("weight 0", "wait 3");
+        Assert.True(Play.Game.collapseManager.collapsed);
+        session.Run("wait 15");
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+
+        Play.Start(folder);
+        Assert.Equal(3, Play.Game.persistenceManager.highScore);
+        Assert.Equal(1, Play.Game.persistenceManager.timesPlayed);
+    }
+
+    [Fact]
+    public void ATagReadDuringASequenceIsPlayedAfterItAndTheLastPieceWinsTheGame()
+    {
+        var session = Play.AtMainMenu();
+        Play.Game.pieceManager.basePieceCount = 2;
+        session.Run("call UISplash.OnPressStart", "wait 2", "tag 3 300", "wait 1", "weight 300", "wait 3");
+        Assert.True(Play.Game.uiManager.InUISequence());
+
+        session.Run("tag 5 200", "wait 5");
+        Assert.Equal(GameManager.State.GamePiecePresented, Play.Game.state);
+        session.Run("weight 500", "wait 60");
+        Assert.Equal(new[] { "Shellfin", "Gustwing" }, Play.Game.beastModel.beasts.Select(b => b.definition.uid));
+        Assert.True(Play.Game.victory);
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+        Assert.Equal(12, Play.Game.scoreManager.score);
+        Assert.True(Play.Game.uiManager.cooperativeGameOver.gameObject.activeSelf);
+
+        session.Run("call UICooperativeGameOver.Replay", "wait 2");
+        Assert.Equal(GameManager.State.NotZeroStart, Play.Game.state);
+        session.Run("weight 0", "wait 3");
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.Empty(Play.Game.beastModel.beasts);
+    }
+}
