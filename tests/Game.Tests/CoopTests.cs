@@ -51,9 +51,11 @@ public class CoopTests
         session.Run("wait 15");
         Assert.Equal(GameManager.State.End, Play.Game.state);
 
-        Play.Start(folder);
+        Play.Start(folder).Run("wait 2");
         Assert.Equal(3, Play.Game.persistenceManager.highScore);
         Assert.Equal(1, Play.Game.persistenceManager.timesPlayed);
+        var found = Play.Game.persistenceManager.AttemptFindPersistedBeast(beast.definition);
+        Assert.NotEqual(PersistenceManager.BeastState.NotFound, found.state);
     }
 
     [Fact]
@@ -78,5 +80,46 @@ public class CoopTests
         session.Run("weight 0", "wait 3");
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
         Assert.Empty(Play.Game.beastModel.beasts);
+    }
+
+    [Fact]
+    public void APieceLiftedBeforeItSettlesIsNotPlacedAndAWeightBackInTimeEndsACollapse()
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressStart", "wait 2", "tag 1 700", "wait 1", "weight 700", "wait 0.8");
+        Assert.True(Play.Game.piecePlacementManager.placementTimerRunning);
+        session.Run("weight 0", "wait 1");
+        Assert.False(Play.Game.piecePlacementManager.placementTimerRunning);
+        Assert.Empty(Play.Game.beastModel.beasts);
+        Assert.Equal(GameManager.State.GamePiecePresented, Play.Game.state);
+
+        session.Run("weight 700", "wait 40");
+        Assert.Single(Play.Game.beastModel.beasts);
+
+        session.Run("weight 100", "wait 3");
+        Assert.True(Play.Game.collapseManager.collapsed);
+        session.Run("weight 700", "wait 3");
+        Assert.False(Play.Game.collapseManager.collapsed);
+        session.Run("wait 15");
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+    }
+
+    [Fact]
+    public void ACrossJoinsTwoBeastsOfARegionAndAMigrationMovesOneToAnotherWithItsBonus()
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressStart", "wait 2");
+        Place(session, 1, 700, 700);
+        Place(session, 2, 700, 1400);
+        Place(session, 8, 100, 1500);
+        var hybrid = Assert.Single(Play.Game.beastModel.beasts, b => b.definition.isFromCross);
+        Assert.Equal("Land Boulderback-Burrower", hybrid.definition.uid);
+
+        var before = Play.Game.beastModel.beasts.ToList();
+        Place(session, 7, 100, 1600);
+        var migrated = Assert.Single(Play.Game.beastModel.beasts, b => b.element != BeastModel.Element.Land);
+        Assert.Contains(migrated.fromMigrate, before);
+        Assert.DoesNotContain(migrated.fromMigrate, Play.Game.beastModel.beasts);
+        Assert.Equal(migrated.fromMigrate.pop + Play.Game.beastModel.coopMigratedBeastBonus, migrated.startPop);
     }
 }
