@@ -25,7 +25,7 @@ namespace Player
 
         class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
         class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
-        class MusicEntry { public List<string> generic; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
+        class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
         class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; }
 
         public GameData(string folder)
@@ -41,6 +41,7 @@ namespace Player
             }
             var music = Read<MusicEntry>("music.json");
             genericSoundtracks = music.generic.Select(name => Soundtrack<GenericSoundtrackDefinition>(name)).ToArray();
+            foreach (var def in genericSoundtracks) def.shouldFadeIn = !music.noFadeIn.Contains(def.name);
             regionSoundtracks = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea }
                 .SelectMany(region => music.regionLevels.Select(level =>
                 {

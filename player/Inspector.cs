@@ -56,6 +56,7 @@ namespace Player
             var go = new GameObject(type.Name);
             go.AddComponent<RectTransform>();
             var c = go.AddComponent(type);
+            Blank(c);
             Register(c);
             return c;
         }
@@ -179,8 +180,26 @@ namespace Player
             return art;
         }
 
+        /// <summary>Components that a component asks its own object for.</summary>
+        static readonly Dictionary<Type, Type> Companions = new Dictionary<Type, Type>
+        {
+            { typeof(FadeInOutNebula), typeof(SVGImporter.SVGRenderer) }, { typeof(LimitCameraAspectRatio), typeof(Camera) },
+            { typeof(ScaleCameraViewportBehaviour), typeof(Camera) }, { typeof(WorldCamera), typeof(Camera) },
+            { typeof(PlayAnim), typeof(Animator) }, { typeof(UISetNudgeAnimParam), typeof(Animator) },
+            { typeof(StarSocket), typeof(SVGImporter.SVGImage) }, { typeof(UIArtefactScrollSelect), typeof(UnityEngine.UI.ScrollRect) },
+        };
+
+        public static void Complete(Component c) { Blank(c); }
+
         static void Blank(Component c)
         {
+            Type companion;
+            if (Companions.TryGetValue(c.GetType(), out companion) && c.GetComponent(companion) == null) Blank(c.gameObject.AddComponent(companion));
+            if (c is UnityEngine.UI.ScrollRect scroll)
+            {
+                scroll.viewport = Child(c.gameObject, "viewport").GetComponent<RectTransform>();
+                scroll.content = Child(scroll.viewport.gameObject, "content").GetComponent<RectTransform>();
+            }
             if (c is UnityEngine.UI.Button)
             {
                 c.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();

@@ -61,15 +61,24 @@ namespace Player
             return true;
         }
 
-        /// <summary>What a tap on a button wired to Type.Method does, on the active instance.</summary>
+        /// <summary>What a tap on a button wired to Type.Method does, on the active instance, or on the one of that
+        /// name when the type is written Type(name).</summary>
         static void Call(string target, string[] args)
         {
             int dot = target.LastIndexOf('.');
-            var type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == target.Substring(0, dot))
-                ?? throw new ArgumentException("no type " + target.Substring(0, dot));
+            var typeName = target.Substring(0, dot);
+            string objectName = null;
+            if (typeName.EndsWith(")"))
+            {
+                objectName = typeName.Substring(typeName.IndexOf('(') + 1).TrimEnd(')');
+                typeName = typeName.Substring(0, typeName.IndexOf('('));
+            }
+            var type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName)
+                ?? throw new ArgumentException("no type " + typeName);
             var instance = Object.FindObjectsOfType(type).Cast<Component>()
+                .Where(c => objectName == null || c.gameObject.name == objectName)
                 .OrderByDescending(c => c.gameObject.activeInHierarchy).FirstOrDefault()
-                ?? throw new InvalidOperationException("no " + type.Name + " in the open scenes");
+                ?? throw new InvalidOperationException("no " + typeName + (objectName == null ? "" : " named " + objectName) + " in the open scenes");
             var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length)
                 ?? throw new MissingMethodException(type.Name + "." + target.Substring(dot + 1) + " with " + args.Length + " arguments");
@@ -101,6 +110,12 @@ namespace Player
                 lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : "") + Shown(gm.uiManager.uiWorld.GetUIBeastForBeast(b)))));
             if (gm.playerManager.players.Count > 0)
                 lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : ""))));
+            if (gm.competitive && gm.state == GameManager.State.End)
+            {
+                System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;
+                gm.playerManager.GetWinnersAndLosers(out winners, out losers);
+                lines.Add("winners: " + string.Join(", ", winners.Select(p => p.region + " " + p.GetScore())) + "; losers: " + string.Join(", ", losers.Select(p => p.region + " " + p.GetScore())));
+            }
             return string.Join(Environment.NewLine, lines);
         }
     }

@@ -37,7 +37,18 @@ namespace Player
             Engine.RegisterScene("game_over", () =>
             {
                 Screen<UICooperativeGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
-                Screen<UICompetitiveGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
+                var competitiveGameOver = Screen<UICompetitiveGameOver>();
+                competitiveGameOver.gameObject.AddComponent<CanvasFromCameraScaler>();
+                // one configuration for each set of winning regions
+                var regions = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea };
+                competitiveGameOver._winnerConfigurations = Enumerable.Range(1, 7).Select(mask => new UICompetitiveGameOver.WinnerConfiguration
+                {
+                    winners = regions.Where((r, i) => (mask & (1 << i)) != 0).ToList(),
+                    liquidFront = Inspector.BlankArt(),
+                    liquidBack = Inspector.BlankArt(),
+                    innerDecoration = Inspector.BlankArt(),
+                    outerDecoration = Inspector.BlankArt(),
+                }).ToList();
             });
             Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Add<UIBestiaryManager>()));
             Engine.RegisterScene("settings_screens", () =>
@@ -103,6 +114,7 @@ namespace Player
             var go = new GameObject(typeof(T).Name);
             go.AddComponent<RectTransform>();
             var screen = go.AddComponent<T>();
+            Inspector.Complete(screen);
             Inspector.Fill(screen);
             return screen;
         }

@@ -114,6 +114,14 @@ public class ShowableEventManager
                 }
                 yield return steps.Current as YieldInstruction;
             }
+            // a guardian reacts to an event only while it plays
+            if (gm.competitive)
+            {
+                foreach (var player in gm.playerManager.players)
+                {
+                    gm.uiManager.uiWorld.competitive.GetGuardian(player.region).ClearReaction();
+                }
+            }
         }
     }
 
