@@ -85,7 +85,11 @@ namespace Player
         static void World(bool battles)
         {
             var world = Inspector.Add<UIWorld>();
-            if (battles) world.competitive = Screen<UIWorldCompetitive>();
+            if (battles)
+            {
+                world.competitive = Screen<UIWorldCompetitive>();
+                Screen<SkipCollapseButton>();
+            }
             world.game = new GameObject("game");
             world.game.AddComponent<RectTransform>().sizeDelta = new Vector2(UIManager.SCREEN_OUTER_WIDTH, 1000);
             world.game.transform.SetParent(world.transform, false);

@@ -1,0 +1,92 @@
+using System.Linq;
+using Player;
+using Xunit;
+
+public class BattleTests
+{
+    /// <summary>From the main menu to the first turn of a battle without cards, Air and Land playing.</summary>
+    static Session StartBattle()
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
+            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick",
+            "call BattlesRequirementsToggle(_cardRequirementsButton).OnPressToggleButton", "wait 1",
+            "call UIGuardianSelect.OnPressStart", "wait 3");
+        return session;
+    }
+
+    static void Place(Session session, int blockId, int baseWeight)
+    {
+        session.Run("tag " + blockId + " 700", "wait 1", "weight " + baseWeight, "wait 40");
+    }
+
+    [Fact]
+    public void TwoRegionsTakeTurnsUntilACollapseEndsTheGameWithWinnersByScore()
+    {
+        var session = StartBattle();
+        Assert.True(Play.Game.competitive);
+        Assert.False(Play.Game.withCards);
+        Assert.Equal(new[] { BeastModel.Element.Air, BeastModel.Element.Land }, Play.Game.playerManager.players.Select(p => p.region));
+        Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
+
+        Place(session, 5, 700);
+        Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
+        Assert.Equal(TurnStepManager.TurnStep.Action, Play.Game.turnStepManager.turnStep);
+        Place(session, 1, 1400);
+        Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
+        Assert.Equal(new[] { BeastModel.Element.Air, BeastModel.Element.Land }, Play.Game.beastModel.beasts.Select(b => b.element));
+
+        session.Run("weight 0", "wait 3");
+        Assert.True(Play.Game.collapseManager.collapsed);
+        session.Run("wait 30");
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+        System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;
+        Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
+        Assert.All(winners, w => Assert.True(w.GetScore() >= losers.Max(l => l.GetScore())));
+        Assert.True(Play.Game.uiManager.competitiveGameOver.gameObject.activeSelf);
+        Assert.Equal(GameManager.GameType.Competitive, Play.Game.persistenceManager.lastGameType);
+    }
+
+    [Fact]
+    public void AWeightBackBeforeTheCollapseLocksResumesTheTurnAndSkippingEndsIt()
+    {
+        var session = StartBattle();
+        Place(session, 5, 700);
+        var current = Play.Game.playerManager.currentPlayer;
+
+        session.Run("weight 0", "wait 3");
+        Assert.True(Play.Game.collapseManager.collapsed);
+        session.Run("weight 700", "wait 3");
+        Assert.False(Play.Game.collapseManager.collapsed);
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.Same(current, Play.Game.playerManager.currentPlayer);
+        Assert.Single(Play.Game.beastModel.beasts, b => !b.extinct);
+
+        session.Run("weight 0", "wait 8", "call SkipCollapseButton.OnPressSkipCollapse", "wait 5");
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+    }
+
+    [Fact]
+    public void TheTopScorersWinAndATieGoesToTheTieBreakPlayer()
+    {
+        StartBattle();
+        var air = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air);
+        var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
+        Play.Game.beastModel.AddBeastFromPiece(PieceManager.Piece.CreatureAir1, air);
+        Play.Game.beastModel.AddBeastFromPiece(PieceManager.Piece.CreatureLand1, land);
+        System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;
+
+        Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
+        Assert.Equal(new[] { air, land }, winners);
+        Assert.Empty(losers);
+
+        Play.Game.playerManager.SetTieBreakPlayer(land);
+        Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
+        Assert.Equal(new[] { land }, winners);
+        Assert.Equal(new[] { air }, losers);
+
+        Play.Game.beastModel.AddBeastFromPiece(PieceManager.Piece.CreatureAir2, air);
+        Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
+        Assert.Equal(new[] { air }, winners);
+    }
+}
