@@ -26,7 +26,7 @@ namespace Player
         class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
         class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
         class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
-        class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; }
+        class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; public JsonElement? requirements; }
 
         public GameData(string folder)
         {
@@ -101,7 +101,14 @@ namespace Player
             var pieceManager = gameManager.pieceManager;
             pieceManager.mappings = pieces.Select(p => new PieceManager.BlockToPieceMapping { blockID = p.blockID, type = p.type }).ToList();
             pieceManager.boxPieceToCountMapping = pieces.Select(p => new PieceManager.PieceToCountMapping { type = p.type, count = p.count }).ToList();
-            pieceManager.pieceAssetss = pieces.Select(p => new PieceManager.PieceAssets { type = p.type, category = p.category, constellationPrefab = Constellation(p.type.ToString()) }).ToList();
+            pieceManager.pieceAssetss = pieces.Select(p =>
+            {
+                var assets = new PieceManager.PieceAssets { type = p.type, category = p.category, constellationPrefab = Constellation(p.type.ToString()) };
+                // a legendary piece's requirements, as Unity serializes them
+                if (p.requirements.HasValue) JsonUtility.FromJsonOverwrite(p.requirements.Value.GetRawText(), assets.requirements);
+                return assets;
+            }).ToList();
+            pieceManager.legendaryPieces = pieces.Where(p => p.category == PieceManager.Category.LegendaryBeast).Select(p => p.type).ToList();
             foreach (var setting in Read<Dictionary<string, JsonElement>>("settings.json"))
             {
                 var parts = setting.Key.Split('.');

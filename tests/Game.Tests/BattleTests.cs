@@ -89,4 +89,20 @@ public class BattleTests
         Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
         Assert.Equal(new[] { air }, winners);
     }
+
+    [Fact]
+    public void ALegendaryPieceNeedsItsRequirementsWhileTheyAreOn()
+    {
+        var session = StartBattle();
+        Assert.Equal(GameManager.LegendaryRequirements.RequirementsOn, Play.Game.persistenceManager.respectLegendaryRequirements);
+        session.Run("tag 22 700", "wait 2");
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.Equal(PieceManager.Piece.YogsLand, Play.Game.uiManager.uiWorld.competitive.uiCompetitiveSelmevoPrompt.ScannedLegendary.type);
+
+        Place(session, 5, 700);
+        Place(session, 1, 1400);
+        Assert.Single(Play.Game.playerManager.currentPlayer.GetBeasts());
+        session.Run("tag 22 700", "wait 2");
+        Assert.Equal(GameManager.State.GamePiecePresented, Play.Game.state);
+    }
 }
