@@ -26,6 +26,7 @@ namespace Player
         class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
         class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
         class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
+        class CardEntry { public int cardID; public CardDefinition.CardAction action; }
         class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; public JsonElement? requirements; }
 
         public GameData(string folder)
@@ -109,6 +110,24 @@ namespace Player
                 return assets;
             }).ToList();
             pieceManager.legendaryPieces = pieces.Where(p => p.category == PieceManager.Category.LegendaryBeast).Select(p => p.type).ToList();
+            gameManager.cardManager.cards = Read<List<CardEntry>>("cards.json").Select(c =>
+            {
+                var card = ScriptableObject.CreateInstance<CardDefinition>();
+                ((UnityEngine.Object)card).name = c.action.ToString();
+                card._cardID = c.cardID;
+                card._action = c.action;
+                card._buttonIcon = Inspector.BlankArt();
+                card._stackIcon = Inspector.BlankArt();
+                return card;
+            }).ToList();
+            // every dialogue the game asks for by name; with no sequences it plays the empty one
+            gameManager.dialogueManager._dialogueDefinitions = Read<List<string>>("dialogue.json").Select(name =>
+            {
+                var dialogue = ScriptableObject.CreateInstance<DialogueDefinition>();
+                dialogue.name = name;
+                dialogue._sequences = new List<DialogueSequence>();
+                return dialogue;
+            }).ToList();
             foreach (var setting in Read<Dictionary<string, JsonElement>>("settings.json"))
             {
                 var parts = setting.Key.Split('.');

@@ -37,6 +37,7 @@ namespace Player
             { "uiBeastPrefab", new[] { typeof(UIBeast) } }, { "miraclePrefab", new[] { typeof(UIMiracle) } },
             { "touchedLayoutPrefab", Layout }, { "extinctLayoutPrefab", Layout }, { "endangeredLayoutPrefab", Layout },
             { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
+            { "_rootStackEntry", new[] { typeof(UIStackEntry) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 

@@ -109,7 +109,9 @@ namespace Player
             if (gm.beastModel.beasts != null && gm.beastModel.beasts.Count > 0)
                 lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : "") + Shown(gm.uiManager.uiWorld.GetUIBeastForBeast(b)))));
             if (gm.playerManager.players.Count > 0)
-                lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : ""))));
+                lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : "")
+                    + (gm.withCards ? " [" + string.Join(", ", p.cardsInHand.Select(c => c.cardDefinition.action)) + "]" : ""))));
+            if (gm.competitive && gm.withCards) lines.Add("cards: " + gm.cardManager.state);
             if (gm.competitive && gm.state == GameManager.State.End)
             {
                 System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;

@@ -97,6 +97,20 @@ namespace Player
             world.landSlots = Slots(world, BeastModel.Element.Land);
             world.seaSlots = Slots(world, BeastModel.Element.Sea);
             Inspector.Fill(world);
+            if (battles)
+            {
+                // one look for each region's cards
+                world.competitive.uiCardArea._playerConfigurations = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea }
+                    .Select(region => new UICardArea.PlayerConfiguration
+                    {
+                        region = region,
+                        rockLayers = Enumerable.Range(0, 3).Select(i => Inspector.BlankArt()).ToList(),
+                        buttonBackground = Inspector.BlankArt(),
+                        cardBackground = Inspector.BlankArt(),
+                        currentCardBackground = Inspector.BlankArt(),
+                        cardHighlight = Inspector.BlankArt(),
+                    }).ToList();
+            }
         }
 
         static System.Collections.Generic.List<UIBeastSlot> Slots(UIWorld world, BeastModel.Element region)
