@@ -1,0 +1,46 @@
+using System.Linq;
+using Player;
+using Xunit;
+
+public class CardTests
+{
+    /// <summary>A battle with cards, Air and Land playing; the cards' tags drawn up at the start.</summary>
+    static Session StartBattleWithCards(params int[] cardsDrawn)
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
+            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick", "wait 1",
+            "call UIGuardianSelect.OnPressStart", "wait 5");
+        Assert.Equal(GameManager.State.DrawUpAtStart, Play.Game.state);
+        foreach (var card in cardsDrawn) session.Run("card " + card, "wait 3");
+        session.Run("wait 5");
+        return session;
+    }
+
+    static void Confirm(Session session)
+    {
+        session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 4", "call UICardAreaButton(_confirmButton).OnButtonUp", "wait 30");
+    }
+
+    [Fact]
+    public void EachPlayerDrawsUpAtTheStartThenACardPlayedOnABeastResolves()
+    {
+        var session = StartBattleWithCards(113, 115, 109, 116);
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        var air = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air);
+        var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
+        Assert.Equal(new[] { CardDefinition.CardAction.InYourElement, CardDefinition.CardAction.Smite }, air.cardsInHand.Select(c => c.cardDefinition.action));
+        Assert.Equal(new[] { CardDefinition.CardAction.ThankYouKindly, CardDefinition.CardAction.TheHex }, land.cardsInHand.Select(c => c.cardDefinition.action));
+
+        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 110", "wait 10");
+        var beast = Assert.Single(Play.Game.beastModel.beasts);
+        Assert.Same(land, Play.Game.playerManager.currentPlayer);
+
+        session.Run("card 115", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        Assert.Equal(CardManager.State.Ready, Play.Game.cardManager.state);
+        Confirm(session);
+        Assert.True(beast.extinct);
+        Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
+        Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.Smite);
+    }
+}
