@@ -126,6 +126,9 @@ namespace Player
     {
         public static int Main(string[] args)
         {
+            // a store-demo run is a build setting
+            Version.storeDemoBuild = args.Contains("--store-demo");
+            args = args.Where(a => a != "--store-demo").ToArray();
             var persistent = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), "persistent");
             var session = new Session(GameData.Find(), persistent, Console.Out);
             var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;

@@ -95,9 +95,9 @@ public class ApplyFightFightFightShowableEvent : BaseShowableEvent
         
         // Clouds and text are destroyed only after the card effect ends, so they stay visible
         // until then.
-        GameObject.Destroy(firstBeastDustCloud);
-        GameObject.Destroy(secondBeastDustCloud);
-        GameObject.Destroy(fightFightFight);
+        GameObject.Destroy(firstBeastDustCloud.gameObject);
+        GameObject.Destroy(secondBeastDustCloud.gameObject);
+        GameObject.Destroy(fightFightFight.gameObject);
     }
 
     /// <summary>

@@ -49,7 +49,6 @@ public class ApplyMiracleResurrectionShowableEvent : BaseShowableEvent
 
         yield return new Delay(uiManager.T(2.25f));
 
-        // This destroys the component only, not its GameObject.
-        resurrections.ForEach(resurrection => UnityEngine.Object.Destroy(resurrection));
+        resurrections.ForEach(resurrection => UnityEngine.Object.Destroy(resurrection.gameObject));
     }
 }

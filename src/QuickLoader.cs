@@ -87,8 +87,6 @@ public class QuickLoader : MonoBehaviour {
 
         gameManager.bluetooth.Connect();
 
-        gameManager.persistenceManager.RegisterEvents();
-
         var uiManager = FindObjectOfType<UIManager>();
 
         // Wiring must come before the uiManager fields below are read.

@@ -196,7 +196,7 @@ public class ScanSelectSprite : MonoBehaviour
   
   public void ReplaceBeasts(List<Beast> fromBeasts, List<Beast> toBeasts)
   {
-    for (int i = 0; i < fromBeasts.Count - 1; ++i)
+    for (int i = 0; i < fromBeasts.Count; ++i)
     {
       if (_beast == fromBeasts[i])
       {
@@ -204,7 +204,7 @@ public class ScanSelectSprite : MonoBehaviour
         break;
       }
     }
-    for (int i = 0; i < fromBeasts.Count - 1; ++i)
+    for (int i = 0; i < fromBeasts.Count; ++i)
     {
       if (_nextBeast == fromBeasts[i])
       {
@@ -212,7 +212,7 @@ public class ScanSelectSprite : MonoBehaviour
         break;
       }
     }
-    for (int i = 0; i < fromBeasts.Count - 1; ++i)
+    for (int i = 0; i < fromBeasts.Count; ++i)
     {
       if (_prevBeast == fromBeasts[i])
       {
