@@ -36,9 +36,14 @@ public class BattleTests
         Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
         Assert.Equal(new[] { BeastModel.Element.Air, BeastModel.Element.Land }, Play.Game.beastModel.beasts.Select(b => b.element));
 
+        int Pop() => Play.Game.beastModel.beasts.Sum(b => b.pop);
+        int before = Pop();
         session.Run("weight 0", "wait 3");
         Assert.True(Play.Game.collapseManager.collapsed);
-        session.Run("wait 30");
+        var pops = Enumerable.Range(0, 15).Select(i => { session.Run("wait 1"); return Pop(); }).ToList();
+        Assert.True(pops.Zip(pops.Skip(1), (a, b) => a - b).All(step => step >= 0 && step <= 1), string.Join(",", pops));
+        Assert.True(pops.Last() < before);
+        session.Run("wait 15");
         Assert.Equal(GameManager.State.End, Play.Game.state);
         System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;
         Play.Game.playerManager.GetWinnersAndLosers(out winners, out losers);
