@@ -41,6 +41,9 @@ namespace Player
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
+        /// <summary>Inspector lists that the code reaches into by index.</summary>
+        static readonly HashSet<string> ListsWithOne = new HashSet<string> { "UIImmuneCocoonStream._splats", "UIImmuneCocoon._highlights" };
+
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
 
@@ -82,6 +85,12 @@ namespace Player
                     var one = Array.CreateInstance(f.FieldType.GetElementType(), 1);
                     one.SetValue(element, 0);
                     f.SetValue(target, one);
+                    continue;
+                }
+                if (current is System.Collections.IList list && list.Count == 0 && ListsWithOne.Contains(f.DeclaringType.Name + "." + f.Name))
+                {
+                    var element = Make(f.FieldType.GetGenericArguments()[0], f.Name, (target as Component)?.gameObject, depth);
+                    if (element != null) list.Add(element);
                     continue;
                 }
                 if (current is Object o ? o != null : current != null) continue;
