@@ -41,8 +41,10 @@ namespace Player
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
+        static readonly HashSet<string> Beside = new HashSet<string> { "UIImmuneCocoon.entrance" };
+
         /// <summary>Inspector lists that the code reaches into by index.</summary>
-        static readonly HashSet<string> ListsWithOne = new HashSet<string> { "UIImmuneCocoonStream._splats", "UIImmuneCocoon._highlights" };
+        static readonly HashSet<string> ListsWithOne = new HashSet<string> { "UIImmuneCocoonStream._splats", "UIImmuneCocoon._highlights", "UIImmuneCocoonEntrance._splats" };
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
@@ -97,7 +99,10 @@ namespace Player
                 if (LeftToTheGame.Contains(f.DeclaringType.Name + "." + f.Name)) continue;
                 // the instance that the game makes from the sibling prefab field
                 if (target.GetType().GetField(f.Name + "Prefab", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null) continue;
-                var value = Make(f.FieldType, f.Name, (target as Component)?.gameObject, depth);
+                var owner = (target as Component)?.gameObject;
+                // objects that stay shown while their holder hides itself sit beside it
+                if (owner != null && owner.transform.parent != null && Beside.Contains(f.DeclaringType.Name + "." + f.Name)) owner = owner.transform.parent.gameObject;
+                var value = Make(f.FieldType, f.Name, owner, depth);
                 if (value != null) f.SetValue(target, value);
             }
         }

@@ -43,4 +43,28 @@ public class CardTests
         Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
         Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.Smite);
     }
+
+    [Fact]
+    public void ACocoonLastsAcrossTurnsAndKeepsItsBeastFromBeingPicked()
+    {
+        var session = StartBattleWithCards(103, 111, 115, 112);
+        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
+        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+        var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
+
+        session.Run("card 103", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        Confirm(session);
+        Assert.True(Play.Game.immuneCocoonManager.DoesBeastHaveImmuneCocoon(gustwing));
+        int turns = Play.Game.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns()[gustwing];
+
+        session.Run("tag 6 100", "wait 1", "weight 1500", "wait 40", "card 104", "wait 10");
+        Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
+        Assert.True(Play.Game.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns()[gustwing] < turns);
+
+        session.Run("card 115", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        var candidates = Play.Game.cardManager.GetBeastSelectionCandidates();
+        Assert.NotEmpty(candidates);
+        Assert.DoesNotContain(gustwing, candidates);
+        Assert.False(gustwing.extinct);
+    }
 }
