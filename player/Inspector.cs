@@ -41,10 +41,19 @@ namespace Player
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
+        /// <summary>Object fields whose image the code fades.</summary>
+        static readonly HashSet<string> WithImage = new HashSet<string> { "_darkUnderlay", "_exposed", "_whiteOverlay", "_darkOverlay", "_shields" };
+
         static readonly HashSet<string> Beside = new HashSet<string> { "UIImmuneCocoon.entrance" };
 
-        /// <summary>Inspector lists that the code reaches into by index.</summary>
-        static readonly HashSet<string> ListsWithOne = new HashSet<string> { "UIImmuneCocoonStream._splats", "UIImmuneCocoon._highlights", "UIImmuneCocoonEntrance._splats" };
+        /// <summary>Inspector lists that the code reaches into by index, with the count it reaches.</summary>
+        static readonly Dictionary<string, int> ListsWithOne = new Dictionary<string, int>
+        {
+            { "UIImmuneCocoonStream._splats", 1 }, { "UIImmuneCocoon._highlights", 1 }, { "UIImmuneCocoonEntrance._splats", 1 },
+            // one a turn of the hex's countdown
+            { "UITheHexCountdown._glows", 6 }, { "UITheHexCountdown._shields", 6 }, { "UITheHexCountdown._highlights", 6 },
+            { "UITheHexCountdown._shockwaves", 6 }, { "UITheHexCountdown._particleSystems", 6 }, { "UITheHexAppearance._shields", 6 },
+        };
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
@@ -89,10 +98,10 @@ namespace Player
                     f.SetValue(target, one);
                     continue;
                 }
-                if (current is System.Collections.IList list && list.Count == 0 && ListsWithOne.Contains(f.DeclaringType.Name + "." + f.Name))
+                int count;
+                if (current is System.Collections.IList list && list.Count == 0 && ListsWithOne.TryGetValue(f.DeclaringType.Name + "." + f.Name, out count))
                 {
-                    var element = Make(f.FieldType.GetGenericArguments()[0], f.Name, (target as Component)?.gameObject, depth);
-                    if (element != null) list.Add(element);
+                    for (int i = 0; i < count; i++) list.Add(Make(f.FieldType.GetGenericArguments()[0], f.Name, (target as Component)?.gameObject, depth));
                     continue;
                 }
                 if (current is Object o ? o != null : current != null) continue;
@@ -136,6 +145,7 @@ namespace Player
                     });
                 var go = asset ? Engine.Prefab(name, g => g.AddComponent<RectTransform>()) : Child(owner, name);
                 go.AddComponent<Animator>();
+                if (WithImage.Contains(name)) Blank(go.AddComponent<SVGImporter.SVGImage>());
                 return go;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
