@@ -37,7 +37,7 @@ namespace Player
             { "uiBeastPrefab", new[] { typeof(UIBeast) } }, { "miraclePrefab", new[] { typeof(UIMiracle) } },
             { "touchedLayoutPrefab", Layout }, { "extinctLayoutPrefab", Layout }, { "endangeredLayoutPrefab", Layout },
             { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
-            { "_rootStackEntry", new[] { typeof(UIStackEntry) } },
+            { "_rootStackEntry", new[] { typeof(UIStackEntry) } }, { "_artefactPrefab", new[] { typeof(UIArtefactSelectButton), typeof(UnityEngine.UI.Button) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
@@ -60,7 +60,8 @@ namespace Player
 
         static bool IsShared(Type t)
         {
-            return t.Name.EndsWith("Manager") || t == typeof(UIWorld) || t == typeof(WorldCamera) || t == typeof(BluetoothInterface);
+            return t.Name.EndsWith("Manager") || t == typeof(UIWorld) || t == typeof(WorldCamera) || t == typeof(BluetoothInterface)
+                || t == typeof(UICardArea) || t == typeof(UIArtefactScrollSelect) || t == typeof(UICompetitiveSelmevoPrompt);
         }
 
         /// <summary>Adds a one-of-a-kind component on its own object in the scene being built.</summary>

@@ -62,7 +62,7 @@ namespace Player
         }
 
         /// <summary>What a tap on a button wired to Type.Method does, on the active instance, or on the one of that
-        /// name when the type is written Type(name) (a beast on the world by its definition's uid).</summary>
+        /// name when the type is written Type(name) (a beast on the world by its definition's uid, an artefact button by its piece).</summary>
         static void Call(string target, string[] args)
         {
             int dot = target.LastIndexOf('.');
@@ -76,7 +76,8 @@ namespace Player
             var type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName)
                 ?? throw new ArgumentException("no type " + typeName);
             var instance = Object.FindObjectsOfType(type).Cast<Component>()
-                .Where(c => objectName == null || c.gameObject.name == objectName || c is UIBeast b && b.beast != null && b.beast.definition.uid == objectName)
+                .Where(c => objectName == null || c.gameObject.name == objectName || c is UIBeast b && b.beast != null && b.beast.definition.uid == objectName
+                    || c is UIArtefactSelectButton a && a.piece.ToString() == objectName)
                 .OrderByDescending(c => c.gameObject.activeInHierarchy).FirstOrDefault()
                 ?? throw new InvalidOperationException("no " + typeName + (objectName == null ? "" : " named " + objectName) + " in the open scenes");
             var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
