@@ -38,6 +38,7 @@ namespace Player
             { "touchedLayoutPrefab", Layout }, { "extinctLayoutPrefab", Layout }, { "endangeredLayoutPrefab", Layout },
             { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
             { "_rootStackEntry", new[] { typeof(UIStackEntry) } }, { "_artefactPrefab", new[] { typeof(UIArtefactSelectButton), typeof(UnityEngine.UI.Button) } },
+            { "fromAshesPrefab", new[] { typeof(UIFromAshesFlash) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 

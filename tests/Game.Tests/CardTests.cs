@@ -23,7 +23,7 @@ public class CardTests
     }
 
     [Fact]
-    public void EachPlayerDrawsUpAtTheStartThenACardPlayedOnABeastResolves()
+    public void EachPlayerDrawsUpAtTheStartThenACardPlayedInATurnResolves()
     {
         var session = StartBattleWithCards(113, 115, 109, 116);
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
@@ -32,16 +32,12 @@ public class CardTests
         Assert.Equal(new[] { CardDefinition.CardAction.InYourElement, CardDefinition.CardAction.Smite }, air.cardsInHand.Select(c => c.cardDefinition.action));
         Assert.Equal(new[] { CardDefinition.CardAction.ThankYouKindly, CardDefinition.CardAction.TheHex }, land.cardsInHand.Select(c => c.cardDefinition.action));
 
-        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 110", "wait 10");
-        var beast = Assert.Single(Play.Game.beastModel.beasts);
-        Assert.Same(land, Play.Game.playerManager.currentPlayer);
-
-        session.Run("card 115", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        session.Run("card 113", "wait 5");
         Assert.Equal(CardManager.State.Ready, Play.Game.cardManager.state);
         Confirm(session);
-        Assert.True(beast.extinct);
         Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
-        Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.Smite);
+        Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.InYourElement && e.player == air);
+        Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.InYourElement);
     }
 
     [Fact]
@@ -66,5 +62,30 @@ public class CardTests
         Assert.NotEmpty(candidates);
         Assert.DoesNotContain(gustwing, candidates);
         Assert.False(gustwing.extinct);
+    }
+
+    /// <summary>The card's tag, its beast picked, then the confirm button held.</summary>
+    static void PlayOn(Session session, int card, string beastUid)
+    {
+        session.Run("card " + card, "wait 5", "call UIBeast(" + beastUid + ").OnPointerDown", "wait 2");
+        Confirm(session);
+    }
+
+    [Fact]
+    public void SmiteKillsFromAshesBringsBackAtItsPopAndAlbericksFuryMarksABeast()
+    {
+        var session = StartBattleWithCards(115, 112, 107, 113);
+        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
+        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+        var boulderback = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback");
+        var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
+
+        PlayOn(session, 115, "Boulderback");
+        Assert.True(boulderback.extinct);
+        PlayOn(session, 112, "Boulderback");
+        Assert.False(boulderback.extinct);
+        Assert.Equal(Play.Game.cardManager.fromAshesResurrectionPop, boulderback.pop);
+        PlayOn(session, 105, "Gustwing");
+        Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.AlbericksFury && e.maybeAffectedBeast == gustwing);
     }
 }
