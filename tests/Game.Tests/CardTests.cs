@@ -17,6 +17,13 @@ public class CardTests
         return session;
     }
 
+    /// <summary>Air puts Gustwing on the base and draws Alberick's Fury, then Land Boulderback and draws The Hex.</summary>
+    static void FirstTurns(Session session)
+    {
+        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
+        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+    }
+
     static void Confirm(Session session)
     {
         session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 4", "call UICardAreaButton(_confirmButton).OnButtonUp", "wait 30");
@@ -44,8 +51,7 @@ public class CardTests
     public void ACocoonLastsAcrossTurnsAndKeepsItsBeastFromBeingPicked()
     {
         var session = StartBattleWithCards(103, 111, 115, 112);
-        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
-        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+        FirstTurns(session);
         var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
 
         session.Run("card 103", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
@@ -75,8 +81,7 @@ public class CardTests
     public void SmiteKillsFromAshesBringsBackAtItsPopAndAlbericksFuryMarksABeast()
     {
         var session = StartBattleWithCards(115, 112, 107, 113);
-        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
-        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+        FirstTurns(session);
         var boulderback = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback");
         var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
 
