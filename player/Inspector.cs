@@ -42,8 +42,13 @@ namespace Player
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
-        /// <summary>Object fields whose image the code fades.</summary>
-        static readonly HashSet<string> WithImage = new HashSet<string> { "_darkUnderlay", "_exposed", "_whiteOverlay", "_darkOverlay", "_shields" };
+        /// <summary>Object fields whose components the code asks for: the images it fades, a portal's mask.</summary>
+        static readonly Dictionary<string, Type[]> ObjectWith = new Dictionary<string, Type[]>
+        {
+            { "_darkUnderlay", Image }, { "_exposed", Image }, { "_whiteOverlay", Image }, { "_darkOverlay", Image }, { "_shields", Image },
+            { "_beastMask", new[] { typeof(UnityEngine.UI.Mask), typeof(UnityEngine.UI.Image) } },
+        };
+        static Type[] Image { get { return new[] { typeof(SVGImporter.SVGImage) }; } }
 
         static readonly HashSet<string> Beside = new HashSet<string> { "UIImmuneCocoon.entrance" };
 
@@ -147,7 +152,8 @@ namespace Player
                     });
                 var go = asset ? Engine.Prefab(name, g => g.AddComponent<RectTransform>()) : Child(owner, name);
                 go.AddComponent<Animator>();
-                if (WithImage.Contains(name)) Blank(go.AddComponent<SVGImporter.SVGImage>());
+                Type[] with;
+                if (ObjectWith.TryGetValue(name, out with)) foreach (var component in with) Blank(go.AddComponent(component));
                 return go;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform))
