@@ -93,4 +93,23 @@ public class CardTests
         PlayOn(session, 105, "Gustwing");
         Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.AlbericksFury && e.maybeAffectedBeast == gustwing);
     }
+
+    [Fact]
+    public void LeechLifeMovesHalfAPopAndBaitAndSwitchSwapsTwoBeastsRegions()
+    {
+        var session = StartBattleWithCards(107, 101, 115, 113);
+        FirstTurns(session);
+        var boulderback = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback");
+        var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
+
+        session.Run("card 107", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 1", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        Confirm(session);
+        Assert.Equal(1, boulderback.pop);
+        Assert.Equal(5, gustwing.pop);
+
+        session.Run("card 101", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 1", "call UIBeast(Boulderback).OnPointerDown", "wait 2");
+        Confirm(session);
+        Assert.Equal(BeastModel.Element.Land, gustwing.element);
+        Assert.Equal(BeastModel.Element.Air, boulderback.element);
+    }
 }
