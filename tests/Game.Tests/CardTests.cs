@@ -70,20 +70,22 @@ public class CardTests
         Assert.False(gustwing.extinct);
     }
 
-    /// <summary>The card's tag, its beast picked, then the confirm button held.</summary>
-    static void PlayOn(Session session, int card, string beastUid)
+    /// <summary>The card's tag, its beasts picked in order, then the confirm button held.</summary>
+    static void PlayOn(Session session, int card, params string[] beastUids)
     {
-        session.Run("card " + card, "wait 5", "call UIBeast(" + beastUid + ").OnPointerDown", "wait 2");
+        session.Run("card " + card, "wait 5");
+        foreach (var uid in beastUids) session.Run("call UIBeast(" + uid + ").OnPointerDown", "wait 1");
         Confirm(session);
     }
+
+    static Beast Beast(string uid) => Play.Game.beastModel.beasts.Single(b => b.definition.uid == uid);
 
     [Fact]
     public void SmiteKillsFromAshesBringsBackAtItsPopAndAlbericksFuryMarksABeast()
     {
         var session = StartBattleWithCards(115, 112, 107, 113);
         FirstTurns(session);
-        var boulderback = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback");
-        var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
+        Beast boulderback = Beast("Boulderback"), gustwing = Beast("Gustwing");
 
         PlayOn(session, 115, "Boulderback");
         Assert.True(boulderback.extinct);
@@ -99,16 +101,12 @@ public class CardTests
     {
         var session = StartBattleWithCards(107, 101, 115, 113);
         FirstTurns(session);
-        var boulderback = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback");
-        var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
-
-        session.Run("card 107", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 1", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
-        Confirm(session);
+        Beast boulderback = Beast("Boulderback"), gustwing = Beast("Gustwing");
+        PlayOn(session, 107, "Boulderback", "Gustwing");
         Assert.Equal(1, boulderback.pop);
         Assert.Equal(5, gustwing.pop);
 
-        session.Run("card 101", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 1", "call UIBeast(Boulderback).OnPointerDown", "wait 2");
-        Confirm(session);
+        PlayOn(session, 101, "Gustwing", "Boulderback");
         Assert.Equal(BeastModel.Element.Land, gustwing.element);
         Assert.Equal(BeastModel.Element.Air, boulderback.element);
     }
