@@ -13,6 +13,8 @@ namespace Player
 {
     public class GameData
     {
+        public static readonly BeastModel.Element[] Regions = (BeastModel.Element[])Enum.GetValues(typeof(BeastModel.Element));
+
         public List<BeastDefinition> beasts = new List<BeastDefinition>();
         public List<SoundEffectDefinition> sounds = new List<SoundEffectDefinition>();
         public TextAsset strings;
@@ -43,7 +45,7 @@ namespace Player
             var music = Read<MusicEntry>("music.json");
             genericSoundtracks = music.generic.Select(name => Soundtrack<GenericSoundtrackDefinition>(name)).ToArray();
             foreach (var def in genericSoundtracks) def.shouldFadeIn = !music.noFadeIn.Contains(def.name);
-            regionSoundtracks = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea }
+            regionSoundtracks = Regions
                 .SelectMany(region => music.regionLevels.Select(level =>
                 {
                     var def = Soundtrack<RegionSoundtrackDefinition>(region + " " + level);

@@ -75,11 +75,18 @@ namespace Player
 
         public static Component Add(Type type)
         {
+            var c = New(type);
+            Register(c);
+            return c;
+        }
+
+        /// <summary>A component on its own object in the scene being built, with what it asks its object for.</summary>
+        public static Component New(Type type)
+        {
             var go = new GameObject(type.Name);
             go.AddComponent<RectTransform>();
             var c = go.AddComponent(type);
             Blank(c);
-            Register(c);
             return c;
         }
 
@@ -221,8 +228,6 @@ namespace Player
             { typeof(PlayAnim), typeof(Animator) }, { typeof(UISetNudgeAnimParam), typeof(Animator) },
             { typeof(StarSocket), typeof(SVGImporter.SVGImage) }, { typeof(UIArtefactScrollSelect), typeof(UnityEngine.UI.ScrollRect) },
         };
-
-        public static void Complete(Component c) { Blank(c); }
 
         static void Blank(Component c)
         {

@@ -29,8 +29,7 @@ namespace Player
             Engine.RegisterScene("font_changer", () => Inspector.Fill(Inspector.Add<Localization.FontChangeManager>()));
             Engine.RegisterScene("main", () =>
             {
-                Inspector.Add<WorldCamera>().gameObject.AddComponent<Camera>();
-                Inspector.Fill(Inspector.Shared[typeof(WorldCamera)]);
+                Inspector.Fill(Inspector.Add<WorldCamera>());
                 Inspector.Fill(Inspector.Add<UIManager>());
             });
             Engine.RegisterScene("volcano", () => Screen<UIVolcano>().sideAssets = Enumerable.Range(0, 6).Select(i => Inspector.BlankArt()).ToArray());
@@ -40,10 +39,9 @@ namespace Player
                 var competitiveGameOver = Screen<UICompetitiveGameOver>();
                 competitiveGameOver.gameObject.AddComponent<CanvasFromCameraScaler>();
                 // one configuration for each set of winning regions
-                var regions = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea };
                 competitiveGameOver._winnerConfigurations = Enumerable.Range(1, 7).Select(mask => new UICompetitiveGameOver.WinnerConfiguration
                 {
-                    winners = regions.Where((r, i) => (mask & (1 << i)) != 0).ToList(),
+                    winners = GameData.Regions.Where((r, i) => (mask & (1 << i)) != 0).ToList(),
                     liquidFront = Inspector.BlankArt(),
                     liquidBack = Inspector.BlankArt(),
                     innerDecoration = Inspector.BlankArt(),
@@ -100,7 +98,7 @@ namespace Player
             if (battles)
             {
                 // one look for each region's cards
-                world.competitive.uiCardArea._playerConfigurations = new[] { BeastModel.Element.Air, BeastModel.Element.Land, BeastModel.Element.Sea }
+                world.competitive.uiCardArea._playerConfigurations = GameData.Regions
                     .Select(region => new UICardArea.PlayerConfiguration
                     {
                         region = region,
@@ -129,10 +127,7 @@ namespace Player
         /// <summary>A screen on its own object; the game hides it when it resets.</summary>
         static T Screen<T>() where T : Component
         {
-            var go = new GameObject(typeof(T).Name);
-            go.AddComponent<RectTransform>();
-            var screen = go.AddComponent<T>();
-            Inspector.Complete(screen);
+            var screen = (T)Inspector.New(typeof(T));
             Inspector.Fill(screen);
             return screen;
         }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -57,12 +56,14 @@ public class UIWorldCompetitive : MonoBehaviour
         }
     }
 
+    UIWorldGuardian[] Guardians => new[] { airGuardian, landGuardian, seaGuardian };
+
     /// <summary>
     /// Shows the guardian of each region in play and hides the others.
     /// </summary>
     public void ShowAllPlayingGuardians()
     {
-        foreach (var guardian in new[] { airGuardian, landGuardian, seaGuardian })
+        foreach (var guardian in Guardians)
         {
             guardian.gameObject.SetActive(GameManager.instance.playerManager.GetPlayerByRegion(guardian.region) != null);
         }
@@ -70,7 +71,7 @@ public class UIWorldCompetitive : MonoBehaviour
 
     public void HideAllGuardiansBut(UIWorldGuardian shownGuardian)
     {
-        foreach (var guardian in new[] { airGuardian, landGuardian, seaGuardian })
+        foreach (var guardian in Guardians)
         {
             guardian.gameObject.SetActive(guardian == shownGuardian);
         }

@@ -257,8 +257,6 @@ namespace UnityEngine
             do Frame(); while (Time.unscaledTime < end);
         }
 
-        static List<MonoBehaviour> Live() { return behaviours.Where(b => !b.destroyed).ToList(); }
-
         /// <summary>Sends a per-frame message to the started, active behaviours that have it.</summary>
         static void Send(string message)
         {
