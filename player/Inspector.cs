@@ -46,19 +46,22 @@ namespace Player
         static readonly Dictionary<string, Type[]> ObjectWith = new Dictionary<string, Type[]>
         {
             { "_darkUnderlay", Image }, { "_exposed", Image }, { "_whiteOverlay", Image }, { "_darkOverlay", Image }, { "_shields", Image },
+            { "_spiral", Image }, { "_glows", Image }, { "_shockwaves", Image },
             { "_beastMask", new[] { typeof(UnityEngine.UI.Mask), typeof(UnityEngine.UI.Image) } },
         };
         static Type[] Image { get { return new[] { typeof(SVGImporter.SVGImage) }; } }
 
         static readonly HashSet<string> Beside = new HashSet<string> { "UIImmuneCocoon.entrance" };
 
-        /// <summary>Inspector lists that the code reaches into by index, with the count it reaches.</summary>
+        /// <summary>Inspector lists and arrays that the code reaches into by index, with the count it reaches.</summary>
         static readonly Dictionary<string, int> ListsWithOne = new Dictionary<string, int>
         {
             { "UIImmuneCocoonStream._splats", 1 }, { "UIImmuneCocoon._highlights", 1 }, { "UIImmuneCocoonEntrance._splats", 1 },
             // one a turn of the hex's countdown
             { "UITheHexCountdown._glows", 6 }, { "UITheHexCountdown._shields", 6 }, { "UITheHexCountdown._highlights", 6 },
             { "UITheHexCountdown._shockwaves", 6 }, { "UITheHexCountdown._particleSystems", 6 }, { "UITheHexAppearance._shields", 6 },
+            // a star for each pop of the bonus for becoming fabulous (BeastModel.evolutionBonus)
+            { "UIBecomeFab.starStartPoints", 5 },
         };
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
@@ -104,12 +107,13 @@ namespace Player
                 var current = f.GetValue(target);
                 if (current is Array array && array.Length == 0 && (typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) || f.FieldType.GetElementType() == typeof(AnimationCurve)))
                 {
-                    // an inspector array holds at least the one element that the code reaches
-                    var element = Make(f.FieldType.GetElementType(), f.Name, (target as Component)?.gameObject, depth);
-                    if (element == null) continue;
-                    var one = Array.CreateInstance(f.FieldType.GetElementType(), 1);
-                    one.SetValue(element, 0);
-                    f.SetValue(target, one);
+                    // an inspector array holds the elements that the code reaches, at least one
+                    int length;
+                    if (!ListsWithOne.TryGetValue(f.DeclaringType.Name + "." + f.Name, out length)) length = 1;
+                    var elements = Array.CreateInstance(f.FieldType.GetElementType(), length);
+                    for (int i = 0; i < length; i++) elements.SetValue(Make(f.FieldType.GetElementType(), f.Name, (target as Component)?.gameObject, depth), i);
+                    if (elements.GetValue(0) == null) continue;
+                    f.SetValue(target, elements);
                     continue;
                 }
                 int count;

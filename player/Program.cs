@@ -43,7 +43,10 @@ namespace Player
                     case "weight": Base.Weight = int.Parse(words[1]); break;
                     case "battery": Base.SendBattery(int.Parse(words[1])); Engine.Frame(); break;
                     case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-                    case "call": Call(words[1], words.Skip(2).ToArray()); Engine.Frame(); break;
+                    case "call":
+                        // an object's name in brackets may hold spaces: call UIBeast(Land Inkjelly).OnPointerDown
+                        var call = System.Text.RegularExpressions.Regex.Match(line.Trim(), @"^call\s+([^\s(]+\([^)]*\)\S*|\S+)\s*(.*)$");
+                        Call(call.Groups[1].Value, call.Groups[2].Value.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)); Engine.Frame(); break;
                     case "key":
                         var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
                         Input.Press(key); Engine.Frame(); Input.Release(key); Engine.Frame();
@@ -92,6 +95,13 @@ namespace Player
             return uiBeast == null ? " (not on the world)" : !uiBeast.gameObject.activeInHierarchy ? " (hidden)" : uiBeast.displayPop != uiBeast.beast.pop ? " (showing " + uiBeast.displayPop + ")" : "";
         }
 
+        static string Entry(StackEntry entry)
+        {
+            if (entry.IsCardStackEntry()) return entry.cardStackEntry.action + " by " + entry.cardStackEntry.player.region;
+            if (entry.IsPieceStackEntry()) return entry.pieceStackEntry.pieceToResolve + " " + entry.pieceStackEntry.state;
+            return "draw-up by " + entry.adHocDrawUpStackEntry.player.region;
+        }
+
         /// <summary>What the screen would tell.</summary>
         public static string Show()
         {
@@ -112,7 +122,15 @@ namespace Player
             if (gm.playerManager.players.Count > 0)
                 lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : "")
                     + (gm.withCards ? " [" + string.Join(", ", p.cardsInHand.Select(c => c.cardDefinition.action)) + "]" : ""))));
-            if (gm.competitive && gm.withCards) lines.Add("cards: " + gm.cardManager.state);
+            if (gm.competitive && gm.withCards)
+            {
+                lines.Add("cards: " + gm.cardManager.state);
+                if (!gm.stackManager.IsStackEmpty()) lines.Add("stack: " + string.Join(", ", gm.stackManager.stackEntries.Select(Entry)));
+                var effects = gm.persistentCardEffectManager.persistentCardEffects.Select(e => e.cardAction + " " + (e.maybeAffectedBeast?.name ?? e.maybeAffectedPiece?.ToString() ?? e.player?.region.ToString()) + (float.IsNaN(e.cardActionDuration) ? "" : " " + e.cardActionDuration))
+                    .Concat(gm.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns().Select(b => "ImmuneCocoon " + b.Key.name + " " + b.Value))
+                    .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value));
+                if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
+            }
             if (gm.competitive && gm.state == GameManager.State.End)
             {
                 System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;

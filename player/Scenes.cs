@@ -108,6 +108,15 @@ namespace Player
                         currentCardBackground = Inspector.BlankArt(),
                         cardHighlight = Inspector.BlankArt(),
                     }).ToList();
+                // the artefact carousel: items scale up to full size at the centre, the snap moves the strip up to a screen's
+                // width a second, the spin lasts a second and stands still (the placeholder items all lie at one spot)
+                var carousel = (UIArtefactScrollSelect)Inspector.Shared[typeof(UIArtefactScrollSelect)];
+                carousel._snapSpeed = UIManager.SCREEN_OUTER_WIDTH;
+                carousel._scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+                carousel._carouselSpeedCurve = AnimationCurve.Linear(0, 0, 1, 1);
+                carousel._carouselSpinTime = 1;
+                // a pip for each charge of Alberick's Fury
+                world.uiBeastPrefab.GetComponent<UIBeast>()._albericksFuryMarkerPrefab._totalPips = (int)GameManager.instance.persistentCardEffectManager.albericksFuryDuration;
             }
         }
 

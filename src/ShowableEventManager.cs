@@ -154,7 +154,8 @@ public class ShowableEventManager
                         uiManager.worldCamera.CutToMainScreen();
                     }
                 }
-                uiManager.UpdateScoreDisplay(-se.uiBeast.displayPop, se.beast.element);
+                // what the beast still shows leaves the score (a booby trap's blast has already taken it, leaving less than none)
+                uiManager.UpdateScoreDisplay(-Mathf.Max(0, se.uiBeast.displayPop), se.beast.element);
                 se.uiBeast.MakeExtinct();
                 break;
             case LegacyShowableEvent.Type.CantUseBlock:

@@ -217,6 +217,10 @@ public class UIArtefactScrollSelect : MonoBehaviour, IBeginDragHandler, IEndDrag
         // viewport (percentage <= 0.5) is approached by moving the content right, otherwise left.
         float percentage = Mathf.Abs(element.anchoredPosition.x + pos) / scrollWidth;
 
+        // A snap that ended without yielding would clear _routine before StartCoroutine's handle is
+        // stored, leaving it set for good and every later tap ignored.
+        yield return null;
+
         // Stops once the scale is within 0.015 of one. If the scale curve never comes that close
         // to 1 at the centre, this loop never ends.
         while (Vector3.Distance(element.localScale, Vector3.one) >= 0.015f)
@@ -506,8 +510,8 @@ public class UIArtefactScrollSelect : MonoBehaviour, IBeginDragHandler, IEndDrag
         foreach (RectTransform rect in _scrollRect.content)
         {
             // Every content child is expected to carry an SVGRenderer; a child without one would
-            // throw here.
-            rect.GetComponentInChildren<SVGImporter.SVGRenderer>().SetAlpha(alphaValue);
+            // throw here. Items under a hidden viewport are faded too.
+            rect.GetComponentInChildren<SVGImporter.SVGRenderer>(true).SetAlpha(alphaValue);
         }
 
         foreach (TextMeshProUGUI TMPGUI in TMPGUIs)

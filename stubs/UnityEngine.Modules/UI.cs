@@ -47,7 +47,10 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
+        // a graphic without its own material draws with the one default material that all such graphics share
+        static Material defaultGraphicMaterial;
+        Material ownMaterial;
+        public virtual Material material { get { return ownMaterial ?? (defaultGraphicMaterial ?? (defaultGraphicMaterial = new Material((Shader)null))); } set { ownMaterial = value; } }
         public virtual bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }

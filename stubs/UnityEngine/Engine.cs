@@ -138,6 +138,8 @@ namespace UnityEngine
             if (type == typeof(RectTransform)) return go.transform;
             var c = NewComponent(type, go);
             go.components.Add(c);
+            foreach (var required in type.GetCustomAttributes<RequireComponent>(true))
+                if (go.GetComponent(required.type) == null) AddComponent(go, required.type);
             if (c is MonoBehaviour mb) { behaviours.Add(mb); unstarted.Add(mb); }
             if (go.activeInHierarchy)
             {
