@@ -28,13 +28,14 @@ public class ShowableEventManager
     }
 
     private readonly List<ShowableEvent> _queue = new List<ShowableEvent>();
+    private ShowableEvent _playing;
 
     public bool skipping { get; private set; }
 
     public void Skip()
     {
         skipping = true;
-        foreach (var se in _queue.Where(se => se.maybeShowableEvent != null))
+        foreach (var se in PlayingAndQueued())
         {
             se.maybeShowableEvent.Skip();
         }
@@ -43,10 +44,15 @@ public class ShowableEventManager
     public void CancelSkip()
     {
         skipping = false;
-        foreach (var se in _queue.Where(se => se.maybeShowableEvent != null))
+        foreach (var se in PlayingAndQueued())
         {
             se.maybeShowableEvent.CancelSkip();
         }
+    }
+
+    IEnumerable<ShowableEvent> PlayingAndQueued()
+    {
+        return (_playing != null ? _queue.Prepend(_playing) : _queue).Where(se => se.maybeShowableEvent != null).ToList();
     }
 
     public bool HasShowableEvents()
@@ -71,6 +77,7 @@ public class ShowableEventManager
     public void ClearShowableEvents()
     {
         _queue.Clear();
+        _playing = null;
     }
 
     /// <summary>
@@ -93,6 +100,7 @@ public class ShowableEventManager
                 continue;
             }
 
+            _playing = current;
             Logging.LogInfo("ShowableEvent ", current);
             gm.uiManager._displayStateVerifier.LogShowableEvent(current);
             IEnumerator steps = current.maybeShowableEvent != null
@@ -114,6 +122,7 @@ public class ShowableEventManager
                 }
                 yield return steps.Current as YieldInstruction;
             }
+            _playing = null;
             // a guardian reacts to an event only while it plays
             if (gm.competitive)
             {

@@ -75,6 +75,7 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
             scenes.Clear(); deferred.Clear(); deferDepth = 0; fixedTime = 0; loadingScene = null;
             Time.Reset();
+            Random.InitState(Random.StartSeed);
         }
 
         internal static void Register(GameObject go) { objects.Add(go); }

@@ -384,7 +384,8 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random(12345);
+        internal const int StartSeed = 12345;
+        static System.Random rng = new System.Random(StartSeed);
         /// <summary>Reseeds the generator (runs and tests repeat exactly).</summary>
         public static void InitState(int seed) { rng = new System.Random(seed); }
         public static float value { get { return (float)rng.NextDouble(); } }

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Player;
+using UnityEngine;
 using Xunit;
 
 public class CardTests
@@ -26,7 +29,36 @@ public class CardTests
 
     static void Confirm(Session session)
     {
-        session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 4", "call UICardAreaButton(_confirmButton).OnButtonUp", "wait 30");
+        session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 34");
+    }
+
+    /// <summary>The current player places a piece and draws a card: the turn ends.</summary>
+    static void Turn(Session session, int blockId, int baseWeight, int card)
+    {
+        session.Run("tag " + blockId + " 100", "wait 1", "weight " + baseWeight, "wait 40", "card " + card, "wait 10");
+    }
+
+    [Fact]
+    public void EachOfTheSixteenCardActionsResolvesInTheScriptedBattle()
+    {
+        var session = Play.Start();
+        var shown = new HashSet<string>();
+        foreach (var line in File.ReadLines(Path.Combine(Path.GetDirectoryName(GameData.Find()), "tests", "Game.Tests", "all-cards.txt")))
+        {
+            session.Run(line);
+            if (Play.Game.competitive) Assert.DoesNotContain(Debug.History, l => l.StartsWith("Exception"));
+            shown.UnionWith(Debug.History.Where(l => l.StartsWith("ShowableEvent ")).Select(l => l.Substring("ShowableEvent ".Length)));
+            Debug.History.Clear();
+        }
+        var results = new[]
+        {
+            "ApplyCelestialChallenge", "SelectBoobyTrapArtefact", "ApplyBoobyTrap", "ApplyAlbericksFury", "ApplyTheHex", "DetonateTheHex",
+            "ApplyInYourElement", "ApplyFromAshes", "ApplyLeechLife", "ApplyNope", "ApplyThankYouKindly", "ApplyPureChaosToArtefact",
+            "ApplyBaitAndSwitch", "RemoveBaitAndSwitch", "ApplyImmuneCocoon", "DetonateImmuneCocoon", "ApplyFightFightFight",
+            "ApplyBrinkOfGreatness", "ApplyOldTricks", "ApplySmite",
+        };
+        Assert.Empty(results.Select(r => r + "ShowableEvent").Except(shown));
+        Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
     }
 
     [Fact]
@@ -81,7 +113,7 @@ public class CardTests
     static Beast Beast(string uid) => Play.Game.beastModel.beasts.Single(b => b.definition.uid == uid);
 
     [Fact]
-    public void SmiteKillsFromAshesBringsBackAtItsPopAndAlbericksFuryMarksABeast()
+    public void SmiteKillsFromAshesBringsBackAtItsPopAndAlbericksFuryDrawsTheFireballsToItsBeast()
     {
         var session = StartBattleWithCards(115, 112, 107, 113);
         FirstTurns(session);
@@ -94,10 +126,17 @@ public class CardTests
         Assert.Equal(Play.Game.cardManager.fromAshesResurrectionPop, boulderback.pop);
         PlayOn(session, 105, "Gustwing");
         Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.AlbericksFury && e.maybeAffectedBeast == gustwing);
+
+        // in a collapse the fireballs spend the fury's charges on its beast first
+        session.Run("weight 0", "wait 3");
+        for (int second = 0; second < 20 && !gustwing.extinct; second++) session.Run("wait 1");
+        Assert.True(gustwing.extinct);
+        Assert.Equal(19, boulderback.pop);
+        Assert.Empty(Play.Game.persistentCardEffectManager.persistentCardEffects);
     }
 
     [Fact]
-    public void LeechLifeMovesHalfAPopAndBaitAndSwitchSwapsTwoBeastsRegions()
+    public void LeechLifeMovesHalfAPopAndBaitAndSwitchSwapsTwoBeastsRegionsUntilTheTurnEnds()
     {
         var session = StartBattleWithCards(107, 101, 115, 113);
         FirstTurns(session);
@@ -109,5 +148,92 @@ public class CardTests
         PlayOn(session, 101, "Gustwing", "Boulderback");
         Assert.Equal(BeastModel.Element.Land, gustwing.element);
         Assert.Equal(BeastModel.Element.Air, boulderback.element);
+
+        // the swap lasts until the end of the turn
+        Turn(session, 6, 1500, 103);
+        Assert.Equal(BeastModel.Element.Air, gustwing.element);
+        Assert.Equal(BeastModel.Element.Land, boulderback.element);
+    }
+
+    [Fact]
+    public void BrinkOfGreatnessSetsAPopTo19AndFightFightFightHitsEachBeastWithTheOthersPop()
+    {
+        var session = StartBattleWithCards(113, 115, 111, 106);
+        FirstTurns(session);
+        Beast boulderback = Beast("Boulderback"), gustwing = Beast("Gustwing");
+        PlayOn(session, 111, "Boulderback");
+        Assert.Equal(19, boulderback.pop);
+        PlayOn(session, 106, "Gustwing", "Boulderback");
+        Assert.True(gustwing.extinct);
+        Assert.Equal(16, boulderback.pop);
+    }
+
+    [Fact]
+    public void NopeCancelsTheCardBeneathThankYouKindlyTakesAPresentedPiecePureChaosChangesOneAndOldTricksDrawsOutOfTurn()
+    {
+        var session = StartBattleWithCards(108, 102, 115, 109);
+        FirstTurns(session);
+        var air = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air);
+        var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
+        var stack = Play.Game.stackManager;
+
+        session.Run("card 115", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2", "card 108", "wait 5");
+        Confirm(session);
+        Assert.False(Beast("Gustwing").extinct);
+        Assert.True(stack.IsStackEmpty());
+
+        session.Run("tag 13 100", "wait 3", "card 109", "wait 5");
+        Confirm(session);
+        Assert.Same(land, stack.AttemptGetPieceStackEntryToPlace().pieceStackEntry.maybeCompetitivePlayerToBenefit);
+        session.Run("weight 1500", "wait 40", "card 110", "wait 10");
+
+        session.Run("tag 20 100", "wait 3", "card 102", "wait 5");
+        Confirm(session);
+        Assert.NotEqual(PieceManager.Piece.ElementLandSea, stack.AttemptGetPieceStackEntryToPlace().pieceStackEntry.pieceToResolve);
+
+        session.Run("card 110", "wait 5");
+        Confirm(session);
+        session.Run("card 113", "wait 10");
+        Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
+        Assert.Contains(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.InYourElement);
+    }
+
+    [Fact]
+    public void AChallengedPieceIsPlacedFirstAndATrappedPieceBlowsUpABeastOfWhoeverPresentsIt()
+    {
+        var session = StartBattleWithCards(114, 104, 113, 115);
+        FirstTurns(session);
+        session.Run("card 114", "wait 6", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 2", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 4");
+        Confirm(session);
+        Assert.Equal(PieceManager.Piece.CreatureAir2, Play.Game.stackManager.AttemptGetPieceStackEntryToPresent().pieceStackEntry.pieceToResolve);
+        session.Run("tag 6 100", "wait 1", "weight 1500", "wait 40");
+        Assert.False(Beast("Cloudmoth").extinct);
+        Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
+
+        session.Run("card 104", "wait 5", "call UIArtefactScrollSelect.OnShowCarouselButtonPressed", "wait 4",
+            "call UIArtefactSelectButton(ElementLandLand).OnClick", "wait 2", "call UIArtefactSelectButton(ElementLandLand).OnClick", "wait 4");
+        Confirm(session);
+        Turn(session, 3, 1600, 112);
+        session.Run("tag 19 100", "wait 3");
+        Assert.True(Beast("Boulderback").extinct);
+        Assert.Empty(Play.Game.persistentCardEffectManager.persistentCardEffects);
+    }
+
+    [Fact]
+    public void TheHexDetonatesAfterSixTurnsOnEveryBeastOfItsTargetsRegion()
+    {
+        var session = StartBattleWithCards(113, 115, 103, 111);
+        FirstTurns(session);
+        PlayOn(session, 116, "Gustwing");
+        int[] blocks = { 6, 2, 3, 4, 6 }, cards = { 101, 102, 104, 106, 107 };
+        for (int turn = 0; turn < 5; turn++) Turn(session, blocks[turn], 1500 + 100 * turn, cards[turn]);
+        Assert.Equal(1, Play.Game.theHexManager.GetAffectedBeastsAndRemainingTurns()[Beast("Gustwing")]);
+        var airBeasts = Play.Game.beastModel.beasts.Where(b => b.element == BeastModel.Element.Air).ToList();
+        Assert.All(airBeasts, b => Assert.InRange(b.pop, 1, 10));
+
+        Turn(session, 2, 2000, 108);
+        Assert.All(airBeasts, b => Assert.True(b.extinct));
+        Assert.All(Play.Game.beastModel.beasts.Where(b => b.element == BeastModel.Element.Land), b => Assert.False(b.extinct));
+        Assert.Empty(Play.Game.theHexManager.GetAffectedBeastsAndRemainingTurns());
     }
 }
