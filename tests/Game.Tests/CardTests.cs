@@ -80,6 +80,30 @@ public class CardTests
     }
 
     [Fact]
+    public void PlayingWithoutCardsFromTheDrawUpPromptStartsTheBattleWithoutThem()
+    {
+        var session = StartBattleWithCards();
+        session.Run("call UIPlayWithoutCardsOverlay.OnDisableCardsPressed", "wait 5");
+        Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.False(Play.Game.withCards);
+        Assert.Equal(GameManager.CompetitiveGameType.WithoutCards, Play.Game.persistenceManager.lastCompetitiveGameType);
+    }
+
+    [Fact]
+    public void ACardWithNothingToActOnEndsInItsUnsuccessfulEvent()
+    {
+        var session = StartBattleWithCards(115, 109, 113, 116);
+        Debug.History.Clear();
+        session.Run("card 115", "wait 5");
+        Confirm(session);
+        session.Run("card 109", "wait 5");
+        Confirm(session);
+        Assert.Equal(2, Debug.History.Count(l => l == "ShowableEvent [LegacyShowableEvent FailedSelection]"));
+        Assert.Empty(Play.Game.playerManager.currentPlayer.cardsInHand);
+        Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
+    }
+
+    [Fact]
     public void ACocoonLastsAcrossTurnsAndKeepsItsBeastFromBeingPicked()
     {
         var session = StartBattleWithCards(103, 111, 115, 112);
