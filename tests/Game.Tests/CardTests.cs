@@ -223,6 +223,28 @@ public class CardTests
     }
 
     [Fact]
+    public void ThankYouKindlyTakesACardOnTheStackWhoseNewOwnerPicksAgainAndPureChaosTurnsACardIntoAnother()
+    {
+        var session = StartBattleWithCards(115, 102, 109, 113);
+        FirstTurns(session);
+        var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
+
+        session.Run("card 115", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 2", "card 109", "wait 5");
+        Confirm(session);
+        var stolen = Play.Game.stackManager.AttemptGetTopStackEntry().cardStackEntry;
+        Assert.Same(land, stolen.player);
+        Assert.Empty(stolen.beastSelections);
+        session.Run("call UIBeast(Gustwing).OnPointerDown", "wait 2");
+        Confirm(session);
+        Assert.True(Beast("Gustwing").extinct);
+        Assert.False(Beast("Boulderback").extinct);
+
+        session.Run("card 113", "wait 5", "card 102", "wait 5");
+        Confirm(session);
+        Assert.NotEqual(CardDefinition.CardAction.InYourElement, Play.Game.stackManager.AttemptGetTopStackEntry().cardStackEntry.action);
+    }
+
+    [Fact]
     public void AChallengedPieceIsPlacedFirstAndATrappedPieceBlowsUpABeastOfWhoeverPresentsIt()
     {
         var session = StartBattleWithCards(114, 104, 113, 115);
