@@ -77,6 +77,10 @@ public class CardTests
         Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
         Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.InYourElement && e.player == air);
         Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.InYourElement);
+
+        // its effect lasts until the end of the turn
+        Turn(session, 5, 100, 101);
+        Assert.Empty(Play.Game.persistentCardEffectManager.persistentCardEffects);
     }
 
     [Fact]
@@ -274,6 +278,8 @@ public class CardTests
         int[] blocks = { 6, 2, 3, 4, 6 }, cards = { 101, 102, 104, 106, 107 };
         for (int turn = 0; turn < 5; turn++) Turn(session, blocks[turn], 1500 + 100 * turn, cards[turn]);
         Assert.Equal(1, Play.Game.theHexManager.GetAffectedBeastsAndRemainingTurns()[Beast("Gustwing")]);
+        // Air's hand was full at the end of its last turn, so it drew no card
+        Assert.Equal(5, Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air).cardCount);
         var airBeasts = Play.Game.beastModel.beasts.Where(b => b.element == BeastModel.Element.Air).ToList();
         Assert.All(airBeasts, b => Assert.InRange(b.pop, 1, 10));
 
