@@ -105,11 +105,12 @@ namespace Player
             foreach (var f in Fields(target.GetType()))
             {
                 var current = f.GetValue(target);
+                var key = f.DeclaringType.Name + "." + f.Name;
                 if (current is Array array && array.Length == 0 && (typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()) || f.FieldType.GetElementType() == typeof(AnimationCurve)))
                 {
                     // an inspector array holds the elements that the code reaches, at least one
                     int length;
-                    if (!ListsWithOne.TryGetValue(f.DeclaringType.Name + "." + f.Name, out length)) length = 1;
+                    if (!ListsWithOne.TryGetValue(key, out length)) length = 1;
                     var elements = Array.CreateInstance(f.FieldType.GetElementType(), length);
                     for (int i = 0; i < length; i++) elements.SetValue(Make(f.FieldType.GetElementType(), f.Name, (target as Component)?.gameObject, depth), i);
                     if (elements.GetValue(0) == null) continue;
@@ -117,18 +118,18 @@ namespace Player
                     continue;
                 }
                 int count;
-                if (current is System.Collections.IList list && list.Count == 0 && ListsWithOne.TryGetValue(f.DeclaringType.Name + "." + f.Name, out count))
+                if (current is System.Collections.IList list && list.Count == 0 && ListsWithOne.TryGetValue(key, out count))
                 {
                     for (int i = 0; i < count; i++) list.Add(Make(f.FieldType.GetGenericArguments()[0], f.Name, (target as Component)?.gameObject, depth));
                     continue;
                 }
                 if (current is Object o ? o != null : current != null) continue;
-                if (LeftToTheGame.Contains(f.DeclaringType.Name + "." + f.Name)) continue;
+                if (LeftToTheGame.Contains(key)) continue;
                 // the instance that the game makes from the sibling prefab field
                 if (target.GetType().GetField(f.Name + "Prefab", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null) continue;
                 var owner = (target as Component)?.gameObject;
                 // objects that stay shown while their holder hides itself sit beside it
-                if (owner != null && owner.transform.parent != null && Beside.Contains(f.DeclaringType.Name + "." + f.Name)) owner = owner.transform.parent.gameObject;
+                if (owner != null && owner.transform.parent != null && Beside.Contains(key)) owner = owner.transform.parent.gameObject;
                 var value = Make(f.FieldType, f.Name, owner, depth);
                 if (value != null) f.SetValue(target, value);
             }

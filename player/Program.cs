@@ -128,7 +128,7 @@ namespace Player
                 if (!gm.stackManager.IsStackEmpty()) lines.Add("stack: " + string.Join(", ", gm.stackManager.stackEntries.Select(Entry)));
                 var effects = gm.persistentCardEffectManager.persistentCardEffects.Select(e => e.cardAction + " " + (e.maybeAffectedBeast?.name ?? e.maybeAffectedPiece?.ToString() ?? e.player?.region.ToString()) + (float.IsNaN(e.cardActionDuration) ? "" : " " + e.cardActionDuration))
                     .Concat(gm.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns().Select(b => "ImmuneCocoon " + b.Key.name + " " + b.Value))
-                    .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value));
+                    .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value)).ToList();
                 if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
             }
             if (gm.competitive && gm.state == GameManager.State.End)

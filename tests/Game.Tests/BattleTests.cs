@@ -4,35 +4,19 @@ using Xunit;
 
 public class BattleTests
 {
-    /// <summary>From the main menu to the first turn of a battle without cards, Air and Land playing.</summary>
-    static Session StartBattle()
-    {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
-            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick",
-            "call BattlesRequirementsToggle(_cardRequirementsButton).OnPressToggleButton", "wait 1",
-            "call UIGuardianSelect.OnPressStart", "wait 3");
-        return session;
-    }
-
-    static void Place(Session session, int blockId, int baseWeight)
-    {
-        session.Run("tag " + blockId + " 700", "wait 1", "weight " + baseWeight, "wait 40");
-    }
-
     [Fact]
     public void TwoRegionsTakeTurnsUntilACollapseEndsTheGameWithWinnersByScore()
     {
-        var session = StartBattle();
+        var session = Play.StartBattle(false);
         Assert.True(Play.Game.competitive);
         Assert.False(Play.Game.withCards);
         Assert.Equal(new[] { BeastModel.Element.Air, BeastModel.Element.Land }, Play.Game.playerManager.players.Select(p => p.region));
         Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
 
-        Place(session, 5, 700);
+        session.Place(5, 700, 700);
         Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
         Assert.Equal(TurnStepManager.TurnStep.Action, Play.Game.turnStepManager.turnStep);
-        Place(session, 1, 1400);
+        session.Place(1, 700, 1400);
         Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
         Assert.Equal(new[] { BeastModel.Element.Air, BeastModel.Element.Land }, Play.Game.beastModel.beasts.Select(b => b.element));
 
@@ -55,8 +39,8 @@ public class BattleTests
     [Fact]
     public void AWeightBackBeforeTheCollapseLocksResumesTheTurnAndSkippingEndsIt()
     {
-        var session = StartBattle();
-        Place(session, 5, 700);
+        var session = Play.StartBattle(false);
+        session.Place(5, 700, 700);
         var current = Play.Game.playerManager.currentPlayer;
 
         session.Run("weight 0", "wait 3");
@@ -74,7 +58,7 @@ public class BattleTests
     [Fact]
     public void TheTopScorersWinAndATieGoesToTheTieBreakPlayer()
     {
-        StartBattle();
+        Play.StartBattle(false);
         var air = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air);
         var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
         Play.Game.beastModel.AddBeastFromPiece(PieceManager.Piece.CreatureAir1, air);
@@ -98,14 +82,14 @@ public class BattleTests
     [Fact]
     public void ALegendaryPieceNeedsItsRequirementsWhileTheyAreOn()
     {
-        var session = StartBattle();
+        var session = Play.StartBattle(false);
         Assert.Equal(GameManager.LegendaryRequirements.RequirementsOn, Play.Game.persistenceManager.respectLegendaryRequirements);
         session.Run("tag 22 700", "wait 2");
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
         Assert.Equal(PieceManager.Piece.YogsLand, Play.Game.uiManager.uiWorld.competitive.uiCompetitiveSelmevoPrompt.ScannedLegendary.type);
 
-        Place(session, 5, 700);
-        Place(session, 1, 1400);
+        session.Place(5, 700, 700);
+        session.Place(1, 700, 1400);
         Assert.Single(Play.Game.playerManager.currentPlayer.GetBeasts());
         session.Run("tag 22 700", "wait 2");
         Assert.Equal(GameManager.State.GamePiecePresented, Play.Game.state);

@@ -10,10 +10,8 @@ public class CardTests
     /// <summary>A battle with cards, Air and Land playing; the cards' tags drawn up at the start.</summary>
     static Session StartBattleWithCards(params int[] cardsDrawn)
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
-            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick", "wait 1",
-            "call UIGuardianSelect.OnPressStart", "wait 5");
+        var session = Play.StartBattle(true);
+        session.Run("wait 2");
         Assert.Equal(GameManager.State.DrawUpAtStart, Play.Game.state);
         foreach (var card in cardsDrawn) session.Run("card " + card, "wait 3");
         session.Run("wait 5");
@@ -23,8 +21,10 @@ public class CardTests
     /// <summary>Air puts Gustwing on the base and draws Alberick's Fury, then Land Boulderback and draws The Hex.</summary>
     static void FirstTurns(Session session)
     {
-        session.Run("tag 5 700", "wait 1", "weight 700", "wait 40", "card 105", "wait 10");
-        session.Run("tag 1 700", "wait 1", "weight 1400", "wait 40", "card 116", "wait 10");
+        session.Place(5, 700, 700);
+        session.Run("card 105", "wait 10");
+        session.Place(1, 700, 1400);
+        session.Run("card 116", "wait 10");
     }
 
     static void Confirm(Session session)
@@ -35,7 +35,8 @@ public class CardTests
     /// <summary>The current player places a piece and draws a card: the turn ends.</summary>
     static void Turn(Session session, int blockId, int baseWeight, int card)
     {
-        session.Run("tag " + blockId + " 100", "wait 1", "weight " + baseWeight, "wait 40", "card " + card, "wait 10");
+        session.Place(blockId, 100, baseWeight);
+        session.Run("card " + card, "wait 10");
     }
 
     [Fact]
@@ -119,7 +120,7 @@ public class CardTests
         Assert.True(Play.Game.immuneCocoonManager.DoesBeastHaveImmuneCocoon(gustwing));
         int turns = Play.Game.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns()[gustwing];
 
-        session.Run("tag 6 100", "wait 1", "weight 1500", "wait 40", "card 104", "wait 10");
+        Turn(session, 6, 1500, 104);
         Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
         Assert.True(Play.Game.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns()[gustwing] < turns);
 
@@ -256,7 +257,7 @@ public class CardTests
         session.Run("card 114", "wait 6", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 2", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 4");
         Confirm(session);
         Assert.Equal(PieceManager.Piece.CreatureAir2, Play.Game.stackManager.AttemptGetPieceStackEntryToPresent().pieceStackEntry.pieceToResolve);
-        session.Run("tag 6 100", "wait 1", "weight 1500", "wait 40");
+        session.Place(6, 100, 1500);
         Assert.False(Beast("Cloudmoth").extinct);
         Assert.Equal(BeastModel.Element.Air, Play.Game.playerManager.currentPlayer.region);
 

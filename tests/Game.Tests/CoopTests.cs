@@ -24,12 +24,6 @@ public class StartTests
 
 public class CoopTests
 {
-    /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends.</summary>
-    static void Place(Session session, int blockId, int tagWeight, int baseWeight)
-    {
-        session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait 40");
-    }
-
     [Fact]
     public void PiecesMakeBeastsScoreAndACollapseLeftTooLongEndsTheGameWithTheScoreSaved()
     {
@@ -39,7 +33,7 @@ public class CoopTests
         session.Run("call UISplash.OnPressStart", "wait 2");
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
 
-        Place(session, 1, 700, 700);
+        session.Place(1, 700, 700);
         var beast = Assert.Single(Play.Game.beastModel.beasts);
         Assert.Equal("Boulderback", beast.definition.uid);
         Assert.Equal(3, Play.Game.scoreManager.score);
@@ -109,14 +103,14 @@ public class CoopTests
     {
         var session = Play.AtMainMenu();
         session.Run("call UISplash.OnPressStart", "wait 2");
-        Place(session, 1, 700, 700);
-        Place(session, 2, 700, 1400);
-        Place(session, 8, 100, 1500);
+        session.Place(1, 700, 700);
+        session.Place(2, 700, 1400);
+        session.Place(8, 100, 1500);
         var hybrid = Assert.Single(Play.Game.beastModel.beasts, b => b.definition.isFromCross);
         Assert.Equal("Land Boulderback-Burrower", hybrid.definition.uid);
 
         var before = Play.Game.beastModel.beasts.ToList();
-        Place(session, 7, 100, 1600);
+        session.Place(7, 100, 1600);
         var migrated = Assert.Single(Play.Game.beastModel.beasts, b => b.element != BeastModel.Element.Land);
         Assert.Contains(migrated.fromMigrate, before);
         Assert.DoesNotContain(migrated.fromMigrate, Play.Game.beastModel.beasts);

@@ -22,6 +22,23 @@ static class Play
         return session;
     }
 
+    /// <summary>From the main menu to the first turn of a battle, Air and Land playing, with or without cards.</summary>
+    public static Session StartBattle(bool withCards)
+    {
+        var session = AtMainMenu();
+        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
+            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick");
+        if (!withCards) session.Run("call BattlesRequirementsToggle(_cardRequirementsButton).OnPressToggleButton");
+        session.Run("wait 1", "call UIGuardianSelect.OnPressStart", "wait 3");
+        return session;
+    }
+
+    /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends.</summary>
+    public static void Place(this Session session, int blockId, int tagWeight, int baseWeight)
+    {
+        session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait 40");
+    }
+
     public static void Run(this Session session, params string[] lines)
     {
         foreach (var line in lines) session.Execute(line);
