@@ -29,7 +29,7 @@ namespace Player
         class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
         class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
         class CardEntry { public int cardID; public CardDefinition.CardAction action; }
-        class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; public JsonElement? requirements; }
+        class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; public bool addon; public JsonElement? requirements; }
 
         public GameData(string folder)
         {
@@ -112,6 +112,7 @@ namespace Player
                 return assets;
             }).ToList();
             pieceManager.legendaryPieces = pieces.Where(p => p.category == PieceManager.Category.LegendaryBeast).Select(p => p.type).ToList();
+            pieceManager.unlockablePieces = pieces.Where(p => p.addon).Select(p => p.type).ToList();
             gameManager.cardManager.cards = Read<List<CardEntry>>("cards.json").Select(c =>
             {
                 var card = ScriptableObject.CreateInstance<CardDefinition>();

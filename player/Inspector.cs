@@ -39,19 +39,29 @@ namespace Player
             { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
             { "_rootStackEntry", new[] { typeof(UIStackEntry) } }, { "_artefactPrefab", new[] { typeof(UIArtefactSelectButton), typeof(UnityEngine.UI.Button) } },
             { "fromAshesPrefab", new[] { typeof(UIFromAshesFlash) } },
+            { "bestiaryListItem", new[] { typeof(UIBestiaryButton) } },
+            { "beastPrefab", new[] { typeof(BeastImageStack) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
 
-        /// <summary>Object fields whose components the code asks for: the images it fades, a portal's mask.</summary>
+        /// <summary>Object fields whose components the code asks for: the images it fades, a portal's mask, what a beast's stack resizes.</summary>
         static readonly Dictionary<string, Type[]> ObjectWith = new Dictionary<string, Type[]>
         {
             { "_darkUnderlay", Image }, { "_exposed", Image }, { "_whiteOverlay", Image }, { "_darkOverlay", Image }, { "_shields", Image },
             { "_spiral", Image }, { "_glows", Image }, { "_shockwaves", Image },
             { "_beastMask", new[] { typeof(UnityEngine.UI.Mask), typeof(UnityEngine.UI.Image) } },
+            { "beastStack", new[] { typeof(UISetScaleToFillParentRectTransform) } },
         };
         static Type[] Image { get { return new[] { typeof(SVGImporter.SVGImage) }; } }
 
         static readonly HashSet<string> Beside = new HashSet<string> { "UIImmuneCocoon.entrance" };
+
+        /// <summary>Panels that their scene holds hidden until the game shows them.</summary>
+        static readonly HashSet<string> Hidden = new HashSet<string>
+        {
+            "UIPreConnect.slides", "UIPreConnect.doHavePlatform", "UIPreConnect.doHavePlatformHasConnected", "UIPreConnect.troubleshootingGO",
+            "UIManager.splash",
+        };
 
         /// <summary>Inspector lists and arrays that the code reaches into by index, with the count it reaches.</summary>
         static readonly Dictionary<string, int> ListsWithOne = new Dictionary<string, int>
@@ -62,6 +72,8 @@ namespace Player
             { "UITheHexCountdown._shockwaves", 6 }, { "UITheHexCountdown._particleSystems", 6 }, { "UITheHexAppearance._shields", 6 },
             // a star for each pop of the bonus for becoming fabulous (BeastModel.evolutionBonus)
             { "UIBecomeFab.starStartPoints", 5 },
+            // a cross's two ancestors; a page for each UISendTicket.Page
+            { "UIBestiaryDetail.ancestorButtons", 2 }, { "UISendTicket.pages", 4 },
         };
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
@@ -89,6 +101,16 @@ namespace Player
             var go = new GameObject(type.Name);
             go.AddComponent<RectTransform>();
             var c = go.AddComponent(type);
+            Blank(c);
+            return c;
+        }
+
+        /// <summary>A component on its own object under <paramref name="parent"/>, with what it asks its object for.</summary>
+        public static T Under<T>(GameObject parent, string name, params Type[] with) where T : Component
+        {
+            var go = Child(parent, name);
+            foreach (var type in with) Blank(go.AddComponent(type));
+            var c = go.AddComponent<T>();
             Blank(c);
             return c;
         }
@@ -130,7 +152,11 @@ namespace Player
                 var owner = (target as Component)?.gameObject;
                 // objects that stay shown while their holder hides itself sit beside it
                 if (owner != null && owner.transform.parent != null && Beside.Contains(key)) owner = owner.transform.parent.gameObject;
-                var value = Make(f.FieldType, f.Name, owner, depth);
+                // "xGO" is the object of the component field "x"
+                var component = f.FieldType == typeof(GameObject) && f.Name.EndsWith("GO") ? Fields(target.GetType()).FirstOrDefault(c => c.Name + "GO" == f.Name && typeof(Component).IsAssignableFrom(c.FieldType)) : null;
+                if (component != null && component.GetValue(target) as Component == null) component.SetValue(target, Make(component.FieldType, component.Name, owner, depth));
+                var value = component != null ? ((Component)component.GetValue(target))?.gameObject : Make(f.FieldType, f.Name, owner, depth);
+                if (Hidden.Contains(key)) (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
                 if (value != null) f.SetValue(target, value);
             }
         }
@@ -196,6 +222,8 @@ namespace Player
                 }
                 var c = Child(owner, name).AddComponent(type);
                 Blank(c);
+                Type[] with;
+                if (ObjectWith.TryGetValue(name, out with)) foreach (var component in with) Blank(c.gameObject.AddComponent(component));
                 Fill(c, depth + 1);
                 return c;
             }

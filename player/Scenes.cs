@@ -30,7 +30,12 @@ namespace Player
             Engine.RegisterScene("main", () =>
             {
                 Inspector.Fill(Inspector.Add<WorldCamera>());
-                Inspector.Fill(Inspector.Add<UIManager>());
+                var uiManager = Inspector.Add<UIManager>();
+                Inspector.Fill(uiManager);
+                // the main menu's bestiary button shows how many beasts are new; every button is off during transitions
+                var splash = uiManager.splash;
+                Inspector.Fill(Inspector.Under<UIBestiaryButtonWithBadge>(splash.gameObject, "bestiary button", typeof(UnityEngine.UI.Button)));
+                splash._allButtons = splash.GetComponentsInChildren<UnityEngine.UI.Button>(true).ToList();
             });
             Engine.RegisterScene("volcano", () => Screen<UIVolcano>().sideAssets = Enumerable.Range(0, 6).Select(i => Inspector.BlankArt()).ToArray());
             Engine.RegisterScene("game_over", () =>
@@ -48,10 +53,11 @@ namespace Player
                     outerDecoration = Inspector.BlankArt(),
                 }).ToList();
             });
-            Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Add<UIBestiaryManager>()));
+            Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Under<UIBestiaryManager>(new GameObject("bestiary canvas").AddComponent<Canvas>().gameObject, "bestiary")));
             Engine.RegisterScene("settings_screens", () =>
             {
-                Screen<UIAppSettings>();
+                // the settings screen shows the base's battery level
+                Inspector.Fill(Inspector.Under<UISettingsMenuBatteryLevel>(Screen<UIAppSettings>().gameObject, "battery level"));
                 Screen<UICredits>();
                 var parentalLock = Screen<UIParentalLock>();
                 parentalLock.asterisks = Enumerable.Range(0, 4).Select(i => new GameObject("asterisk").AddComponent<SVGImporter.SVGImage>()).ToArray();
@@ -97,6 +103,10 @@ namespace Player
             Inspector.Fill(world);
             if (battles)
             {
+                // the battles' own UI and the rules reference are part of the world, hidden with it until the game shows it
+                foreach (var ui in new Component[] { world.competitive, world.competitive.uiCardArea, world.competitive.uiArtefactScrollSelect, world.competitive.uiCompetitiveSelmevoPrompt })
+                    ui.transform.SetParent(world.game.transform, false);
+                Inspector.Fill(Inspector.Under<UIRulesReference>(world.game, "rules reference"));
                 // one look for each region's cards
                 world.competitive.uiCardArea._playerConfigurations = GameData.Regions
                     .Select(region => new UICardArea.PlayerConfiguration

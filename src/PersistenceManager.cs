@@ -274,8 +274,8 @@ public class PersistenceManager : MonoBehaviour
             {
                 this._persistence = PersistanceObject.Load();
 								// Runs straight after loading so the beast, piece and card lists
-								// exist before any caller uses them; it does nothing when the game
-								// manager or its beast list is not ready yet.
+								// exist before any caller uses them; the beast list waits for the
+								// beast definitions, and nothing is done without a game manager.
 								MaybeInitializePersistenceObject();
             }
 
@@ -301,6 +301,16 @@ public class PersistenceManager : MonoBehaviour
             return;
         }
 
+		if (piecesSeen == null || !piecesSeen.Any())
+        {
+            piecesSeen = new List<PieceManager.Piece>();
+        }
+
+        if (cardsSeen == null || !cardsSeen.Any())
+        {
+            cardsSeen = new List<CardDefinition.CardAction>();
+        }
+
 		if (GameManager.instance.beastModel.possibleBeasts == null)
         {
             return;
@@ -314,16 +324,6 @@ public class PersistenceManager : MonoBehaviour
 		{
 			PrefillMissingBeasts();
 		}
-
-		if (piecesSeen == null || !piecesSeen.Any())
-        {
-            piecesSeen = new List<PieceManager.Piece>();
-        }
-
-        if (cardsSeen == null || !cardsSeen.Any())
-        {
-            cardsSeen = new List<CardDefinition.CardAction>();
-        }
     }
 
 	public void UnregisterAddons()

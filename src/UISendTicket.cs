@@ -27,4 +27,12 @@ public class UISendTicket : MonoBehaviour
             pages[i].SetActive(i == (int)page);
         }
     }
+
+    /// <summary>
+    /// Back to the screen it was opened from: settings once the base is connected, troubleshooting before.
+    /// </summary>
+    public void OnClickBack()
+    {
+        GameManager.instance.SetState(GameManager.instance.bluetooth.connected ? GameManager.State.AppSettings : GameManager.State.PreConnect);
+    }
 }

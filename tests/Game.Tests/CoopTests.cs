@@ -101,11 +101,7 @@ public class CoopTests
     [Fact]
     public void ACrossJoinsTwoBeastsOfARegionAndAMigrationMovesOneToAnotherWithItsBonus()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
-        session.Place(1, 700, 700);
-        session.Place(2, 700, 1400);
-        session.Place(8, 100, 1500);
+        var session = Play.CoopWithACross();
         var hybrid = Assert.Single(Play.Game.beastModel.beasts, b => b.definition.isFromCross);
         Assert.Equal("Land Boulderback-Burrower", hybrid.definition.uid);
 

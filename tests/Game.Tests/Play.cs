@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -10,6 +11,7 @@ static class Play
     public static Session Start(string persistentFolder = null)
     {
         Debug.Quiet = true;
+        Debug.History.Clear();
         persistentFolder = persistentFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         return new Session(GameData.Find(), persistentFolder, new StringWriter());
     }
@@ -33,6 +35,17 @@ static class Play
         return session;
     }
 
+    /// <summary>A co-op game in which two Land beasts have been crossed into one.</summary>
+    public static Session CoopWithACross()
+    {
+        var session = AtMainMenu();
+        session.Run("call UISplash.OnPressStart", "wait 2");
+        session.Place(1, 700, 700);
+        session.Place(2, 700, 1400);
+        session.Place(8, 100, 1500);
+        return session;
+    }
+
     /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends.</summary>
     public static void Place(this Session session, int blockId, int tagWeight, int baseWeight)
     {
@@ -47,4 +60,7 @@ static class Play
     }
 
     public static GameManager Game => GameManager.instance;
+
+    /// <summary>The exceptions logged since the start.</summary>
+    public static System.Collections.Generic.IEnumerable<string> Exceptions() => Debug.History.Where(l => l.StartsWith("Exception"));
 }
