@@ -18,10 +18,13 @@ namespace Player
         public List<BeastDefinition> beasts = new List<BeastDefinition>();
         public List<SoundEffectDefinition> sounds = new List<SoundEffectDefinition>();
         public TextAsset strings;
+        /// <summary>The base's placeholder firmware: the DFU init packet and the image.</summary>
+        public TextAsset firmwareInit, firmware;
         public GenericSoundtrackDefinition[] genericSoundtracks;
         public RegionSoundtrackDefinition[] regionSoundtracks;
         public BeastSoundtrackDefinition[] soundtracks;
         readonly string folder;
+        readonly Dictionary<string, JsonElement> settings;
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
@@ -34,7 +37,10 @@ namespace Player
         public GameData(string folder)
         {
             this.folder = folder;
+            settings = Read<Dictionary<string, JsonElement>>("settings.json");
             strings = new TextAsset(File.ReadAllText(Path.Combine(folder, "strings.json"))) { name = "strings" };
+            firmwareInit = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.dat"))) { name = "firmware.dat" };
+            firmware = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.bin"))) { name = "firmware.bin" };
             foreach (var name in Read<List<string>>("sounds.json"))
             {
                 var sound = ScriptableObject.CreateInstance<SoundEffectDefinition>();
@@ -97,7 +103,7 @@ namespace Player
 
         T Read<T>(string file) { return JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(folder, file)), Options); }
 
-        /// <summary>Sets the inspector data of the managers in "globals": pieces and the values in settings.json.</summary>
+        /// <summary>Sets the inspector data of the managers in "globals": pieces, cards and dialogues.</summary>
         public void Apply(GameManager gameManager)
         {
             var pieces = Read<List<PieceEntry>>("pieces.json");
@@ -131,18 +137,21 @@ namespace Player
                 dialogue._sequences = new List<DialogueSequence>();
                 return dialogue;
             }).ToList();
-            foreach (var setting in Read<Dictionary<string, JsonElement>>("settings.json"))
-            {
-                var parts = setting.Key.Split('.');
-                Component target;
-                var type = typeof(GameManager).Assembly.GetType(parts[0]);
-                if (!Inspector.Shared.TryGetValue(type, out target)) throw new InvalidDataException("settings.json: no " + parts[0]);
-                var field = type.GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                field.SetValue(target, setting.Value.Deserialize(field.FieldType, Options));
-            }
         }
 
-        /// <summary>A blank constellation with eight star sockets.</summary>
+        /// <summary>Sets the values that settings.json gives the component's type ("Type.field"), as the inspector holds them.</summary>
+        public void Configure(UnityEngine.Object target)
+        {
+            for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var setting in settings.Where(s => s.Key.StartsWith(type.Name + ".")))
+                {
+                    var field = type.GetField(setting.Key.Substring(type.Name.Length + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        ?? throw new InvalidDataException("settings.json: no field " + setting.Key);
+                    field.SetValue(target, setting.Value.Deserialize(field.FieldType, Options));
+                }
+        }
+
+        /// <summary>A blank constellation with eight star sockets and the seven lines between them.</summary>
         static ConstellationPrefab Constellation(string name)
         {
             ConstellationPrefab constellation = null;
@@ -151,9 +160,8 @@ namespace Player
                 constellation = go.AddComponent<ConstellationPrefab>();
                 for (int i = 0; i < 8; i++)
                 {
-                    var socket = new GameObject("socket" + i).AddComponent<StarSocket>();
-                    socket.transform.SetParent(go.transform, false);
-                    socket.transform.localPosition = new Vector3(40 * i, 20 * (i % 3), 0);
+                    Inspector.Under<StarSocket>(go, "socket" + i).transform.localPosition = new Vector3(40 * i, 20 * (i % 3), 0);
+                    if (i > 0) Inspector.Under<ConstellationLine>(go, "line" + i).transform.localPosition = new Vector3(40 * i - 20, 0, 0);
                 }
                 Inspector.Fill(constellation);
             });

@@ -24,7 +24,7 @@ namespace Player
             "UIManager.cooperativeGameOver", "UIManager.bestiary", "UIManager.bestiaryGO", "UIManager.creditsGO",
             "UIManager.parentalLock", "UIManager.appSettings", "UIManager.appSettingsGO", "UIManager.sendTicket",
             "UIManager.platformDisconnected", "UIManager.zeroWeight", "UIManager.warningScreensCamera", "UIManager.uiBecomeFab",
-            "UIManager.preConnect", "UIManager.uiPreConnect", "UIWorld.competitive", "MusicManager.config",
+            "UIManager.preConnect", "UIManager.uiPreConnect", "UIWorld.competitive", "MusicManager.config", "UIGuardianAttackLand._impactClouds",
         };
 
         /// <summary>While set, placeholders are assets, as what the managers of "globals" reference are prefabs.</summary>
@@ -33,7 +33,7 @@ namespace Player
         /// <summary>Object prefabs that the code instantiates and then asks for a component.</summary>
         static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>
         {
-            { "starPrefab", new[] { typeof(Star) } }, { "antiStarPrefab", new[] { typeof(Star) } }, { "cursedStarPrefab", new[] { typeof(Star) } },
+            { "starPrefab", Star }, { "antiStarPrefab", Star }, { "cursedStarPrefab", Star },
             { "uiBeastPrefab", new[] { typeof(UIBeast) } }, { "miraclePrefab", new[] { typeof(UIMiracle) } },
             { "touchedLayoutPrefab", Layout }, { "extinctLayoutPrefab", Layout }, { "endangeredLayoutPrefab", Layout },
             { "newBeastLayoutPrefab", Layout }, { "newCrossedMigratedBeastLayoutPrefab", Layout },
@@ -41,8 +41,12 @@ namespace Player
             { "fromAshesPrefab", new[] { typeof(UIFromAshesFlash) } },
             { "bestiaryListItem", new[] { typeof(UIBestiaryButton) } },
             { "beastPrefab", new[] { typeof(BeastImageStack) } },
+            { "_boulderPrefab", new[] { typeof(UILandAttackBoulder) } }, { "_impactCloudPrefab", new[] { typeof(UILandAttackImpactClouds) } },
+            { "artefactRowPrefab", new[] { typeof(UnityEngine.UI.Button), typeof(UINavigation.DIYModeUISelectableElement), typeof(TMPro.TextMeshProUGUI) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
+        /// <summary>A star, with the bone it turns spooky when it takes one.</summary>
+        static Type[] Star { get { return new[] { typeof(global::Star), typeof(ResurrectingBone) }; } }
 
         /// <summary>Object fields whose components the code asks for: the images it fades, a portal's mask, what a beast's stack resizes.</summary>
         static readonly Dictionary<string, Type[]> ObjectWith = new Dictionary<string, Type[]>
@@ -50,7 +54,7 @@ namespace Player
             { "_darkUnderlay", Image }, { "_exposed", Image }, { "_whiteOverlay", Image }, { "_darkOverlay", Image }, { "_shields", Image },
             { "_spiral", Image }, { "_glows", Image }, { "_shockwaves", Image },
             { "_beastMask", new[] { typeof(UnityEngine.UI.Mask), typeof(UnityEngine.UI.Image) } },
-            { "beastStack", new[] { typeof(UISetScaleToFillParentRectTransform) } },
+            { "beastStack", new[] { typeof(UISetScaleToFillParentRectTransform) } }, { "_clouds", new[] { typeof(Rotate) } },
         };
         static Type[] Image { get { return new[] { typeof(SVGImporter.SVGImage) }; } }
 
@@ -74,7 +78,14 @@ namespace Player
             { "UIBecomeFab.starStartPoints", 5 },
             // a cross's two ancestors; a page for each UISendTicket.Page
             { "UIBestiaryDetail.ancestorButtons", 2 }, { "UISendTicket.pages", 4 },
+            // the layers, parts and bits that the code walks over
+            { "UICompetitiveLandscape._layers", 3 }, { "UIGuardianDecoration._elements", 3 }, { "UISwirlyBits._rotatingBits", 3 },
+            { "UICompetitiveGameOver._fireworks", 3 }, { "UICooperativeGameOver.uiAppears", 3 }, { "UIMiracle.uiWeightCounts", 3 },
+            { "ReflectionManager.reflections", 3 }, { "UILandAttackImpactClouds._clouds", 3 }, { "UILandAttackBoulder._boulderAssets", 1 },
         };
+
+        /// <summary>Sets the inspector values of data/settings.json on a component as it is filled.</summary>
+        public static Action<Object> Configure;
 
         /// <summary>The one-of-a-kind objects built so far, by type.</summary>
         public static readonly Dictionary<Type, Component> Shared = new Dictionary<Type, Component>();
@@ -106,11 +117,13 @@ namespace Player
         }
 
         /// <summary>A component on its own object under <paramref name="parent"/>, with what it asks its object for.</summary>
-        public static T Under<T>(GameObject parent, string name, params Type[] with) where T : Component
+        public static T Under<T>(GameObject parent, string name, params Type[] with) where T : Component { return (T)Under(typeof(T), parent, name, with); }
+
+        public static Component Under(Type type, GameObject parent, string name, params Type[] with)
         {
             var go = Child(parent, name);
-            foreach (var type in with) Blank(go.AddComponent(type));
-            var c = go.AddComponent<T>();
+            foreach (var companion in with) Blank(go.AddComponent(companion));
+            var c = go.AddComponent(type);
             Blank(c);
             return c;
         }
@@ -159,6 +172,7 @@ namespace Player
                 if (Hidden.Contains(key)) (value as GameObject ?? ((Component)value).gameObject).SetActive(false);
                 if (value != null) f.SetValue(target, value);
             }
+            Configure?.Invoke(target);
         }
 
         /// <summary>The type itself, or for an abstract one the first concrete type derived from it.</summary>

@@ -19,6 +19,7 @@ namespace Player
         {
             Output = output;
             Engine.Reset();
+            Fabric.Crashlytics.Crashlytics.Logged.Clear();
             BluetoothLEHardwareInterface.Reset();
             BluetoothLEHardwareInterface.Peripherals.Clear();
             BluetoothLEHardwareInterface.Peripherals.Add(Base);
@@ -42,6 +43,8 @@ namespace Player
                     case "card": Base.PresentCard(int.Parse(words[1])); Engine.Frame(); break;
                     case "weight": Base.Weight = int.Parse(words[1]); break;
                     case "battery": Base.SendBattery(int.Parse(words[1])); Engine.Frame(); break;
+                    case "base": Base.SetInRange(Either(words, "back", "away")); Engine.Frame(); break;
+                    case "bluetooth": BluetoothLEHardwareInterface.SetPoweredOn(Either(words, "on", "off")); Engine.Frame(); break;
                     case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                     case "call":
                         // an object's name in brackets may hold spaces: call UIBeast(Land Inkjelly).OnPointerDown
@@ -59,13 +62,23 @@ namespace Player
             catch (Exception e)
             {
                 var cause = e is TargetInvocationException t ? t.InnerException : e;
+                // a handler that throws is logged, as Unity logs an exception from a button's handler
+                if (cause != e) Debug.LogException(cause);
                 Output.WriteLine("can't carry out '" + line.Trim() + "': " + cause.Message + " " + (cause.StackTrace ?? "").Split('\n')[0].Trim());
             }
             return true;
         }
 
+        /// <summary>Whether the command's word is <paramref name="yes"/> rather than <paramref name="no"/>.</summary>
+        static bool Either(string[] words, string yes, string no)
+        {
+            if (words.Length < 2 || words[1] != yes && words[1] != no) throw new ArgumentException(words[0] + " " + yes + " or " + words[0] + " " + no);
+            return words[1] == yes;
+        }
+
         /// <summary>What a tap on a button wired to Type.Method does, on the active instance, or on the one of that
-        /// name when the type is written Type(name) (a beast on the world by its definition's uid, an artefact button by its piece).</summary>
+        /// name when the type is written Type(name) (a beast on the world by its definition's uid, a living one first; an
+        /// artefact button by its piece).</summary>
         static void Call(string target, string[] args)
         {
             int dot = target.LastIndexOf('.');
@@ -81,7 +94,7 @@ namespace Player
             var instance = Object.FindObjectsOfType(type).Cast<Component>()
                 .Where(c => objectName == null || c.gameObject.name == objectName || c is UIBeast b && b.beast != null && b.beast.definition.uid == objectName
                     || c is UIArtefactSelectButton a && a.piece.ToString() == objectName)
-                .OrderByDescending(c => c.gameObject.activeInHierarchy).FirstOrDefault()
+                .OrderByDescending(c => c.gameObject.activeInHierarchy).ThenBy(c => c is UIBeast b && b.beast != null && b.beast.extinct).FirstOrDefault()
                 ?? throw new InvalidOperationException("no " + typeName + (objectName == null ? "" : " named " + objectName) + " in the open scenes");
             var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length)
@@ -131,6 +144,8 @@ namespace Player
                     .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value)).ToList();
                 if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
             }
+            // what the developer aids draw on the screen (OnGUI)
+            lines.AddRange(GUI.Labels.Where(l => l.Length > 0).Select(l => "gui: " + l.Replace("\n", " | ")));
             if (gm.competitive && gm.state == GameManager.State.End)
             {
                 System.Collections.ObjectModel.ReadOnlyCollection<CompetitivePlayer> winners, losers;

@@ -2,6 +2,7 @@
 // references set as the inspector would (Inspector.Fill), and the game data read from data/ (GameData).
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Player
 {
@@ -12,13 +13,20 @@ namespace Player
         public static void Register(GameData data)
         {
             Inspector.Shared.Clear();
+            Inspector.Configure = data.Configure;
             Engine.RegisterScene(First, () => new GameObject("QuickLoader").AddComponent<QuickLoader>());
             Engine.RegisterScene("globals", () =>
             {
-                Inspector.Add<BluetoothManagerBoth>();
+                var bluetooth = Inspector.Add<BluetoothManagerBoth>();
+                bluetooth.firmwareInitData = data.firmwareInit;
+                bluetooth.firmwareData = data.firmware;
                 Inspector.Add<BeastModel>();
                 Inspector.Add<JukeRandomness>();
                 Inspector.Add<DebugUI>();
+                // developer aids, off as their fields leave them unless data/settings.json turns them on
+                Inspector.Fill(Inspector.Add<MonkeyTester>());
+                Inspector.Fill(Inspector.Add<TimeMachine>());
+                Inspector.Add<FPSDisplay>();
                 var gameManager = Inspector.Add<GameManager>();
                 Inspector.AssetsOnly = true;
                 Inspector.Fill(gameManager);
@@ -29,15 +37,26 @@ namespace Player
             Engine.RegisterScene("font_changer", () => Inspector.Fill(Inspector.Add<Localization.FontChangeManager>()));
             Engine.RegisterScene("main", () =>
             {
-                Inspector.Fill(Inspector.Add<WorldCamera>());
+                var worldCamera = Inspector.Add<WorldCamera>();
+                worldCamera.gameObject.AddComponent<LimitCameraAspectRatio>();
+                Inspector.Fill(worldCamera);
                 var uiManager = Inspector.Add<UIManager>();
                 Inspector.Fill(uiManager);
+                // the sleep setting follows the screen shown; the pillarbox bars show on screens wider than 16:9
+                new GameObject("ScreenIdle").AddComponent<ScreenIdle>();
+                Inspector.Under<PillarboxRequirementCheck>(uiManager.gameObject, "pillarbox");
+                Inspector.Fill(Inspector.Under<UIMandala>(uiManager.becomeFab.gameObject, "mandala"));
                 // the main menu's bestiary button shows how many beasts are new; every button is off during transitions
                 var splash = uiManager.splash;
                 Inspector.Fill(Inspector.Under<UIBestiaryButtonWithBadge>(splash.gameObject, "bestiary button", typeof(UnityEngine.UI.Button)));
                 splash._allButtons = splash.GetComponentsInChildren<UnityEngine.UI.Button>(true).ToList();
             });
-            Engine.RegisterScene("volcano", () => Screen<UIVolcano>().sideAssets = Enumerable.Range(0, 6).Select(i => Inspector.BlankArt()).ToArray());
+            Engine.RegisterScene("volcano", () =>
+            {
+                var volcano = Screen<UIVolcano>();
+                volcano.sideAssets = Enumerable.Range(0, 6).Select(i => Inspector.BlankArt()).ToArray();
+                Inspector.Fill(Inspector.Under<Spawner>(volcano.gameObject, "lava"));
+            });
             Engine.RegisterScene("game_over", () =>
             {
                 Screen<UICooperativeGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
@@ -52,6 +71,13 @@ namespace Player
                     innerDecoration = Inspector.BlankArt(),
                     outerDecoration = Inspector.BlankArt(),
                 }).ToList();
+                // each firework flies from a start point to an end point in its region's colours
+                foreach (var firework in competitiveGameOver._fireworks)
+                {
+                    firework._regionDefinitions = GameData.Regions.Select(region => new BeastFirework.RegionDefinition { region = region, trailParticle = new Material((Shader)null) { name = region + " trail" } }).ToList();
+                    var points = new BeastFirework.FireworkPoints { startPoints = new[] { Point(firework, "start", 0) }, endPoints = new[] { Point(firework, "end", 600) } };
+                    firework._fireworkPoints = new[] { points };
+                }
             });
             Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Under<UIBestiaryManager>(new GameObject("bestiary canvas").AddComponent<Canvas>().gameObject, "bestiary")));
             Engine.RegisterScene("settings_screens", () =>
@@ -67,7 +93,7 @@ namespace Player
             {
                 Screen<UIPlatformDisappeared>();
                 Screen<UIBatteryLevel>();
-                Screen<UIWarningScreensCamera>();
+                Screen<UIWarningScreensCamera>()._warningScreensCamera.gameObject.AddComponent<ScaleCameraViewportBehaviour>();
             });
             Engine.RegisterScene("game", () => World(false));
             Engine.RegisterScene("game_battles", () => World(true));
@@ -101,12 +127,43 @@ namespace Player
             world.landSlots = Slots(world, BeastModel.Element.Land);
             world.seaSlots = Slots(world, BeastModel.Element.Sea);
             Inspector.Fill(world);
+            Decorations(world);
+            // the world's own effects, the co-op sky's nebula and clouds, and what fits it to the screen
+            Inspector.Fill(Inspector.Under<ReflectionManager>(world.game, "reflections"));
+            if (!battles)
+            {
+                Inspector.Fill(Inspector.Under<FadeInOutNebula>(world.game, "nebula"));
+                world.parallaxClouds.gameObject.AddComponent<RandomlyFlip>();
+            }
+            world.pieceName.gameObject.AddComponent<ScaleTextForScreenSize>();
+            world.scoreDisplay.gameObject.AddComponent<StickToCorner>().mainCamera = true;
+            world.bestiaryStamp.AddComponent<PreserveScale>();
             if (battles)
             {
                 // the battles' own UI and the rules reference are part of the world, hidden with it until the game shows it
                 foreach (var ui in new Component[] { world.competitive, world.competitive.uiCardArea, world.competitive.uiArtefactScrollSelect, world.competitive.uiCompetitiveSelmevoPrompt })
                     ui.transform.SetParent(world.game.transform, false);
                 Inspector.Fill(Inspector.Under<UIRulesReference>(world.game, "rules reference"));
+                foreach (var region in GameData.Regions)
+                {
+                    // each guardian its region's attack
+                    var guardian = world.competitive.GetGuardian(region);
+                    guardian.region = region;
+                    Object.DestroyImmediate(guardian.attack.gameObject);
+                    guardian.attack = (UIGuardianAttack)Inspector.Under(typeof(UIGuardianAttack).Assembly.GetType("UIGuardianAttack" + region), guardian.gameObject, "attack");
+                    Inspector.Fill(guardian.attack);
+                    // a region's collapse tints the world and its guardian's score
+                    var gradient = Inspector.Under<UICollapseGradient>(world.game, region + " collapse gradient");
+                    gradient.region = region;
+                    Inspector.Fill(gradient);
+                    var score = Inspector.Under<UICollapseScoreColor>(world.game, region + " score");
+                    score._region = region;
+                    Inspector.Fill(score);
+                }
+                if (world.competitive.seaGuardian.attack is UIGuardianAttackSea sea) sea._rawJetMarkerEnd.localPosition = new Vector3(100, 0, 0);
+                var lights = Inspector.Under<TurnOnComponentDuringCompetitiveCollapse>(world.game, "collapse lights", typeof(Animator));
+                lights.component = lights.GetComponent<Animator>();
+                Inspector.Under<LegendaryRequirementsPopupButton>(world.competitive.uiCompetitiveSelmevoPrompt._worldOverlayLegendaryRequirementConfirmation, "turn requirements off", typeof(UnityEngine.UI.Button));
                 // one look for each region's cards
                 world.competitive.uiCardArea._playerConfigurations = GameData.Regions
                     .Select(region => new UICardArea.PlayerConfiguration
@@ -128,6 +185,34 @@ namespace Player
                 // a pip for each charge of Alberick's Fury
                 world.uiBeastPrefab.GetComponent<UIBeast>()._albericksFuryMarkerPrefab._totalPips = (int)GameManager.instance.persistentCardEffectManager.albericksFuryDuration;
             }
+        }
+
+        /// <summary>Two decorations a region, moving in as its score passes 1 and 6.</summary>
+        static void Decorations(UIWorld world)
+        {
+            var manager = world.decorationManager;
+            System.Collections.Generic.List<DecorationManager.DecorationItem> Items(BeastModel.Element region)
+            {
+                return new[] { 1, 6 }.Select(start =>
+                {
+                    var decoration = Inspector.Under<DecorationSimple>(world.game, region + " decoration " + start);
+                    decoration.shownPos = new Vector3(400 * ((int)region - 1), 300, 0);
+                    decoration.hiddenPos = decoration.shownPos + new Vector3(0, -200, 0);
+                    Inspector.Fill(decoration);
+                    return new DecorationManager.DecorationItem { decoration = decoration, start = start, span = 5 };
+                }).ToList();
+            }
+            manager.landDecorations = Items(BeastModel.Element.Land);
+            manager.airDecorations = Items(BeastModel.Element.Air);
+            manager.seaDecorations = Items(BeastModel.Element.Sea);
+        }
+
+        static Transform Point(Component owner, string name, float height)
+        {
+            var point = new GameObject(name).transform;
+            point.SetParent(owner.transform.parent, false);
+            point.localPosition = new Vector3(0, height, 0);
+            return point;
         }
 
         static System.Collections.Generic.List<UIBeastSlot> Slots(UIWorld world, BeastModel.Element region)

@@ -1,7 +1,9 @@
 // Stand-in for the Bluetooth LE plugin (BluetoothLEHardwareInterface and its receiver BluetoothDeviceScript).
 // Instead of a radio it talks to the SimulatedPeripheral objects that are "in range" (Peripherals): it scans their
 // advertising, connects, lists their services and characteristics, reads, writes and subscribes. As on a phone, every
-// callback arrives later on the frame loop (BluetoothDeviceScript.Update), never inside the call that asked for it.
+// callback arrives later on the frame loop (BluetoothDeviceScript.Update), never inside the call that asked for it; a
+// connect to a device out of range waits until it is back, and the host's Bluetooth switched off or on is reported to
+// the callbacks given to Initialize, as the plugin reports a change of state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +61,7 @@ public static class BluetoothLEHardwareInterface
     /// <summary>The devices in range.</summary>
     public static readonly List<SimulatedPeripheral> Peripherals = new List<SimulatedPeripheral>();
     /// <summary>Whether the host's Bluetooth is on; when off, Initialize reports "Bluetooth LE Powered Off".</summary>
-    public static bool PoweredOn = true;
+    public static bool PoweredOn { get; private set; } = true;
 
     static BluetoothDeviceScript script;
     static bool initialized;
@@ -68,8 +70,13 @@ public static class BluetoothLEHardwareInterface
     static Action<string, string, int, byte[]> scanAdvertising;
     static bool scanning;
     static float lastAdvertisingReport = -1;
-    class Link { public SimulatedPeripheral device; public Action<string> disconnect; public Dictionary<string, Action<string, byte[]>> listeners = new Dictionary<string, Action<string, byte[]>>(StringComparer.OrdinalIgnoreCase); }
+    /// <summary>Each connect's own disconnect callback is kept: a second connect to a linked device adds its own.</summary>
+    class Link { public SimulatedPeripheral device; public readonly List<Action<string>> disconnects = new List<Action<string>>(); public Dictionary<string, Action<string, byte[]>> listeners = new Dictionary<string, Action<string, byte[]>>(StringComparer.OrdinalIgnoreCase); }
     static readonly List<Link> links = new List<Link>();
+    /// <summary>Connects waiting for their device to come into range, by its id.</summary>
+    static readonly Dictionary<string, Action> waiting = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase);
+    static Action reportInitialized;
+    static Action<string> reportError;
 
     static void Later(Action a) { if (a != null && script) script.pending.Enqueue(a); }
     static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
@@ -84,6 +91,8 @@ public static class BluetoothLEHardwareInterface
             UnityEngine.Object.DontDestroyOnLoad(go);
             script = go.AddComponent<BluetoothDeviceScript>();
         }
+        reportInitialized = action;
+        reportError = errorAction;
         if (!PoweredOn) { Later(() => errorAction?.Invoke("Bluetooth LE Powered Off")); return script; }
         initialized = true;
         Later(action);
@@ -94,8 +103,38 @@ public static class BluetoothLEHardwareInterface
     {
         StopScan();
         foreach (var l in links.ToList()) Disconnect(l, false);
+        waiting.Clear();
         initialized = false;
+        reportInitialized = null;
+        reportError = null;
         Later(action);
+    }
+
+    /// <summary>The host's Bluetooth switched on or off: off drops every link; either is reported to Initialize's callbacks.</summary>
+    public static void SetPoweredOn(bool on)
+    {
+        if (on == PoweredOn) return;
+        PoweredOn = on;
+        if (on)
+        {
+            if (reportInitialized == null) return;
+            initialized = true;
+            Later(reportInitialized);
+            return;
+        }
+        StopScan();
+        foreach (var l in links.ToList()) Disconnect(l, true);
+        waiting.Clear();
+        initialized = false;
+        var error = reportError;
+        Later(() => error?.Invoke("Bluetooth LE Powered Off"));
+    }
+
+    /// <summary>A device leaves radio range (dropping its link) or comes back.</summary>
+    public static void SetInRange(SimulatedPeripheral device, bool inRange)
+    {
+        if (!inRange) { Dropped(device); Peripherals.Remove(device); }
+        else if (!Peripherals.Contains(device)) Peripherals.Add(device);
     }
 
     public static void ScanForPeripheralsWithServices(string[] serviceUUIDs, Action<string, string> action, Action<string, string, int, byte[]> actionAdvertisingInfo = null, bool rssiOnly = false)
@@ -115,6 +154,8 @@ public static class BluetoothLEHardwareInterface
     internal static void Tick()
     {
         foreach (var p in Peripherals.ToList()) p.Tick();
+        foreach (var w in waiting.ToList())
+            if (Find(w.Key) != null) { waiting.Remove(w.Key); w.Value(); }
         if (!scanning) return;
         bool report = Time.realtimeSinceStartup - lastAdvertisingReport >= 0.1f;
         if (report) lastAdvertisingReport = Time.realtimeSinceStartup;
@@ -135,9 +176,10 @@ public static class BluetoothLEHardwareInterface
     public static void ConnectToPeripheral(string name, Action<string> connectAction, Action<string, string> serviceAction, Action<string, string, string> characteristicAction, Action<string> disconnectAction = null)
     {
         var p = Find(name);
-        if (!initialized || p == null) return;
+        if (!initialized) return;
+        if (p == null) { waiting[name] = () => ConnectToPeripheral(name, connectAction, serviceAction, characteristicAction, disconnectAction); return; }
         var link = LinkOf(p.Id) ?? new Link { device = p };
-        link.disconnect = disconnectAction;
+        if (disconnectAction != null && !link.disconnects.Contains(disconnectAction)) link.disconnects.Add(disconnectAction);
         if (!links.Contains(link)) links.Add(link);
         Later(() =>
         {
@@ -156,6 +198,7 @@ public static class BluetoothLEHardwareInterface
     public static void DisconnectPeripheral(string name, Action<string> action)
     {
         var link = name == null ? null : LinkOf(name);
+        if (name != null) waiting.Remove(name);
         if (link != null) { Disconnect(link, true); }
         if (action != null) Later(() => action(name));
     }
@@ -166,8 +209,8 @@ public static class BluetoothLEHardwareInterface
         link.device.Connected = false;
         link.device.subscribed.Clear();
         link.device.OnDisconnected();
-        var d = link.disconnect;
-        if (notify && d != null) { var id = link.device.Id; Later(() => d(id)); }
+        var id = link.device.Id;
+        if (notify) foreach (var d in link.disconnects.ToList()) Later(() => d(id));
     }
 
     internal static void Dropped(SimulatedPeripheral p) { var link = LinkOf(p.Id); if (link != null) Disconnect(link, true); }
@@ -225,7 +268,7 @@ public static class BluetoothLEHardwareInterface
     }
 
     /// <summary>Forgets the links and the scan: a fresh plugin for a fresh player (Engine.Reset).</summary>
-    public static void Reset() { links.Clear(); StopScan(); initialized = false; script = null; }
+    public static void Reset() { links.Clear(); waiting.Clear(); StopScan(); initialized = false; script = null; reportInitialized = null; reportError = null; PoweredOn = true; }
 
     public static void OpenSettings() { Debug.Log("[Bluetooth] OpenSettings"); }
     public static bool GuidedAccessEnabled() { return false; }

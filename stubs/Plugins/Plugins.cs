@@ -1,5 +1,6 @@
 // Stand-ins for small third-party plugins the game calls:
-// - Fabric.Crashlytics: records what it is given and prints one line; Crash() throws as the real one crashes.
+// - Fabric.Crashlytics: records what it is given and the exceptions Unity logs, and prints one line; Crash() throws
+//   as the real one crashes.
 // - Unity.IO.Compression: the old gzip port, handed on to System.IO.Compression.
 // - UnitySpineImporter: SkinController with its slot objects (imported Spine skeletons).
 // - NoodlePermissionGranter: Android runtime permissions; on this host every permission is granted.
@@ -13,11 +14,15 @@ namespace Fabric.Crashlytics
     public static class Crashlytics
     {
         public static readonly List<string> Logged = new List<string>();
-        public static void Log(string message) { Logged.Add(message); Console.Out.WriteLine("[Crashlytics] " + message); }
+        static Crashlytics()
+        {
+            Application.logMessageReceived += (condition, stackTrace, type) => { if (type == LogType.Exception) RecordCustomException("logged", condition, stackTrace); };
+        }
+        public static void Log(string message) { Logged.Add(message); Debug.Log("[Crashlytics] " + message); }
         public static void RecordCustomException(string name, string reason, string stackTraceString)
         {
             Logged.Add(name + ": " + reason);
-            Console.Out.WriteLine("[Crashlytics] exception " + name + ": " + reason);
+            Debug.Log("[Crashlytics] exception " + name + ": " + reason);
         }
         public static void Crash() { Log("Crash()"); throw new InvalidOperationException("Crashlytics.Crash()"); }
     }

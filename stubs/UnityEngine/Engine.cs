@@ -229,7 +229,7 @@ namespace UnityEngine
         }
 
         // ---- the frame loop ----
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, Destroy.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end of frame, Destroy.</summary>
         public static void Frame()
         {
             Time.Advance(FrameStep);
@@ -249,6 +249,8 @@ namespace UnityEngine
             Send("Update");
             RunCoroutines(CoroutinePhase.Update);
             Send("LateUpdate");
+            GUI.Labels.Clear();
+            Send("OnGUI");
             RunCoroutines(CoroutinePhase.EndOfFrame);
             ProcessDestroys();
         }

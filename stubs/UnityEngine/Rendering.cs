@@ -207,8 +207,10 @@ namespace UnityEngine
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        /// <summary>The labels drawn in this frame's OnGUI, for the player's show.</summary>
+        public static readonly List<string> Labels = new List<string>();
+        public static void Label(Rect position, string text) { Labels.Add(text); }
+        public static void Label(Rect position, string text, GUIStyle style) { Labels.Add(text); }
         public static bool Button(Rect position, string text) { return false; }
         public static GUISkin skin { get; } = new GUISkin();
     }
@@ -426,7 +428,7 @@ namespace UnityEngine
             public Vector3 position, rotation, scale = Vector3.one;
         }
         bool playing;
-        float playStart;
+        float playStart, aliveUntil;
         public int particleCount { get; private set; }
         public bool isPlaying { get { return playing; } }
         public bool isEmitting { get { return playing; } }
@@ -449,15 +451,21 @@ namespace UnityEngine
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            foreach (var p in WithChildren(withChildren)) { p.playing = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.particleCount = 0; }
+            foreach (var p in WithChildren(withChildren))
+            {
+                // what it emitted (playing, or on since it was switched on) dies out over the particles' lifetime
+                if (p.playing || p.settings.playOnAwake && p.gameObject.activeInHierarchy) p.aliveUntil = Time.time + p.settings.startLifetime.constantMax;
+                p.playing = false;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) { p.particleCount = 0; p.aliveUntil = 0; }
+            }
         }
         public void Pause(bool withChildren = true) { foreach (var p in WithChildren(withChildren)) p.isPaused = true; }
-        public void Clear(bool withChildren = true) { foreach (var p in WithChildren(withChildren)) p.particleCount = 0; }
+        public void Clear(bool withChildren = true) { foreach (var p in WithChildren(withChildren)) { p.particleCount = 0; p.aliveUntil = 0; } }
         public void Emit(int count) { particleCount = Math.Min(settings.maxParticles, particleCount + count); }
         public void Emit(EmitParams emitParams, int count) { Emit(count); }
         public bool IsAlive(bool withChildren = true)
         {
-            foreach (var p in WithChildren(withChildren)) if (p.playing || p.particleCount > 0) return true;
+            foreach (var p in WithChildren(withChildren)) if (p.playing || p.particleCount > 0 || Time.time < p.aliveUntil) return true;
             return false;
         }
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true)

@@ -46,9 +46,10 @@ namespace UnityEngine
         /// <summary>Every line logged, for the player and the tests.</summary>
         public static readonly List<string> History = new List<string>();
         public static int ExceptionCount { get; private set; }
-        static void Write(string prefix, object message)
+        static void Write(string prefix, object message, LogType type = LogType.Log)
         {
             string line = prefix + message;
+            Application.Report(message as Exception, line, type);
             History.Add(line);
             if (History.Count > 5000) History.RemoveRange(0, 1000);
             if (Quiet) return;
@@ -62,10 +63,10 @@ namespace UnityEngine
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
-        public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
-        public static void LogException(Exception exception) { ExceptionCount++; Write("Exception: ", exception); }
+        public static void LogError(object message) { Write("Error: ", message, LogType.Error); }
+        public static void LogError(object message, Object context) { Write("Error: ", message, LogType.Error); }
+        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args), LogType.Error); }
+        public static void LogException(Exception exception) { ExceptionCount++; Write("Exception: ", exception, LogType.Exception); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
         public static void Assert(bool condition) { if (!condition) Write("Assertion failed", ""); }
         public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: ", message); }
@@ -99,6 +100,13 @@ namespace UnityEngine
         /// <summary>Every URL opened, for the player and the tests.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
         public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("[OpenURL] " + url); }
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        /// <summary>Every line logged, as Unity reports it to a crash reporter.</summary>
+        public static event LogCallback logMessageReceived;
+        internal static void Report(Exception exception, string line, LogType type)
+        {
+            logMessageReceived?.Invoke(exception != null ? exception.GetType().Name + ": " + exception.Message : line, exception?.StackTrace ?? "", type);
+        }
         public static bool Quitting { get; private set; }
         public static void Quit() { Quitting = true; Debug.Log("[Application] Quit"); }
     }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Player;
+using UnityEngine;
 using Xunit;
 
 public class BattleTests
@@ -24,6 +25,11 @@ public class BattleTests
         int before = Pop();
         session.Run("weight 0", "wait 3");
         Assert.True(Play.Game.collapseManager.collapsed);
+        // the collapsing region's gradient and score colour
+        var region = Play.Game.playerManager.currentPlayer.region;
+        var world = Play.Game.uiManager.uiWorld;
+        Assert.Equal(1f, world.game.GetComponentsInChildren<UICollapseGradient>().Single(g => g.region == region).gradient.GetAlpha());
+        Assert.Equal(Color.red, world.game.GetComponentsInChildren<UICollapseScoreColor>().Single(c => c._region == region)._text.color);
         var pops = Enumerable.Range(0, 15).Select(i => { session.Run("wait 1"); return Pop(); }).ToList();
         Assert.True(pops.Zip(pops.Skip(1), (a, b) => a - b).All(step => step >= 0 && step <= 1), string.Join(",", pops));
         Assert.True(pops.Last() < before);
@@ -34,6 +40,7 @@ public class BattleTests
         Assert.All(winners, w => Assert.True(w.GetScore() >= losers.Max(l => l.GetScore())));
         Assert.True(Play.Game.uiManager.competitiveGameOver.gameObject.activeSelf);
         Assert.Equal(GameManager.GameType.Competitive, Play.Game.persistenceManager.lastGameType);
+        Assert.Empty(Play.Exceptions());
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Player;
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -32,6 +33,7 @@ public class CoopTests
         var session = Play.AtMainMenu(folder);
         session.Run("call UISplash.OnPressStart", "wait 2");
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
+        Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 
         session.Place(1, 700, 700);
         var beast = Assert.Single(Play.Game.beastModel.beasts);
@@ -45,7 +47,10 @@ public class CoopTests
         session.Run("wait 15");
         Assert.Equal(GameManager.State.End, Play.Game.state);
 
+        Assert.Empty(Play.Exceptions());
+
         Play.Start(folder).Run("wait 2");
+        Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
         Assert.Equal(3, Play.Game.persistenceManager.highScore);
         Assert.Equal(1, Play.Game.persistenceManager.timesPlayed);
         var found = Play.Game.persistenceManager.AttemptFindPersistedBeast(beast.definition);

@@ -8,28 +8,41 @@ using Xunit;
 /// <summary>Runs the player as a user would: its scenes, the simulated base and the commands of the README.</summary>
 static class Play
 {
-    public static Session Start(string persistentFolder = null)
+    public static Session Start(string persistentFolder = null, string dataFolder = null)
     {
         Debug.Quiet = true;
         Debug.History.Clear();
-        persistentFolder = persistentFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        return new Session(GameData.Find(), persistentFolder, new StringWriter());
+        persistentFolder = persistentFolder ?? NewFolder();
+        return new Session(dataFolder ?? GameData.Find(), persistentFolder, new StringWriter());
+    }
+
+    static string NewFolder() => Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+    /// <summary>A copy of data/ whose settings.json also holds the given inspector values.</summary>
+    public static string DataWith(string settings)
+    {
+        var folder = NewFolder();
+        Directory.CreateDirectory(folder);
+        foreach (var file in Directory.GetFiles(GameData.Find())) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var path = Path.Combine(folder, "settings.json");
+        File.WriteAllText(path, File.ReadAllText(path).TrimEnd().TrimEnd('}') + "," + settings + "}");
+        return folder;
     }
 
     /// <summary>Started, connected, past the first-run intro, at the main menu.</summary>
-    public static Session AtMainMenu(string persistentFolder = null)
+    public static Session AtMainMenu(string persistentFolder = null, string dataFolder = null)
     {
-        var session = Start(persistentFolder);
+        var session = Start(persistentFolder, dataFolder);
         session.Run("wait 13", "call UITutorialIntro.QuitTutorial", "wait 1");
         return session;
     }
 
-    /// <summary>From the main menu to the first turn of a battle, Air and Land playing, with or without cards.</summary>
-    public static Session StartBattle(bool withCards)
+    /// <summary>From the main menu to the first turn of a battle, Air and Land (or the given regions) playing, with or without cards.</summary>
+    public static Session StartBattle(bool withCards, string first = "air", string second = "land")
     {
         var session = AtMainMenu();
         session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3",
-            "call UIGuardianToggle(_airToggle).OnClick", "call UIGuardianToggle(_landToggle).OnClick");
+            "call UIGuardianToggle(_" + first + "Toggle).OnClick", "call UIGuardianToggle(_" + second + "Toggle).OnClick");
         if (!withCards) session.Run("call BattlesRequirementsToggle(_cardRequirementsButton).OnPressToggleButton");
         session.Run("wait 1", "call UIGuardianSelect.OnPressStart", "wait 3");
         return session;
@@ -50,6 +63,18 @@ static class Play
     public static void Place(this Session session, int blockId, int tagWeight, int baseWeight)
     {
         session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait 40");
+    }
+
+    /// <summary>Whether the condition holds at some moment within the next seconds, looked at every half second.</summary>
+    public static bool Seen(this Session session, float seconds, Func<bool> condition)
+    {
+        bool seen = false;
+        for (float t = 0; t < seconds; t += 0.5f)
+        {
+            session.Run("wait 0.5");
+            seen |= condition();
+        }
+        return seen;
     }
 
     public static void Run(this Session session, params string[] lines)
