@@ -19,7 +19,12 @@ public class UIPreConnect : MonoBehaviour
 
     public void Start()
     {
-        ShowDoHavePlatform();
+        // Shown again by a connection made from the send-ticket screen, troubleshooting is already on its way to
+        // launching the game; the question panel would hide it.
+        if (!inTroubleshooting)
+        {
+            ShowDoHavePlatform();
+        }
     }
 
     public void OnPressStart()

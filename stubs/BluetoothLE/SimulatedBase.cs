@@ -28,8 +28,8 @@ public class SimulatedBase : SimulatedPeripheral
 
     float lastSample = -1;
     readonly Dictionary<int, ulong> uids = new Dictionary<int, ulong>();
-    /// <summary>The tags written in DIY mode, by uid; the data to write and whether writing is armed.</summary>
-    readonly HashSet<ulong> written = new HashSet<ulong>();
+    /// <summary>The weights written on tags in DIY mode, by uid; the data to write and whether writing is armed.</summary>
+    readonly Dictionary<ulong, int> written = new Dictionary<ulong, int>();
     byte[] tagToWrite;
     byte writeControl;
 
@@ -103,7 +103,8 @@ public class SimulatedBase : SimulatedPeripheral
         if (samples.Count > 0) Notify(Full("0101"), samples.ToArray());
     }
 
-    /// <summary>A piece's tag is read: category 0, its block id and the weight written on it.</summary>
+    /// <summary>A piece's tag is read: category 0, its block id and the weight written on it (a tag written in DIY mode
+    /// carries the weight it was written with).</summary>
     public void PresentTag(int blockId, int weight) { SendTag(0, blockId, weight); }
 
     /// <summary>A card's tag is read: category 1 and the card's id.</summary>
@@ -129,12 +130,13 @@ public class SimulatedBase : SimulatedPeripheral
             WriteTag(uid);
             return;
         }
+        bool wasWritten = written.TryGetValue(uid, out int writtenWeight);
         var packet = new byte[20];
         BigEndian((long)uid, 7).CopyTo(packet, 0);
         packet[7] = category;
         BigEndian(id, 3).CopyTo(packet, 8);
-        BigEndian(weight, 2).CopyTo(packet, 11);
-        packet[13] = (byte)(written.Contains(uid) ? 1 : 0);
+        BigEndian(wasWritten ? writtenWeight : weight, 2).CopyTo(packet, 11);
+        packet[13] = (byte)(wasWritten ? 1 : 0);
         packet[19] = 0x01;
         Notify(Full("0201"), packet);
     }
@@ -145,7 +147,7 @@ public class SimulatedBase : SimulatedPeripheral
     {
         int id = (tagToWrite[0] << 24) | (tagToWrite[1] << 16) | (tagToWrite[2] << 8) | tagToWrite[3];
         uids[id] = uid;
-        if (tagToWrite[6] != 0) written.Add(uid);
+        if (tagToWrite[6] != 0) written[uid] = tagToWrite[4] << 8 | tagToWrite[5];
         var packet = new byte[20];
         BigEndian((long)uid, 7).CopyTo(packet, 0);
         Array.Copy(tagToWrite, 0, packet, 7, 6);

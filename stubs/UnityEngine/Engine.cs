@@ -24,7 +24,8 @@ namespace UnityEngine
         public static float FixedStep = 0.02f;
 
         static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        /// <summary>The behaviours whose type has each per-frame message, in the order they were added.</summary>
+        static readonly Dictionary<string, List<MonoBehaviour>> receivers = new[] { "FixedUpdate", "Update", "LateUpdate", "OnGUI" }.ToDictionary(m => m, m => new List<MonoBehaviour>());
         static readonly HashSet<MonoBehaviour> unstarted = new HashSet<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
@@ -72,7 +73,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
-            objects.Clear(); behaviours.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
+            objects.Clear(); foreach (var r in receivers.Values) r.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
             scenes.Clear(); deferred.Clear(); deferDepth = 0; fixedTime = 0; loadingScene = null;
             Time.Reset();
             Random.InitState(Random.StartSeed);
@@ -141,7 +142,7 @@ namespace UnityEngine
             go.components.Add(c);
             foreach (var required in type.GetCustomAttributes<RequireComponent>(true))
                 if (go.GetComponent(required.type) == null) AddComponent(go, required.type);
-            if (c is MonoBehaviour mb) { behaviours.Add(mb); unstarted.Add(mb); }
+            if (c is MonoBehaviour mb) AddBehaviour(mb);
             if (go.activeInHierarchy)
             {
                 if (deferDepth > 0) deferred.Add(go);
@@ -265,8 +266,14 @@ namespace UnityEngine
         /// <summary>Sends a per-frame message to the started, active behaviours that have it.</summary>
         static void Send(string message)
         {
-            foreach (var b in behaviours.ToArray())
-                if (!b.destroyed && b.started && FindMessage(b.GetType(), message) != null && b.isActiveAndEnabled) SendMessage(b, message);
+            foreach (var b in receivers[message].ToArray())
+                if (!b.destroyed && b.started && b.isActiveAndEnabled) SendMessage(b, message);
+        }
+
+        static void AddBehaviour(MonoBehaviour mb)
+        {
+            unstarted.Add(mb);
+            foreach (var r in receivers) if (FindMessage(mb.GetType(), r.Key) != null) r.Value.Add(mb);
         }
 
         // ---- coroutines ----
@@ -362,7 +369,7 @@ namespace UnityEngine
             {
                 if (wasActive) Sleep(b);
                 if (b.awoken) SendMessage(b, "OnDestroy");
-                if (b is MonoBehaviour mb) { StopAllCoroutines(mb); behaviours.Remove(mb); unstarted.Remove(mb); }
+                if (b is MonoBehaviour mb) { StopAllCoroutines(mb); foreach (var r in receivers.Values) r.Remove(mb); unstarted.Remove(mb); }
             }
             c.destroyed = true;
         }
@@ -415,7 +422,7 @@ namespace UnityEngine
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.owner = go;
                 go.components.Add(copy);
-                if (copy is MonoBehaviour mb) { behaviours.Add(mb); unstarted.Add(mb); }
+                if (copy is MonoBehaviour mb) AddBehaviour(mb);
                 if (c is Behaviour sb && !sb.enabled) ((Behaviour)copy).enabled = false;
                 map[c] = copy;
             }
