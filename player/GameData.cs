@@ -28,7 +28,7 @@ namespace Player
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
-        class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
+        class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate, resurrectionTarget; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
         class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
         class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
         class CardEntry { public int cardID; public CardDefinition.CardAction action; }
@@ -89,6 +89,7 @@ namespace Player
                 if (e.fromCross1 != null) b.fromCross1 = byUid[e.fromCross1];
                 if (e.fromCross2 != null) b.fromCross2 = byUid[e.fromCross2];
                 if (e.fromMigrate != null) b.fromMigrate = byUid[e.fromMigrate];
+                if (e.resurrectionTarget != null) b.maybeResurrectionTarget = byUid[e.resurrectionTarget];
             }
         }
 

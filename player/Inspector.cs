@@ -42,6 +42,8 @@ namespace Player
             { "bestiaryListItem", new[] { typeof(UIBestiaryButton) } },
             { "beastPrefab", new[] { typeof(BeastImageStack) } },
             { "_boulderPrefab", new[] { typeof(UILandAttackBoulder) } }, { "_impactCloudPrefab", new[] { typeof(UILandAttackImpactClouds) } },
+            { "endTryAgainPrefab", new[] { typeof(UIPlayAgainForTutorialEnd), typeof(UnityEngine.UI.Button) } },
+            { "moonPrefab", new[] { typeof(UIMoon), typeof(UnityEngine.EventSystems.EventTrigger) } },
             { "artefactRowPrefab", new[] { typeof(UnityEngine.UI.Button), typeof(UINavigation.DIYModeUISelectableElement), typeof(TMPro.TextMeshProUGUI) } },
         };
         static Type[] Layout { get { return new[] { typeof(UIZoomedLayout), typeof(PlayAnim) }; } }
@@ -55,6 +57,7 @@ namespace Player
             { "_spiral", Image }, { "_glows", Image }, { "_shockwaves", Image },
             { "_beastMask", new[] { typeof(UnityEngine.UI.Mask), typeof(UnityEngine.UI.Image) } },
             { "beastStack", new[] { typeof(UISetScaleToFillParentRectTransform) } }, { "_clouds", new[] { typeof(Rotate) } },
+            { "content", new[] { typeof(CanvasGroup) } },
         };
         static Type[] Image { get { return new[] { typeof(SVGImporter.SVGImage) }; } }
 
@@ -81,7 +84,7 @@ namespace Player
             // the layers, parts and bits that the code walks over
             { "UICompetitiveLandscape._layers", 3 }, { "UIGuardianDecoration._elements", 3 }, { "UISwirlyBits._rotatingBits", 3 },
             { "UICompetitiveGameOver._fireworks", 3 }, { "UICooperativeGameOver.uiAppears", 3 }, { "UIMiracle.uiWeightCounts", 3 },
-            { "ReflectionManager.reflections", 3 }, { "UILandAttackImpactClouds._clouds", 3 }, { "UILandAttackBoulder._boulderAssets", 1 },
+            { "ReflectionManager.reflections", 3 }, { "UIMiracle.notFullMoonSprite", 2 }, { "UIMiracle.notFullMoonSpriteFailed", 2 }, { "UILandAttackImpactClouds._clouds", 3 }, { "UILandAttackBoulder._boulderAssets", 1 },
         };
 
         /// <summary>Sets the inspector values of data/settings.json on a component as it is filled.</summary>

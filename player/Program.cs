@@ -129,9 +129,12 @@ namespace Player
                 "score: " + gm.scoreManager.score,
             };
             if (gm.uiManager != null && gm.uiManager.InUISequence()) lines.Add("showing a sequence");
-            if (gm.uiManager != null && gm.uiManager.tutorialOverlay.visible) lines.Add("tutorial: " + gm.cooperativeTutorialManager.state);
+            if (gm.uiManager != null && gm.uiManager.tutorialOverlay.visible && gm.uiManager.tutorialOverlay.gameObject.activeInHierarchy) lines.Add("tutorial: " + gm.cooperativeTutorialManager.state);
             if (gm.beastModel.beasts != null && gm.beastModel.beasts.Count > 0)
                 lines.Add("beasts: " + string.Join(", ", gm.beastModel.beasts.Select(b => b.name + " " + b.pop + (b.extinct ? " (extinct)" : "") + Shown(gm.uiManager.uiWorld.GetUIBeastForBeast(b)))));
+            if (gm.miracleManager.currentMiracles.Count > 0)
+                lines.Add("miracles: " + string.Join(", ", gm.miracleManager.currentMiracles.Select(m => m.category + " " + m.behaviour + " " + m.state + " " + m.stored
+                    + (m.fullMoon.HasValue ? (m.fullMoon.Value ? " (full moon up)" : " (crescent up)") : ""))));
             if (gm.playerManager.players.Count > 0)
                 lines.Add("players: " + string.Join(", ", gm.playerManager.players.Select(p => p.region + (p == gm.playerManager.currentPlayer ? " (current)" : "")
                     + (gm.withCards ? " [" + string.Join(", ", p.cardsInHand.Select(c => c.cardDefinition.action)) + "]" : ""))));

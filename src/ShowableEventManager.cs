@@ -174,9 +174,17 @@ public class ShowableEventManager
                 break;
             case LegacyShowableEvent.Type.MiracleAdded:
                 se.miracle.AddUI();
+                // the stars a miracle starts with count towards the score
+                if (se.miracle.ui != null)
+                {
+                    while (se.miracle.ui.displayedStored < se.miracle.stored) se.miracle.ui.IncrementDisplayedStored();
+                }
+                uiManager.UpdateScoreDisplay(se.miracle.stored, se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
                 yield return new Delay(uiManager.T(0.5f));
                 break;
             case LegacyShowableEvent.Type.MiracleFailed:
+                // a failed miracle's stars leave the score with it
+                uiManager.UpdateScoreDisplay(-(se.miracle.ui != null ? se.miracle.ui.displayedStored : se.miracle.stored), se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
                 se.miracle.Remove();
                 yield return new Delay(uiManager.T(0.5f));
                 break;

@@ -86,6 +86,9 @@ static class Play
 
     public static GameManager Game => GameManager.instance;
 
+    /// <summary>Whether that showable event has been shown since the start.</summary>
+    public static bool Shown(string showableEvent) => Debug.History.Contains("ShowableEvent " + showableEvent);
+
     /// <summary>The exceptions logged since the start.</summary>
     public static System.Collections.Generic.IEnumerable<string> Exceptions() => Debug.History.Where(l => l.StartsWith("Exception"));
 }
