@@ -23,14 +23,33 @@ namespace Player
         public GenericSoundtrackDefinition[] genericSoundtracks;
         public RegionSoundtrackDefinition[] regionSoundtracks;
         public BeastSoundtrackDefinition[] soundtracks;
+        public MusicManagerConfig musicConfig;
         readonly string folder;
         readonly Dictionary<string, JsonElement> settings;
 
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
         class BeastEntry { public string uid, fromCross1, fromCross2, fromMigrate, resurrectionTarget; public PieceManager.Piece? piece; public BeastModel.Element element; public int startPop; public bool isAGhost, isLegendary; }
-        class SoundtrackEntry { public string name; public BeastSoundtrackDefinition.SoundtrackDefType defType; public BeastSoundtrackDefinition.ChordType chordType; public BeastModel.Element targetElement; }
-        class MusicEntry { public List<string> generic, noFadeIn; public List<RegionSoundtrackDefinition.Level> regionLevels; public List<SoundtrackEntry> soundtracks; }
+        class SoundtrackEntry
+        {
+            public string name, targetBeast, parentOne, parentTwo;
+            public BeastSoundtrackDefinition.SoundtrackDefType defType;
+            public BeastSoundtrackDefinition.ChordType chordType;
+            public BeastModel.Element targetElement;
+            public bool fabulous, arpeggio, useBeastCount;
+            public IntRange beastCount, elementScore, stackedPieceCount, arpFabBeastCount;
+            public int barDivision = 16;
+            public float retriggerWait = 32f, triggerOffset, length = 8f;
+        }
+        class MusicEntry
+        {
+            public List<string> generic, noFadeIn, bestiaryBed;
+            public List<RegionSoundtrackDefinition.Level> regionLevels;
+            public List<SoundtrackEntry> soundtracks;
+            public float bpm;
+            public string metronome;
+            public Dictionary<string, List<string>> beds;
+        }
         class CardEntry { public int cardID; public CardDefinition.CardAction action; }
         class PieceEntry { public int blockID, count; public PieceManager.Piece type; public PieceManager.Category category; public bool addon; public JsonElement? requirements; }
 
@@ -41,34 +60,6 @@ namespace Player
             strings = new TextAsset(File.ReadAllText(Path.Combine(folder, "strings.json"))) { name = "strings" };
             firmwareInit = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.dat"))) { name = "firmware.dat" };
             firmware = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.bin"))) { name = "firmware.bin" };
-            foreach (var name in Read<List<string>>("sounds.json"))
-            {
-                var sound = ScriptableObject.CreateInstance<SoundEffectDefinition>();
-                sound.name = name;
-                sound.gain = 1f;
-                sounds.Add(sound);
-            }
-            var music = Read<MusicEntry>("music.json");
-            genericSoundtracks = music.generic.Select(name => Soundtrack<GenericSoundtrackDefinition>(name)).ToArray();
-            foreach (var def in genericSoundtracks) def.shouldFadeIn = !music.noFadeIn.Contains(def.name);
-            regionSoundtracks = Regions
-                .SelectMany(region => music.regionLevels.Select(level =>
-                {
-                    var def = Soundtrack<RegionSoundtrackDefinition>(region + " " + level);
-                    def.region = region;
-                    def.level = level;
-                    return def;
-                })).ToArray();
-            soundtracks = music.soundtracks.Select(e =>
-            {
-                var def = ScriptableObject.CreateInstance<BeastSoundtrackDefinition>();
-                def.name = e.name;
-                def.defType = e.defType;
-                def.chordType = e.chordType;
-                def.targetElement = e.targetElement;
-                def.clips.Add(new AudioClip { name = e.name, length = 8f });
-                return def;
-            }).ToArray();
             var entries = Read<List<BeastEntry>>("beasts.json");
             var byUid = new Dictionary<string, BeastDefinition>();
             foreach (var e in entries)
@@ -91,6 +82,64 @@ namespace Player
                 if (e.fromMigrate != null) b.fromMigrate = byUid[e.fromMigrate];
                 if (e.resurrectionTarget != null) b.maybeResurrectionTarget = byUid[e.resurrectionTarget];
             }
+            var music = Read<MusicEntry>("music.json");
+            // every sound effect a blank clip of a second (a bed's a looping one of a bar's length), loops named so
+            foreach (var name in Read<List<string>>("sounds.json"))
+            {
+                var sound = ScriptableObject.CreateInstance<SoundEffectDefinition>();
+                sound.name = name;
+                sound.gain = 1f;
+                bool bed = music.beds.Values.Any(names => names.Contains(name));
+                sound.loop = bed || name.EndsWith("Loop");
+                sound.clip = new AudioClip { name = name, length = bed ? 2f : 1f };
+                sounds.Add(sound);
+            }
+            genericSoundtracks = music.generic.Select(name => Soundtrack<GenericSoundtrackDefinition>(name)).ToArray();
+            foreach (var def in genericSoundtracks) def.shouldFadeIn = !music.noFadeIn.Contains(def.name);
+            regionSoundtracks = Regions
+                .SelectMany(region => music.regionLevels.Select(level =>
+                {
+                    var def = Soundtrack<RegionSoundtrackDefinition>(region + " " + level);
+                    def.region = region;
+                    def.level = level;
+                    return def;
+                })).ToArray();
+            BeastDefinition Beast(string uid) { return uid == null ? null : beasts.Single(b => b.uid == uid); }
+            soundtracks = music.soundtracks.Select(e =>
+            {
+                var def = ScriptableObject.CreateInstance<BeastSoundtrackDefinition>();
+                def.name = e.name;
+                def.defType = e.defType;
+                def.chordType = e.chordType;
+                def.targetElement = e.targetElement;
+                def.targetBeast = Beast(e.targetBeast);
+                def.parentOne = Beast(e.parentOne);
+                def.parentTwo = Beast(e.parentTwo);
+                def.fabulous = e.fabulous;
+                def.arpeggio = e.arpeggio;
+                def.useBeastCount = e.useBeastCount;
+                def.beastCount = e.beastCount;
+                def.elementScore = e.elementScore;
+                def.stackedPieceCount = e.stackedPieceCount;
+                def.arpFabBeastCount = e.arpFabBeastCount;
+                def.barDivision = e.barDivision;
+                def.retriggerWait = e.retriggerWait;
+                def.triggerOffset = e.triggerOffset;
+                def._gainLow = def._gainHigh = 1f;
+                def.clips.Add(new AudioClip { name = e.name, length = e.length });
+                return def;
+            }).ToArray();
+            // the music's settings: tempo, the beds of each screen (sound effects) and of the bestiary, the metronome
+            musicConfig = ScriptableObject.CreateInstance<MusicManagerConfig>();
+            musicConfig.name = "MusicManagerConfig";
+            musicConfig.bpm = music.bpm;
+            List<SoundEffectDefinition> Bed(string key) { return music.beds[key].Select(name => sounds.Single(d => d.name == name)).ToList(); }
+            musicConfig.worldBed = Bed("worldBed");
+            musicConfig.presentedBed = Bed("presentedBed");
+            musicConfig.splashBed = Bed("splashBed");
+            musicConfig.platformDisconnectBed = Bed("platformDisconnectBed");
+            musicConfig.bestiaryBed = soundtracks.Where(d => music.bestiaryBed.Contains(d.name)).ToList();
+            musicConfig.metronome = soundtracks.Single(d => d.name == music.metronome);
         }
 
         /// <summary>A soundtrack with a blank minute-long clip.</summary>
@@ -118,6 +167,8 @@ namespace Player
                 if (p.requirements.HasValue) JsonUtility.FromJsonOverwrite(p.requirements.Value.GetRawText(), assets.requirements);
                 return assets;
             }).ToList();
+            gameManager.miracleManager.hasteTick = soundtracks.Single(d => d.name == "HasteTick");
+            gameManager.miracleManager.urgentHasteTick = soundtracks.Single(d => d.name == "UrgentHasteTick");
             pieceManager.legendaryPieces = pieces.Where(p => p.category == PieceManager.Category.LegendaryBeast).Select(p => p.type).ToList();
             pieceManager.unlockablePieces = pieces.Where(p => p.addon).Select(p => p.type).ToList();
             gameManager.cardManager.cards = Read<List<CardEntry>>("cards.json").Select(c =>

@@ -147,6 +147,9 @@ namespace Player
                     .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value)).ToList();
                 if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
             }
+            // what is heard: the clips of the sources playing, unless muted
+            var sounds = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).Distinct().ToList();
+            if (sounds.Count > 0) lines.Add("playing: " + string.Join(", ", sounds) + (MusicManager.instance.musicMuted ? " (music muted)" : "") + (MusicManager.instance.sfxMuted ? " (effects muted)" : ""));
             // what the developer aids draw on the screen (OnGUI)
             lines.AddRange(GUI.Labels.Where(l => l.Length > 0).Select(l => "gui: " + l.Replace("\n", " | ")));
             if (gm.competitive && gm.state == GameManager.State.End)

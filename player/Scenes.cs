@@ -102,6 +102,8 @@ namespace Player
             {
                 var holder = new GameObject("SoundHolder").AddComponent<SoundHolder>();
                 Inspector.Fill(holder);
+                holder.config = data.musicConfig;
+                Inspector.Fill(holder.config);
                 holder.sfxDefs = data.sounds.ToList();
                 holder.genericSoundtrackDefs = data.genericSoundtracks;
                 holder.regionSoundtrackDefs = data.regionSoundtracks;

@@ -38,7 +38,7 @@ public class SfxManager : MonoBehaviour
     public void Setup(IEnumerable<SoundEffectDefinition> sfxDefs)
     {
         soundEffectDefinitions = sfxDefs.Where(d => d != null).ToList();
-        var beastUids = new HashSet<string>(FindObjectsOfType<BeastHolder>().SelectMany(h => h.beastDefs).Select(d => d.uid));
+        var beastUids = new HashSet<string>(GameManager.instance.beastModel.possibleBeasts.Select(d => d.uid));
         beastSoundEffectDefinitions = soundEffectDefinitions.Where(d => beastUids.Contains(d.name)).ToList();
     }
 

@@ -357,16 +357,16 @@ namespace UnityEngine
             set { scheduledStart = AudioSettings.dspTime - value; }
         }
         public int timeSamples { get { return (int)(time * (clip != null ? clip.frequency : 44100)); } set { time = value / (float)(clip != null ? clip.frequency : 44100); } }
-        /// <summary>Playing: started (or its scheduled start has come), not stopped, not past its end, and its clip not over unless it loops.</summary>
+        /// <summary>Playing: a clip started (or its scheduled start has come), not stopped, not past its end, and not over unless it loops.</summary>
         public bool isPlaying
         {
             get
             {
-                if (!playing || !isActiveAndEnabled) return false;
+                if (!playing || !isActiveAndEnabled || clip == null) return false;
                 double now = AudioSettings.dspTime;
                 if (now < scheduledStart) return true;
                 if (scheduledEnd >= 0 && now >= scheduledEnd) return false;
-                return loop || clip == null || now < scheduledStart + clip.length / Math.Max(0.01f, Math.Abs(pitch));
+                return loop || now < scheduledStart + clip.length / Math.Max(0.01f, Math.Abs(pitch));
             }
         }
         public void Play() { PlayScheduled(AudioSettings.dspTime); }

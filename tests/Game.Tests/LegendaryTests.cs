@@ -54,16 +54,17 @@ public class LegendaryTests
     }
 
     [Fact]
-    public void AHasteMiraclePassesWhenAPieceIsPlacedInTime()
+    public void AHasteMiraclePassesWhenAPieceIsPlacedInTimeAndFailsWhenItsTicksRunOut()
     {
         var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
-        session.Place(10, 100, 100);
+        session.Run("call UISplash.OnPressStart", "wait 2", "tag 10 100", "wait 1", "weight 100", "wait 5");
         Assert.Equal(MiracleBehaviour.FullTiming, OnlyMiracle.behaviour);
         Assert.Equal(Miracle.State.Live, OnlyMiracle.state);
         session.Run("tag 1 700", "wait 1", "weight 800");
-        Assert.True(session.Seen(40, () => OnlyMiracle.state == Miracle.State.Passed));
-        Assert.Equal(8, Play.Game.scoreManager.score);
+        Assert.True(session.Seen(10, () => OnlyMiracle.state == Miracle.State.Passed));
+
+        // its twenty ticks, half a second each, run out before the next piece
+        Assert.True(session.Seen(20, () => OnlyMiracle.state == Miracle.State.Failed));
     }
 
     [Fact]
