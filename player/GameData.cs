@@ -24,6 +24,8 @@ namespace Player
         public RegionSoundtrackDefinition[] regionSoundtracks;
         public BeastSoundtrackDefinition[] soundtracks;
         public MusicManagerConfig musicConfig;
+        /// <summary>The store demo's videos, blank clips of their lengths, the same for each language.</summary>
+        public StoreDemoVideoContainer storeDemoVideos;
         readonly string folder;
         readonly Dictionary<string, JsonElement> settings;
 
@@ -140,6 +142,14 @@ namespace Player
             musicConfig.platformDisconnectBed = Bed("platformDisconnectBed");
             musicConfig.bestiaryBed = soundtracks.Where(d => music.bestiaryBed.Contains(d.name)).ToList();
             musicConfig.metronome = soundtracks.Single(d => d.name == music.metronome);
+            var videos = Read<Dictionary<StoreDemoVideoContainer.VideoList, double>>("videos.json");
+            storeDemoVideos = ScriptableObject.CreateInstance<StoreDemoVideoContainer>();
+            storeDemoVideos.videoTranslations = Enumerable.Range(1, StoreDemoVideoContainer.LANGUAGE_LIST_LENGTH).Select(language => new StoreDemoVideoContainer.VideoContainer
+            {
+                language = ((GameManager.LanguageName)language).ToString(),
+                videoClips = ((StoreDemoVideoContainer.VideoList[])Enum.GetValues(typeof(StoreDemoVideoContainer.VideoList)))
+                    .Select(video => new UnityEngine.Video.VideoClip { name = video.ToString(), length = videos[video] }).ToArray(),
+            }).ToArray();
         }
 
         /// <summary>A soundtrack with a blank minute-long clip.</summary>

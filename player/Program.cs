@@ -147,6 +147,13 @@ namespace Player
                     .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value)).ToList();
                 if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
             }
+            // the store demo's text and video
+            var demo = gm.uiManager?.storeDemoOverlay;
+            if (demo != null && demo.isActiveAndEnabled)
+            {
+                if (demo.textPanel.iris.IsVisible) lines.Add("demo says: " + demo.textPanel.text.text);
+                if (demo.vdoPlayer.isPlaying) lines.Add("demo video: " + demo.vdoPlayer.clip.name);
+            }
             // what is heard: the clips of the sources playing, unless muted
             var sounds = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).Distinct().ToList();
             if (sounds.Count > 0) lines.Add("playing: " + string.Join(", ", sounds) + (MusicManager.instance.musicMuted ? " (music muted)" : "") + (MusicManager.instance.sfxMuted ? " (effects muted)" : ""));

@@ -46,6 +46,7 @@ namespace Player
                 new GameObject("ScreenIdle").AddComponent<ScreenIdle>();
                 Inspector.Under<PillarboxRequirementCheck>(uiManager.gameObject, "pillarbox");
                 Inspector.Fill(Inspector.Under<UIMandala>(uiManager.becomeFab.gameObject, "mandala"));
+                StoreDemo(uiManager.storeDemoOverlay, data);
                 // the main menu's bestiary button shows how many beasts are new; every button is off during transitions
                 var splash = uiManager.splash;
                 Inspector.Fill(Inspector.Under<UIBestiaryButtonWithBadge>(splash.gameObject, "bestiary button", typeof(UnityEngine.UI.Button)));
@@ -187,6 +188,34 @@ namespace Player
                 // a pip for each charge of Alberick's Fury
                 world.uiBeastPrefab.GetComponent<UIBeast>()._albericksFuryMarkerPrefab._totalPips = (int)GameManager.instance.persistentCardEffectManager.albericksFuryDuration;
             }
+        }
+
+        /// <summary>The store demo's overlay: its two video panels, text panels and orb, each with its iris, the videos
+        /// and the texture they play into, and the logo's play button.</summary>
+        static void StoreDemo(UIStoreDemo demo, GameData data)
+        {
+            UIStoreDemoIris Iris(Component shown)
+            {
+                return new UIStoreDemoIris { transform = shown.transform, tweenIn = Tween(), tweenOut = Tween() };
+            }
+            ManualTween Tween() { return new ManualTween { duration = new BaseDurational.Duration(0.3f, true) }; }
+            UIStoreDemo.TextPanel Text(string name)
+            {
+                var text = Inspector.Under<TMPro.TextMeshProUGUI>(demo.gameObject, name);
+                return new UIStoreDemo.TextPanel { panel = text.gameObject, text = text, iris = Iris(text) };
+            }
+            demo.videoPanels = Enumerable.Range(0, 2).Select(i =>
+            {
+                var image = Inspector.Under<UnityEngine.UI.RawImage>(demo.gameObject, "video panel " + i);
+                return new UIStoreDemo.VideoPanel { panel = image, iris = Iris(image) };
+            }).ToArray();
+            demo.textPanel = Text("text panel");
+            demo.continuePlayingPanel = Text("continue playing panel");
+            demo.magnifyingIris = Iris(demo.magnifyingOrb);
+            demo.renderTexture = new RenderTexture(UnityEngine.Screen.width, UnityEngine.Screen.height, 0);
+            demo.videoData = data.storeDemoVideos;
+            demo.btnLogoPlay.AddComponent<SVGImporter.SVGImage>();
+            demo.btnLogoPlay.AddComponent<StoreDemoButtonPress>();
         }
 
         /// <summary>Two decorations a region, moving in as its score passes 1 and 6.</summary>

@@ -42,7 +42,9 @@ namespace UnityEngine.Video
         public double frameRate { get; set; } = 30;
     }
 
-    public class VideoPlayer : Behaviour
+    /// <summary>Plays its clip on the simulated clock: it prepares at once, and reaches its loop point each time the clip's
+    /// length has passed (a behaviour of the stand-in's frame loop, so that it sees the frames).</summary>
+    public class VideoPlayer : MonoBehaviour
     {
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
@@ -82,8 +84,8 @@ namespace UnityEngine.Video
         }
         public void Pause() { playing = false; }
         public void Stop() { playing = false; isPrepared = false; }
-        /// <summary>The player calls this when a clip's length of simulated time has passed.</summary>
-        public void ReachLoopPoint() { if (!isLooping) playing = false; else startTime = Time.time; loopPointReached?.Invoke(this); }
+        void Update() { if (playing && clip != null && Time.time - startTime >= clip.length / playbackSpeed) ReachLoopPoint(); }
+        void ReachLoopPoint() { if (!isLooping) playing = false; else startTime = Time.time; loopPointReached?.Invoke(this); }
         internal void RaiseError(string message) { errorReceived?.Invoke(this, message); }
     }
 }
