@@ -201,6 +201,9 @@ namespace Player
             }).ToList();
         }
 
+        /// <summary>A text value of settings.json.</summary>
+        public string Setting(string key) { return settings[key].GetString(); }
+
         /// <summary>Sets the values that settings.json gives the component's type ("Type.field"), as the inspector holds them.</summary>
         public void Configure(UnityEngine.Object target)
         {

@@ -13,6 +13,8 @@ namespace Player
     public class Session
     {
         public readonly SimulatedBase Base = new SimulatedBase();
+        static ConfigurationServer configurationServer;
+        static MailServer mailServer;
         public readonly TextWriter Output;
 
         public Session(string dataFolder, string persistentFolder, TextWriter output)
@@ -25,7 +27,12 @@ namespace Player
             BluetoothLEHardwareInterface.Peripherals.Add(Base);
             Directory.CreateDirectory(persistentFolder);
             Application.persistentDataPath = persistentFolder;
-            Scenes.Register(new GameData(dataFolder));
+            var data = new GameData(dataFolder);
+            Scenes.Register(data);
+            // the stand-ins of the configuration's host and of the mail API, where the settings point
+            ConfigurationServer.Folder = Path.Combine(dataFolder, "remote");
+            if (configurationServer == null) configurationServer = new ConfigurationServer(data.Setting("RemoteConfigurationManager._productionConfigurationUrl"));
+            if (mailServer == null) mailServer = new MailServer(data.Setting("SupportTicket.baseUrl"));
             Engine.LoadScene(Scenes.First, false);
             Engine.Frame();
         }
@@ -154,6 +161,9 @@ namespace Player
                 if (demo.textPanel.iris.IsVisible) lines.Add("demo says: " + demo.textPanel.text.text);
                 if (demo.vdoPlayer.isPlaying) lines.Add("demo video: " + demo.vdoPlayer.clip.name);
             }
+            // the splash's outbound prompt, with its image
+            foreach (var prompt in Object.FindObjectsOfType<UIOutboundPrompt>().Where(o => o.gameObject.activeInHierarchy))
+                lines.Add("outbound prompt: " + prompt._image.sprite.texture.width + "x" + prompt._image.sprite.texture.height + " image");
             // what is heard: the clips of the sources playing, unless muted
             var sounds = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name).Distinct().ToList();
             if (sounds.Count > 0) lines.Add("playing: " + string.Join(", ", sounds) + (MusicManager.instance.musicMuted ? " (music muted)" : "") + (MusicManager.instance.sfxMuted ? " (effects muted)" : ""));

@@ -44,6 +44,7 @@ namespace Player
                 Inspector.Fill(uiManager);
                 // the sleep setting follows the screen shown; the pillarbox bars show on screens wider than 16:9
                 new GameObject("ScreenIdle").AddComponent<ScreenIdle>();
+                Inspector.Fill(Inspector.Add<RemoteConfigurationManager>());
                 Inspector.Under<PillarboxRequirementCheck>(uiManager.gameObject, "pillarbox");
                 Inspector.Fill(Inspector.Under<UIMandala>(uiManager.becomeFab.gameObject, "mandala"));
                 StoreDemo(uiManager.storeDemoOverlay, data);
@@ -88,7 +89,8 @@ namespace Player
                 Screen<UICredits>();
                 var parentalLock = Screen<UIParentalLock>();
                 parentalLock.asterisks = Enumerable.Range(0, 4).Select(i => new GameObject("asterisk").AddComponent<SVGImporter.SVGImage>()).ToArray();
-                Screen<UISendTicket>();
+                // the send-ticket screen's send button sends the support ticket
+                Inspector.Fill(Screen<UISendTicket>().gameObject.AddComponent<SupportTicket>());
             });
             Engine.RegisterScene("warning_screens", () =>
             {

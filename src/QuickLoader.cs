@@ -146,8 +146,8 @@ public class QuickLoader : MonoBehaviour {
             cooperativeGameOver.GetComponent<CanvasFromCameraScaler>().cam = gameManager.uiManager.worldCamera.cam;
         }
         
-        //Remote Configuration
-        gameManager.remoteConfigurationManager = new GameObject().AddComponent<RemoteConfigurationManager>();
+        //Remote Configuration: the scene's manager, with its URLs, where the scene holds one
+        gameManager.remoteConfigurationManager = FindObjectOfType<RemoteConfigurationManager>() ?? new GameObject().AddComponent<RemoteConfigurationManager>();
 
         var creditsPage = FindObjectOfType<UICredits>();
         

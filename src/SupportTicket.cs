@@ -6,12 +6,17 @@ using UnityEngine;
 public class SupportTicket : MonoBehaviour
 {
     /// <summary>
+    /// The mail API's address.
+    /// </summary>
+    public string baseUrl = "https://api.mailgun.net/v3";
+
+    /// <summary>
     /// Posts one fixed message through the Mailgun HTTP API using basic auth with the user "api".
     /// </summary>
     public void SendSupportTicket()
     {
         var client = new RestClient();
-        client.BaseUrl = new Uri("https://api.mailgun.net/v3");
+        client.BaseUrl = new Uri(baseUrl);
         client.Authenticator =
             new HttpBasicAuthenticator("api",
                                        "YOUR_MAILGUN_API_KEY");

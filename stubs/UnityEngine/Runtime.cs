@@ -317,7 +317,17 @@ namespace UnityEngine
         internal byte[] encoded;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public bool LoadImage(byte[] data) { encoded = data; return data != null && data.Length > 0; }
+        /// <summary>Keeps the image and, as Unity does, takes its size (from a PNG's header).</summary>
+        public bool LoadImage(byte[] data)
+        {
+            encoded = data;
+            if (data != null && data.Length >= 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+            {
+                width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+                height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+            }
+            return data != null && data.Length > 0;
+        }
         public byte[] EncodeToPNG() { return encoded ?? new byte[0]; }
         public void Apply() { }
         public void SetPixel(int x, int y, Color c) { }
@@ -371,7 +381,8 @@ namespace UnityEngine
             get
             {
                 if (isDone) return false;
-                if (!task.IsCompleted) return true;
+                // the answer is there by the frame after the request, as a local server's would be
+                try { task.Wait(TimeSpan.FromSeconds(10)); } catch (AggregateException) { }
                 if (task.IsFaulted || task.IsCanceled) error = task.Exception?.GetBaseException().Message ?? "cancelled";
                 else bytes = task.Result;
                 isDone = true;

@@ -127,7 +127,7 @@ public class LegendaryTests
         Assert.Contains(Play.Game.beastModel.beasts, b => b.identity.cursed && b.definition.uid == "Land Boulderback-Burrower");
         session.Place(23, 300, weight += 300);
         Assert.Single(Play.Game.beastModel.beasts, b => b.identity.omnibeast);
-        foreach (var block in new[] { 3, 15, 15 }) session.Place(block, 300, weight += 300);
+        foreach (var block in new[] { 3, 15, 15, 15 }) session.Place(block, 300, weight += 300);
         Assert.Contains(Play.Game.beastModel.beasts, b => b.isFabulous);
         Assert.True(Play.Shown("CycleAndBoostOmnibeastShowableEvent"));
     }

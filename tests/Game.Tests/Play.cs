@@ -19,13 +19,18 @@ static class Play
     static string NewFolder() => Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 
     /// <summary>A copy of data/ whose settings.json also holds the given inspector values.</summary>
-    public static string DataWith(string settings)
+    public static string DataWith(string settings = null)
     {
         var folder = NewFolder();
-        Directory.CreateDirectory(folder);
-        foreach (var file in Directory.GetFiles(GameData.Find())) File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        var data = GameData.Find();
+        foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(folder, Path.GetRelativePath(data, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
         var path = Path.Combine(folder, "settings.json");
-        File.WriteAllText(path, File.ReadAllText(path).TrimEnd().TrimEnd('}') + "," + settings + "}");
+        if (settings != null) File.WriteAllText(path, File.ReadAllText(path).TrimEnd().TrimEnd('}') + "," + settings + "}");
         return folder;
     }
 
