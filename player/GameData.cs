@@ -26,6 +26,9 @@ namespace Player
         public MusicManagerConfig musicConfig;
         /// <summary>The store demo's videos, blank clips of their lengths, the same for each language.</summary>
         public StoreDemoVideoContainer storeDemoVideos;
+        /// <summary>The Input Manager's named axes and buttons on their keys (input.json); a button has a positive key only.</summary>
+        public List<InputAxis> inputAxes;
+        public class InputAxis { public string name; public KeyCode positive, negative; }
         readonly string folder;
         readonly Dictionary<string, JsonElement> settings;
 
@@ -59,6 +62,7 @@ namespace Player
         {
             this.folder = folder;
             settings = Read<Dictionary<string, JsonElement>>("settings.json");
+            inputAxes = Read<List<InputAxis>>("input.json");
             strings = new TextAsset(File.ReadAllText(Path.Combine(folder, "strings.json"))) { name = "strings" };
             firmwareInit = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.dat"))) { name = "firmware.dat" };
             firmware = new TextAsset(File.ReadAllBytes(Path.Combine(folder, "firmware.bin"))) { name = "firmware.bin" };

@@ -67,7 +67,7 @@ namespace Player
         static readonly HashSet<string> Hidden = new HashSet<string>
         {
             "UIPreConnect.slides", "UIPreConnect.doHavePlatform", "UIPreConnect.doHavePlatformHasConnected", "UIPreConnect.troubleshootingGO",
-            "UIManager.splash",
+            "UIManager.splash", "UIManager.moreFunGO",
         };
 
         /// <summary>Inspector lists and arrays that the code reaches into by index, with the count it reaches.</summary>

@@ -28,6 +28,7 @@ namespace Player
             Directory.CreateDirectory(persistentFolder);
             Application.persistentDataPath = persistentFolder;
             var data = new GameData(dataFolder);
+            foreach (var axis in data.inputAxes) Input.DefineAxis(axis.name, axis.positive, axis.negative);
             Scenes.Register(data);
             // the stand-ins of the configuration's host and of the mail API, where the settings point
             ConfigurationServer.Folder = Path.Combine(dataFolder, "remote");
@@ -35,6 +36,14 @@ namespace Player
             if (mailServer == null) mailServer = new MailServer(data.Setting("SupportTicket.baseUrl"));
             Engine.LoadScene(Scenes.First, false);
             Engine.Frame();
+        }
+
+        /// <summary>The device the game runs on: "fire-tv" (an Android device model "Amazon AFT..."), "apple-tv" (tvOS), or by
+        /// default this machine.</summary>
+        public static void RunOn(string device)
+        {
+            Application.platform = device == "fire-tv" ? RuntimePlatform.Android : device == "apple-tv" ? RuntimePlatform.tvOS : RuntimePlatform.LinuxPlayer;
+            SystemInfo.deviceModel = device == "fire-tv" ? "Amazon AFTMM" : device == "apple-tv" ? "AppleTV6,2" : "Stand-in PC";
         }
 
         /// <summary>Carries out one command line; false on quit. A line that can't be carried out says why.</summary>
@@ -52,7 +61,7 @@ namespace Player
                     case "battery": Base.SendBattery(int.Parse(words[1])); Engine.Frame(); break;
                     case "base": Base.SetInRange(Either(words, "back", "away")); Engine.Frame(); break;
                     case "bluetooth": BluetoothLEHardwareInterface.SetPoweredOn(Either(words, "on", "off")); Engine.Frame(); break;
-                    case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case "wait": Engine.Run(Number(words[1])); break;
                     case "call":
                         // an object's name in brackets may hold spaces: call UIBeast(Land Inkjelly).OnPointerDown
                         var call = System.Text.RegularExpressions.Regex.Match(line.Trim(), @"^call\s+([^\s(]+\([^)]*\)\S*|\S+)\s*(.*)$");
@@ -60,6 +69,10 @@ namespace Player
                     case "key":
                         var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);
                         Input.Press(key); Engine.Frame(); Input.Release(key); Engine.Frame();
+                        break;
+                    case "swipe":
+                        Input.Swipe(new Vector2(Number(words[1]), Number(words[2])), words.Length > 3 ? Number(words[3]) : 0f);
+                        Engine.Run(0.25f);
                         break;
                     case "show": Output.WriteLine(Show()); break;
                     case "quit": return false;
@@ -109,6 +122,8 @@ namespace Player
             var values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i]) : Convert.ChangeType(args[i], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             method.Invoke(instance, values);
         }
+
+        static float Number(string word) { return float.Parse(word, System.Globalization.CultureInfo.InvariantCulture); }
 
         static string Shown(UIBeast uiBeast)
         {
@@ -161,6 +176,15 @@ namespace Player
                 if (demo.textPanel.iris.IsVisible) lines.Add("demo says: " + demo.textPanel.text.text);
                 if (demo.vdoPlayer.isPlaying) lines.Add("demo video: " + demo.vdoPlayer.clip.name);
             }
+            // what a TV remote has selected, on the screen and among the beasts
+            if (AmazonFireTV.Platform.AnyTV)
+            {
+                var selected = UINavigation.UINavigationManager.Instance.CurrenlySelectedElement;
+                lines.Add("remote: " + UINavigation.UINavigationManager.Instance.CurrentController.GetControllerName() + (selected != null ? ", selected " + selected.name : ""));
+                var beasts = UINavigation.InGameBeastNavigation.Instance;
+                if (beasts.IsSelecting && beasts.CurrentlySelectedBeast != null)
+                    lines.Add("beast selected: " + beasts.CurrentlySelectedBeast.beast.name + (beasts.CurrentlySelectedBeast.IsShowingName ? " (name shown)" : ""));
+            }
             // the splash's outbound prompt, with its image
             foreach (var prompt in Object.FindObjectsOfType<UIOutboundPrompt>().Where(o => o.gameObject.activeInHierarchy))
                 lines.Add("outbound prompt: " + prompt._image.sprite.texture.width + "x" + prompt._image.sprite.texture.height + " image");
@@ -183,9 +207,10 @@ namespace Player
     {
         public static int Main(string[] args)
         {
-            // a store-demo run is a build setting
+            // a store-demo run is a build setting; a TV run says which TV
             Version.storeDemoBuild = args.Contains("--store-demo");
-            args = args.Where(a => a != "--store-demo").ToArray();
+            Session.RunOn(args.Contains("--fire-tv") ? "fire-tv" : args.Contains("--apple-tv") ? "apple-tv" : null);
+            args = args.Where(a => !new[] { "--store-demo", "--fire-tv", "--apple-tv" }.Contains(a)).ToArray();
             var persistent = Environment.GetEnvironmentVariable("GAME_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), "persistent");
             var session = new Session(GameData.Find(), persistent, Console.Out);
             var input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;

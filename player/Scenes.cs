@@ -1,7 +1,10 @@
 // The player's scene builders: for each scene name, the objects that the scene holds, with their components and
 // references set as the inspector would (Inspector.Fill), and the game data read from data/ (GameData).
 using System.Linq;
+using UINavigation;
 using UnityEngine;
+using UnityEngine.Events;
+using Button = UnityEngine.UI.Button;
 using Object = UnityEngine.Object;
 
 namespace Player
@@ -32,7 +35,10 @@ namespace Player
                 Inspector.Fill(gameManager);
                 Inspector.AssetsOnly = false;
                 data.Apply(gameManager);
-                Screen<ZeroWeight>();
+                // the tare button, which a TV remote starts on
+                var zeroWeight = Screen<ZeroWeight>();
+                Object.DestroyImmediate(zeroWeight.tareSelectabe.gameObject);
+                zeroWeight.tareSelectabe = Selectable(zeroWeight.tareButton.gameObject, zeroWeight.OnPressTare, true);
             });
             Engine.RegisterScene("font_changer", () => Inspector.Fill(Inspector.Add<Localization.FontChangeManager>()));
             Engine.RegisterScene("main", () =>
@@ -51,7 +57,18 @@ namespace Player
                 // the main menu's bestiary button shows how many beasts are new; every button is off during transitions
                 var splash = uiManager.splash;
                 Inspector.Fill(Inspector.Under<UIBestiaryButtonWithBadge>(splash.gameObject, "bestiary button", typeof(UnityEngine.UI.Button)));
+                MainMenuRemote(uiManager);
                 splash._allButtons = splash.GetComponentsInChildren<UnityEngine.UI.Button>(true).ToList();
+                // the TV remote's way back from the shop's more-fun screen, the tutorial intro and DIY mode; the
+                // tutorial intro's next button takes the remote's main button
+                WayBack(uiManager.moreFunGO, Selectable(Child(uiManager.moreFunGO, "back button"), uiManager.ShowMainMenu, true));
+                var intro = uiManager.tutorialIntro;
+                foreach (var part in intro.pages.Concat(new[] { intro.previousButton, intro.nextButton, intro.xButton.gameObject })) part.transform.SetParent(intro.go.transform, false);
+                WayBack(intro.go, Selectable(intro.xButton.gameObject, intro.QuitTutorial));
+                Wire(intro.nextButton, intro.NextPage).gameObject.AddComponent<OnMainButtonPressed>();
+                var diy = uiManager.diyMode;
+                diy.gameObject.AddComponent<DIYModeUINavigation>().m_Scrollarea = diy.content.AddComponent<UnityEngine.UI.ScrollRect>();
+                WayBack(diy.gameObject, Selectable(Child(diy.gameObject, "back button"), diy.OnClickBack));
             });
             Engine.RegisterScene("volcano", () =>
             {
@@ -61,9 +78,18 @@ namespace Player
             });
             Engine.RegisterScene("game_over", () =>
             {
-                Screen<UICooperativeGameOver>().gameObject.AddComponent<CanvasFromCameraScaler>();
+                var cooperativeGameOver = Screen<UICooperativeGameOver>();
+                cooperativeGameOver.gameObject.AddComponent<CanvasFromCameraScaler>();
                 var competitiveGameOver = Screen<UICompetitiveGameOver>();
                 competitiveGameOver.gameObject.AddComponent<CanvasFromCameraScaler>();
+                // a TV remote starts on play again, with the main menu to its left and more fun (or sharing) to its right
+                foreach (var gameOver in new BaseUIGameOver[] { cooperativeGameOver, competitiveGameOver })
+                {
+                    var playAgain = Selectable(gameOver.playAgainButton, gameOver.Replay, true);
+                    Beside(Selectable(gameOver.mainMenuButton, gameOver.MainMenu), playAgain);
+                    Beside(playAgain, Selectable(gameOver.moreFunButton, gameOver.ShowMoreFun));
+                }
+                Selectable(cooperativeGameOver._shareButton, cooperativeGameOver.Share).m_NavLeft = cooperativeGameOver.playAgainButton.GetComponent<UISelectableElement>();
                 // one configuration for each set of winning regions
                 competitiveGameOver._winnerConfigurations = Enumerable.Range(1, 7).Select(mask => new UICompetitiveGameOver.WinnerConfiguration
                 {
@@ -81,16 +107,56 @@ namespace Player
                     firework._fireworkPoints = new[] { points };
                 }
             });
-            Engine.RegisterScene("bestiary_screen", () => Inspector.Fill(Inspector.Under<UIBestiaryManager>(new GameObject("bestiary canvas").AddComponent<Canvas>().gameObject, "bestiary")));
+            Engine.RegisterScene("bestiary_screen", () =>
+            {
+                var bestiary = Inspector.Under<UIBestiaryManager>(new GameObject("bestiary canvas").AddComponent<Canvas>().gameObject, "bestiary");
+                Inspector.Fill(bestiary);
+                // a TV remote's buttons: back, the swap to the fabulous beasts (the elementals button) and the two ancestors
+                Selectable(bestiary.backButton.gameObject, bestiary.OnClickBack);
+                Object.DestroyImmediate(bestiary.swapToFabButton.gameObject);
+                bestiary.swapToFabButton = bestiary.elementalsButtonGO.AddComponent<UISelectableElement>();
+                var ancestors = bestiary.detail.ancestorButtons;
+                Object.DestroyImmediate(bestiary.m_AncestryOneButton.gameObject);
+                Object.DestroyImmediate(bestiary.m_AncestryTwoButton.gameObject);
+                bestiary.m_AncestryOneButton = Selectable(ancestors[1].gameObject, ancestors[1].OnClick);
+                bestiary.m_AncestryTwoButton = Selectable(ancestors[0].gameObject, ancestors[0].OnClick);
+                var navigation = bestiary.gameObject.AddComponent<BestiaryUINavigation>();
+                navigation.m_SwapToFabButton = bestiary.swapToFabButton;
+                navigation.m_Scrollarea = bestiary.list.AddComponent<UnityEngine.UI.ScrollRect>();
+                WayBack(bestiary.gameObject, bestiary.backButton);
+            });
             Engine.RegisterScene("settings_screens", () =>
             {
                 // the settings screen shows the base's battery level
-                Inspector.Fill(Inspector.Under<UISettingsMenuBatteryLevel>(Screen<UIAppSettings>().gameObject, "battery level"));
-                Screen<UICredits>();
+                var settings = Screen<UIAppSettings>();
+                Inspector.Fill(Inspector.Under<UISettingsMenuBatteryLevel>(settings.gameObject, "battery level"));
+                // a TV remote starts on the credits button, above report a bug and DIY mode, below the back button
+                var showCredits = Selectable(settings.showCreditsButton, settings.OnClickShowCredits, true);
+                var settingsBack = Selectable(Child(settings.gameObject, "back button"), settings.OnClickBack);
+                var reportBug = Selectable(Child(settings.gameObject, "report bug button"), settings.OnClickReportBug);
+                Above(settingsBack, showCredits);
+                Above(showCredits, reportBug);
+                Above(reportBug, Selectable(settings.diyModeButton, settings.OnClickDIYMode));
+                WayBack(settings.gameObject, settingsBack);
+                // the credits scroll while a TV remote is on them, then it moves to their exit button
+                var credits = Screen<UICredits>();
+                var creditsNavigation = credits.gameObject.AddComponent<CreditsUINavigation>();
+                creditsNavigation.m_credits = credits;
+                creditsNavigation.m_Scrollarea = credits.scrollRect;
+                creditsNavigation.m_ScrollSelectable = credits.scrollRect.gameObject.AddComponent<UISelectableElement>();
+                creditsNavigation.m_ScrollSelectable.m_SelectedWhenShown = true;
+                creditsNavigation.m_ExitSelectable = Selectable(Child(credits.gameObject, "x button"), credits.OnClickX);
+                Above(creditsNavigation.m_ScrollSelectable, creditsNavigation.m_ExitSelectable);
+                WayBack(credits.gameObject, creditsNavigation.m_ExitSelectable);
                 var parentalLock = Screen<UIParentalLock>();
                 parentalLock.asterisks = Enumerable.Range(0, 4).Select(i => new GameObject("asterisk").AddComponent<SVGImporter.SVGImage>()).ToArray();
-                // the send-ticket screen's send button sends the support ticket
-                Inspector.Fill(Screen<UISendTicket>().gameObject.AddComponent<SupportTicket>());
+                // the send-ticket screen's send button sends the support ticket; a TV remote starts on it, below the back button
+                var sendTicket = Screen<UISendTicket>();
+                var supportTicket = sendTicket.gameObject.AddComponent<SupportTicket>();
+                Inspector.Fill(supportTicket);
+                var ticketBack = Selectable(Child(sendTicket.gameObject, "back button"), sendTicket.OnClickBack);
+                Above(ticketBack, Selectable(Child(sendTicket.pages[0], "send button"), supportTicket.SendSupportTicket, true));
+                WayBack(sendTicket.gameObject, ticketBack);
             });
             Engine.RegisterScene("warning_screens", () =>
             {
@@ -259,6 +325,67 @@ namespace Player
                 slot.fillPriority = (UIBeastSlot.FillPriority)(i / 2);
                 return slot;
             }).ToList();
+        }
+
+        /// <summary>The main menu's buttons for a TV remote: from each mode's start button up to its mode change, down to its
+        /// tutorial, left to the bestiary, right to the settings and on to the shop; the play button presses start.</summary>
+        static void MainMenuRemote(UIManager uiManager)
+        {
+            var splash = uiManager.splash;
+            var bestiaryButton = Selectable(splash.GetComponentInChildren<UIBestiaryButtonWithBadge>(true).gameObject, splash.OnPressShowBestiary);
+            var settingsButton = Selectable(Child(splash.gameObject, "settings button"), splash.OnPressShowAppSettings);
+            Beside(settingsButton, Selectable(Child(splash.gameObject, "store button"), splash.OnPressShowStore));
+            var modes = new[] { (splash._competitiveBackground, splash._competitiveChangeModeButton, splash._competitiveTutorialButton, "competitive"),
+                (splash._cooperativeBackground, splash._cooperativeChangeModeButton, splash._cooperativeTutorialButton, "cooperative") };
+            foreach (var (background, changeMode, tutorial, mode) in modes)
+            {
+                background._startButton.name = mode + " start button";
+                var start = Selectable(background._startButton.gameObject, splash.OnPressStart, true);
+                Above(Selectable(changeMode.gameObject, splash.OnPressChangeMode), start);
+                Above(start, Selectable(tutorial.gameObject, splash.OnPressStartTutorial));
+                // the selection's highlight, which leans with the remote's input
+                Inspector.Under<SelectorMovableImage>(start.gameObject, "selection", typeof(UnityEngine.UI.Image));
+                // the bestiary and settings buttons lead back to the co-op start button, the last linked
+                Beside(bestiaryButton, start);
+                Beside(start, settingsButton);
+            }
+            var navigation = splash.gameObject.AddComponent<MainMenuUINavigation>();
+            navigation.m_UIManager = uiManager;
+            navigation.m_StartButton = splash._cooperativeBackground._startButton.GetComponent<UISelectableElement>();
+        }
+
+        /// <summary>A button of a screen wired to the handler that the scene's button calls.</summary>
+        static Button Wire(GameObject button, UnityAction onClick)
+        {
+            var wired = button.GetComponent<Button>();
+            if (wired == null) wired = button.AddComponent<Button>();
+            wired.onClick.AddListener(onClick);
+            return wired;
+        }
+
+        /// <summary>A wired button that a TV remote selects and presses; the one a screen starts on takes the selection when shown.</summary>
+        static UISelectableElement Selectable(GameObject button, UnityAction onClick, bool first = false)
+        {
+            Wire(button, onClick);
+            var element = button.GetComponent<UISelectableElement>();
+            if (element == null) element = button.AddComponent<UISelectableElement>();
+            element.m_SelectedWhenShown = first;
+            return element;
+        }
+
+        static void Beside(UISelectableElement left, UISelectableElement right) { left.m_NavRight = right; right.m_NavLeft = left; }
+
+        static void Above(UISelectableElement top, UISelectableElement bottom) { top.m_NavDown = bottom; bottom.m_NavUp = top; }
+
+        /// <summary>The TV remote's way back on a screen: its back (or menu) key presses the screen's back button.</summary>
+        static void WayBack(GameObject screen, UISelectableElement backButton) { screen.AddComponent<ControllerReturnToMainMenu>().m_BackButton = backButton; }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent.transform, false);
+            return go;
         }
 
         /// <summary>A screen on its own object; the game hides it when it resets.</summary>

@@ -21,8 +21,8 @@ public class ControllerReturnToMainMenu : MonoBehaviour
         {
             //could not find a controller , so dont need this script
             Logging.LogWarning("Deleteing remote controller script");
-            // Removing only this component means Update never runs, so the behaviour field is
-            // never read while null.
+            // Removing only this component leaves the object's other scripts running; the removal
+            // takes effect at the end of the frame, so Update may still run once without a behaviour.
             UnityEngine.GameObject.Destroy(this);
             return;
         }
@@ -34,7 +34,7 @@ public class ControllerReturnToMainMenu : MonoBehaviour
 
     void Update()
     {
-        m_controllerBehaviour.Update();
+        m_controllerBehaviour?.Update();
     }
 
     private void OnEnable()

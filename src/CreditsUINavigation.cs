@@ -45,6 +45,7 @@ public class CreditsUINavigation : MonoBehaviour
 
     void Update()
     {
-        m_controllerBehaviour.Update();
+        // Without a controller there is no behaviour until the script is gone at the end of the frame.
+        m_controllerBehaviour?.Update();
     }
 }

@@ -65,10 +65,13 @@ namespace UINavigation
             }
         }
 
+        /// <summary>
+        /// Selecting always has a beast selected; with no beast on the world there is nothing to select.
+        /// </summary>
         public void ShowSelection()
         {
-            IsSelecting = true;
             SelectStartingBeast();
+            IsSelecting = CurrentlySelectedBeast != null;
         }
 
         public void EndSelection()

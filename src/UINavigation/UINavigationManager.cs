@@ -3,7 +3,8 @@ using UnityEngine;
 namespace UINavigation
 {
     /// <summary>
-    /// Moves the selection between UISelectableElements with a TV remote. Off a TV there is no controller.
+    /// Moves the selection between UISelectableElements with a TV remote, and its main button activates the selected
+    /// element. Off a TV there is no controller.
     /// </summary>
     public class UINavigationManager : MonoBehaviour
     {
@@ -29,12 +30,20 @@ namespace UINavigation
         {
             _instance = this;
             if (AmazonFireTV.Platform.AmazonFireTV) {
-                CurrentController = gameObject.AddComponent<AmazonRemote>();
+                CurrentController = AmazonRemote.CreateToolInstance();
             } else if (AmazonFireTV.Platform.AppleTV) {
                 CurrentController = gameObject.AddComponent<SiriRemote>();
             }
             if (CurrentController != null) {
                 CurrentController.onDistanceTick.AddListener(Navigate);
+            }
+        }
+
+        void Update()
+        {
+            var current = CurrenlySelectedElement;
+            if (CurrentController != null && current != null && current.isActiveAndEnabled && CurrentController.GetMainButtonDown()) {
+                current.OnActivateElement();
             }
         }
 

@@ -16,6 +16,25 @@ namespace UINavigation
 
         public bool isSelected;
 
+        /// <summary>
+        /// The element a screen starts on: it takes the selection each time it is shown on a TV, once the screen has
+        /// settled which of its elements stay shown (the frame after).
+        /// </summary>
+        public bool m_SelectedWhenShown;
+
+        void OnEnable()
+        {
+            if (m_SelectedWhenShown && AmazonFireTV.Platform.AnyTV) {
+                StartCoroutine(SelectWhenShown());
+            }
+        }
+
+        System.Collections.IEnumerator SelectWhenShown()
+        {
+            yield return null;
+            WasSelectedAsFirstNavigationElement();
+        }
+
         public UISelectableElement GetNeighbour(NavigationDirection direction)
         {
             switch (direction) {

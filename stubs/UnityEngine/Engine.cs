@@ -76,6 +76,7 @@ namespace UnityEngine
             objects.Clear(); foreach (var r in receivers.Values) r.Clear(); unstarted.Clear(); coroutines.Clear(); pendingDestroys.Clear(); pendingOperations.Clear();
             scenes.Clear(); deferred.Clear(); deferDepth = 0; fixedTime = 0; loadingScene = null;
             Time.Reset();
+            Input.Reset();
             Random.InitState(Random.StartSeed);
         }
 

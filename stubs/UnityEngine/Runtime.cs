@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's runtime services: Time (a simulated clock advanced by Engine.Frame), Debug (to standard
-// output), Application, SystemInfo, Screen, Input (keys pressed by the player), Resources, AnimationCurve, the
+// output), Application, SystemInfo, Screen, Input (keys pressed by the player, the
+// Input Manager's named axes and buttons on their keys, a swipe on a touchpad), Resources, AnimationCurve, the
 // inspector attributes, TextAsset, Sprite, Texture2D, Font and WWW (file and http through the BCL).
 using System;
 using System.Collections.Generic;
@@ -161,19 +162,53 @@ namespace UnityEngine
         public static void SetAxis(string name, float value) { axes[name] = value; }
         static void Expire() { if (Time.frameCount > downFrame && down.Count > 0) { foreach (var k in down) held.Remove(k); down.Clear(); } }
 
+        /// <summary>A named axis or button of the project's Input Manager settings, on its keys.</summary>
+        public static void DefineAxis(string name, KeyCode positive, KeyCode negative) { keyAxes[name] = new[] { positive, negative }; }
+        static readonly Dictionary<string, KeyCode[]> keyAxes = new Dictionary<string, KeyCode[]>();
+
         public static bool GetKeyDown(KeyCode key) { Expire(); return down.Contains(key); }
         public static bool GetKey(KeyCode key) { Expire(); return held.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetButtonDown(string name) { return false; }
-        public static bool GetButton(string name) { return false; }
-        public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
+        public static bool GetButtonDown(string name) { KeyCode[] keys; return keyAxes.TryGetValue(name, out keys) && GetKeyDown(keys[0]); }
+        public static bool GetButton(string name) { KeyCode[] keys; return keyAxes.TryGetValue(name, out keys) && GetKey(keys[0]); }
+        public static float GetAxis(string name)
+        {
+            KeyCode[] keys;
+            if (keyAxes.TryGetValue(name, out keys)) return (GetKey(keys[0]) ? 1f : 0f) - (GetKey(keys[1]) ? 1f : 0f);
+            float v; return axes.TryGetValue(name, out v) ? v : 0f;
+        }
+
+        /// <summary>A finger swipes across the touchpad by <paramref name="delta"/> in a fifth of a second from the next frame,
+        /// stays there <paramref name="hold"/> seconds and lifts.</summary>
+        public static void Swipe(Vector2 delta, float hold)
+        {
+            swipeDelta = delta;
+            swipeStart = Time.frameCount + 1;
+            swipeEnd = swipeStart + SwipeFrames + Mathf.RoundToInt(hold / Engine.FrameStep);
+        }
+        const int SwipeFrames = 12;
+        static Vector2 swipeDelta;
+        static int swipeStart, swipeEnd;
+        internal static void Reset() { down.Clear(); held.Clear(); swipeEnd = 0; }
         public static float GetAxisRaw(string name) { return GetAxis(name); }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButton(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        public static int touchCount { get { return Time.frameCount >= swipeStart && Time.frameCount < swipeEnd ? 1 : 0; } }
+        public static Touch GetTouch(int index)
+        {
+            if (index >= touchCount) throw new ArgumentException("Index out of bounds.");
+            int frame = Time.frameCount - swipeStart;
+            var step = frame < SwipeFrames ? swipeDelta / SwipeFrames : Vector2.zero;
+            return new Touch
+            {
+                position = swipeDelta * Mathf.Min(frame + 1, SwipeFrames) / SwipeFrames,
+                deltaPosition = step,
+                phase = frame == 0 ? TouchPhase.Began : frame < SwipeFrames ? TouchPhase.Moved : TouchPhase.Stationary,
+                tapCount = 1,
+            };
+        }
         public static Vector3 acceleration { get; set; }
         public static bool anyKeyDown { get { Expire(); return down.Count > 0; } }
         public static bool anyKey { get { Expire(); return held.Count > 0; } }

@@ -8,8 +8,9 @@ using Xunit;
 /// <summary>Runs the player as a user would: its scenes, the simulated base and the commands of the README.</summary>
 static class Play
 {
-    public static Session Start(string persistentFolder = null, string dataFolder = null)
+    public static Session Start(string persistentFolder = null, string dataFolder = null, string device = null)
     {
+        Session.RunOn(device);
         Debug.Quiet = true;
         Debug.History.Clear();
         persistentFolder = persistentFolder ?? NewFolder();
@@ -35,9 +36,9 @@ static class Play
     }
 
     /// <summary>Started, connected, past the first-run intro, at the main menu.</summary>
-    public static Session AtMainMenu(string persistentFolder = null, string dataFolder = null)
+    public static Session AtMainMenu(string persistentFolder = null, string dataFolder = null, string device = null)
     {
-        var session = Start(persistentFolder, dataFolder);
+        var session = Start(persistentFolder, dataFolder, device);
         session.Run("wait 13", "call UITutorialIntro.QuitTutorial", "wait 1");
         return session;
     }
