@@ -297,7 +297,8 @@ namespace Player
             if (c is SVGImporter.SVGImage image && image.vectorGraphics == null) image.vectorGraphics = BlankArt();
         }
 
-        static GameObject Child(GameObject owner, string name)
+        /// <summary>An empty object under <paramref name="owner"/>, with a RectTransform.</summary>
+        public static GameObject Child(GameObject owner, string name)
         {
             var go = new GameObject(name);
             go.AddComponent<RectTransform>();

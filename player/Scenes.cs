@@ -61,14 +61,14 @@ namespace Player
                 splash._allButtons = splash.GetComponentsInChildren<UnityEngine.UI.Button>(true).ToList();
                 // the TV remote's way back from the shop's more-fun screen, the tutorial intro and DIY mode; the
                 // tutorial intro's next button takes the remote's main button
-                WayBack(uiManager.moreFunGO, Selectable(Child(uiManager.moreFunGO, "back button"), uiManager.ShowMainMenu, true));
+                WayBack(uiManager.moreFunGO, Selectable(Inspector.Child(uiManager.moreFunGO, "back button"), uiManager.ShowMainMenu, true));
                 var intro = uiManager.tutorialIntro;
                 foreach (var part in intro.pages.Concat(new[] { intro.previousButton, intro.nextButton, intro.xButton.gameObject })) part.transform.SetParent(intro.go.transform, false);
                 WayBack(intro.go, Selectable(intro.xButton.gameObject, intro.QuitTutorial));
                 Wire(intro.nextButton, intro.NextPage).gameObject.AddComponent<OnMainButtonPressed>();
                 var diy = uiManager.diyMode;
                 diy.gameObject.AddComponent<DIYModeUINavigation>().m_Scrollarea = diy.content.AddComponent<UnityEngine.UI.ScrollRect>();
-                WayBack(diy.gameObject, Selectable(Child(diy.gameObject, "back button"), diy.OnClickBack));
+                WayBack(diy.gameObject, Selectable(Inspector.Child(diy.gameObject, "back button"), diy.OnClickBack));
             });
             Engine.RegisterScene("volcano", () =>
             {
@@ -132,8 +132,8 @@ namespace Player
                 Inspector.Fill(Inspector.Under<UISettingsMenuBatteryLevel>(settings.gameObject, "battery level"));
                 // a TV remote starts on the credits button, above report a bug and DIY mode, below the back button
                 var showCredits = Selectable(settings.showCreditsButton, settings.OnClickShowCredits, true);
-                var settingsBack = Selectable(Child(settings.gameObject, "back button"), settings.OnClickBack);
-                var reportBug = Selectable(Child(settings.gameObject, "report bug button"), settings.OnClickReportBug);
+                var settingsBack = Selectable(Inspector.Child(settings.gameObject, "back button"), settings.OnClickBack);
+                var reportBug = Selectable(Inspector.Child(settings.gameObject, "report bug button"), settings.OnClickReportBug);
                 Above(settingsBack, showCredits);
                 Above(showCredits, reportBug);
                 Above(reportBug, Selectable(settings.diyModeButton, settings.OnClickDIYMode));
@@ -145,7 +145,7 @@ namespace Player
                 creditsNavigation.m_Scrollarea = credits.scrollRect;
                 creditsNavigation.m_ScrollSelectable = credits.scrollRect.gameObject.AddComponent<UISelectableElement>();
                 creditsNavigation.m_ScrollSelectable.m_SelectedWhenShown = true;
-                creditsNavigation.m_ExitSelectable = Selectable(Child(credits.gameObject, "x button"), credits.OnClickX);
+                creditsNavigation.m_ExitSelectable = Selectable(Inspector.Child(credits.gameObject, "x button"), credits.OnClickX);
                 Above(creditsNavigation.m_ScrollSelectable, creditsNavigation.m_ExitSelectable);
                 WayBack(credits.gameObject, creditsNavigation.m_ExitSelectable);
                 var parentalLock = Screen<UIParentalLock>();
@@ -154,8 +154,8 @@ namespace Player
                 var sendTicket = Screen<UISendTicket>();
                 var supportTicket = sendTicket.gameObject.AddComponent<SupportTicket>();
                 Inspector.Fill(supportTicket);
-                var ticketBack = Selectable(Child(sendTicket.gameObject, "back button"), sendTicket.OnClickBack);
-                Above(ticketBack, Selectable(Child(sendTicket.pages[0], "send button"), supportTicket.SendSupportTicket, true));
+                var ticketBack = Selectable(Inspector.Child(sendTicket.gameObject, "back button"), sendTicket.OnClickBack);
+                Above(ticketBack, Selectable(Inspector.Child(sendTicket.pages[0], "send button"), supportTicket.SendSupportTicket, true));
                 WayBack(sendTicket.gameObject, ticketBack);
             });
             Engine.RegisterScene("warning_screens", () =>
@@ -333,8 +333,8 @@ namespace Player
         {
             var splash = uiManager.splash;
             var bestiaryButton = Selectable(splash.GetComponentInChildren<UIBestiaryButtonWithBadge>(true).gameObject, splash.OnPressShowBestiary);
-            var settingsButton = Selectable(Child(splash.gameObject, "settings button"), splash.OnPressShowAppSettings);
-            Beside(settingsButton, Selectable(Child(splash.gameObject, "store button"), splash.OnPressShowStore));
+            var settingsButton = Selectable(Inspector.Child(splash.gameObject, "settings button"), splash.OnPressShowAppSettings);
+            Beside(settingsButton, Selectable(Inspector.Child(splash.gameObject, "store button"), splash.OnPressShowStore));
             var modes = new[] { (splash._competitiveBackground, splash._competitiveChangeModeButton, splash._competitiveTutorialButton, "competitive"),
                 (splash._cooperativeBackground, splash._cooperativeChangeModeButton, splash._cooperativeTutorialButton, "cooperative") };
             foreach (var (background, changeMode, tutorial, mode) in modes)
@@ -379,14 +379,6 @@ namespace Player
 
         /// <summary>The TV remote's way back on a screen: its back (or menu) key presses the screen's back button.</summary>
         static void WayBack(GameObject screen, UISelectableElement backButton) { screen.AddComponent<ControllerReturnToMainMenu>().m_BackButton = backButton; }
-
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
 
         /// <summary>A screen on its own object; the game hides it when it resets.</summary>
         static T Screen<T>() where T : Component

@@ -153,13 +153,11 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static bool backButtonLeavesApp { get; set; }
         static int downFrame = -1;
         /// <summary>The player presses a key: down for the next frame, held until released.</summary>
         public static void Press(KeyCode key) { down.Add(key); held.Add(key); downFrame = Time.frameCount + 1; }
         public static void Release(KeyCode key) { held.Remove(key); }
-        public static void SetAxis(string name, float value) { axes[name] = value; }
         static void Expire() { if (Time.frameCount > downFrame && down.Count > 0) { foreach (var k in down) held.Remove(k); down.Clear(); } }
 
         /// <summary>A named axis or button of the project's Input Manager settings, on its keys.</summary>
@@ -174,8 +172,7 @@ namespace UnityEngine
         public static float GetAxis(string name)
         {
             KeyCode[] keys;
-            if (keyAxes.TryGetValue(name, out keys)) return (GetKey(keys[0]) ? 1f : 0f) - (GetKey(keys[1]) ? 1f : 0f);
-            float v; return axes.TryGetValue(name, out v) ? v : 0f;
+            return keyAxes.TryGetValue(name, out keys) ? (GetKey(keys[0]) ? 1f : 0f) - (GetKey(keys[1]) ? 1f : 0f) : 0f;
         }
 
         /// <summary>A finger swipes across the touchpad by <paramref name="delta"/> in a fifth of a second from the next frame,
