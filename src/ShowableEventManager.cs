@@ -174,12 +174,13 @@ public class ShowableEventManager
                 break;
             case LegacyShowableEvent.Type.MiracleAdded:
                 se.miracle.AddUI();
-                // the stars a miracle starts with count towards the score
+                // the stars a miracle starts with count towards the score; a jealousy's stars arrive with its own event
+                int startsWith = GameManager.instance.miracleManager.miraclesStartWith;
                 if (se.miracle.ui != null)
                 {
-                    while (se.miracle.ui.displayedStored < se.miracle.stored) se.miracle.ui.IncrementDisplayedStored();
+                    while (se.miracle.ui.displayedStored < startsWith) se.miracle.ui.IncrementDisplayedStored();
                 }
-                uiManager.UpdateScoreDisplay(se.miracle.stored, se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
+                uiManager.UpdateScoreDisplay(startsWith, se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
                 yield return new Delay(uiManager.T(0.5f));
                 break;
             case LegacyShowableEvent.Type.MiracleFailed:
@@ -191,6 +192,7 @@ public class ShowableEventManager
             case LegacyShowableEvent.Type.Victory:
                 yield return uiManager.victoryTransition.Show(se.newPoints - se.pointsIncrease, se.pointsIncrease);
                 uiManager.UpdateScoreDisplay(se.pointsIncrease, BeastModel.Element.Air);
+                yield return new Delay(uiManager.T(0.5f));
                 break;
             case LegacyShowableEvent.Type.SuccessMigrate:
                 uiWorld.stars.ClearStars(true);

@@ -72,6 +72,7 @@ public class CoopTests
         Assert.True(Play.Game.victory);
         Assert.Equal(GameManager.State.End, Play.Game.state);
         Assert.Equal(12, Play.Game.scoreManager.score);
+        Assert.Empty(Play.Exceptions());
         Assert.True(Play.Game.uiManager.cooperativeGameOver.gameObject.activeSelf);
 
         session.Run("call UICooperativeGameOver.Replay", "wait 2");

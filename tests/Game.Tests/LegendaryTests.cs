@@ -27,6 +27,20 @@ public class LegendaryTests
     }
 
     [Fact]
+    public void AMiracleAddedInATurnWithJealousyShowsItsStartingStarsThenTheJealousysWithNoDisplayError()
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressStart", "wait 2");
+        session.Place(3, 400, 400);
+        session.Place(5, 300, 700);
+        session.Place(24, 200, 900);
+        session.Place(11, 200, 1100);
+        Assert.True(Play.Shown("ApplyJealousyShowableEvent"));
+        Assert.True(OnlyMiracle.stored > Play.Game.miracleManager.miraclesStartWith);
+        Assert.Empty(Play.Exceptions());
+    }
+
+    [Fact]
     public void ADistractionMiraclePassesWhenItsFullMoonsArePressedAndFailsWhenOneIsMissed()
     {
         var session = Play.AtMainMenu();
