@@ -10,7 +10,8 @@ public partial class UIWorld
 {
     /// <summary>
     /// A slot of the region that holds no beast yet, of the highest fill priority left, chosen at
-    /// random among equals. Throws when the region is full or has no slots.
+    /// random among equals; once every slot holds one, a slot holding the fewest, highest fill
+    /// priority first. Throws when the region has no slots.
     /// </summary>
     UIBeastSlot GetFreeSlot(BeastModel.Element element, out Vector3 localPosition)
     {
@@ -23,10 +24,14 @@ public partial class UIWorld
             .Where(slot => !beasts.Any(b => b.transform.IsChildOf(slot.transform)))
             .OrderBy(slot => slot.fillPriority)
             .ThenBy(slot => UnityEngine.Random.value)
+            .FirstOrDefault()
+            ?? slots
+            .OrderBy(slot => beasts.Count(b => b.transform.IsChildOf(slot.transform)))
+            .ThenBy(slot => slot.fillPriority)
             .FirstOrDefault();
         if (freeSlot == null)
         {
-            throw new InvalidOperationException("no free slot for " + element);
+            throw new InvalidOperationException("no slot for " + element);
         }
         localPosition = Vector3.zero;
         return freeSlot;

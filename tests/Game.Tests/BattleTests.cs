@@ -63,6 +63,21 @@ public class BattleTests
     }
 
     [Fact]
+    public void ARegionsBeastBeyondItsSlotsSharesOneAndTheBattlePlaysToItsEnd()
+    {
+        var session = Play.StartBattle(false, "air", "sea");
+        int weight = 0;
+        foreach (var block in new[] { 28, 29, 3, 5, 25, 26, 27, 30, 23, 24, 31, 9, 22 })
+            session.Run("tag " + block + " 200", "wait 1", "weight " + (weight += 200), "wait 60");
+        var world = Play.Game.uiManager.uiWorld;
+        Assert.True(Play.Game.beastModel.beasts.Count(b => b.element == BeastModel.Element.Air) > world.airSlots.Count);
+        Assert.All(Play.Game.beastModel.beasts, b => Assert.NotNull(world.GetUIBeastForBeast(b)));
+        session.Run("weight 0", "wait 40");
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+        Assert.Empty(Play.Exceptions());
+    }
+
+    [Fact]
     public void TheTopScorersWinAndATieGoesToTheTieBreakPlayer()
     {
         Play.StartBattle(false);
