@@ -20,13 +20,14 @@ public partial class UIWorld
         {
             throw new ArgumentException("no slots for " + element);
         }
+        int Held(UIBeastSlot slot) => beasts.Count(b => b.transform.IsChildOf(slot.transform));
         var freeSlot = slots
-            .Where(slot => !beasts.Any(b => b.transform.IsChildOf(slot.transform)))
+            .Where(slot => Held(slot) == 0)
             .OrderBy(slot => slot.fillPriority)
             .ThenBy(slot => UnityEngine.Random.value)
             .FirstOrDefault()
             ?? slots
-            .OrderBy(slot => beasts.Count(b => b.transform.IsChildOf(slot.transform)))
+            .OrderBy(Held)
             .ThenBy(slot => slot.fillPriority)
             .FirstOrDefault();
         if (freeSlot == null)
