@@ -49,6 +49,8 @@ public abstract class SimulatedPeripheral
     /// <summary>Called once a frame, for what the device does over time (a stream of readings).</summary>
     public virtual void Tick() { }
 
+    /// <summary>Ids and UUIDs compare without regard to case.</summary>
+    internal static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
     public bool IsSubscribed(string characteristic) { return subscribed.Contains(characteristic); }
     /// <summary>Sends a notification to the app if it subscribed to that characteristic.</summary>
     protected void Notify(string characteristic, byte[] data) { if (Connected && IsSubscribed(characteristic)) BluetoothLEHardwareInterface.Deliver(this, characteristic, data); }
@@ -79,9 +81,8 @@ public static class BluetoothLEHardwareInterface
     static Action<string> reportError;
 
     static void Later(Action a) { if (a != null && script) script.pending.Enqueue(a); }
-    static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-    static SimulatedPeripheral Find(string id) { return Peripherals.FirstOrDefault(p => Same(p.Id, id)); }
-    static Link LinkOf(string id) { return links.FirstOrDefault(l => Same(l.device.Id, id)); }
+    static SimulatedPeripheral Find(string id) { return Peripherals.FirstOrDefault(p => SimulatedPeripheral.Same(p.Id, id)); }
+    static Link LinkOf(string id) { return links.FirstOrDefault(l => SimulatedPeripheral.Same(l.device.Id, id)); }
 
     public static BluetoothDeviceScript Initialize(bool asCentral, bool asPeripheral, Action action, Action<string> errorAction)
     {
@@ -162,7 +163,7 @@ public static class BluetoothLEHardwareInterface
         foreach (var p in Peripherals.ToList())
         {
             if (!p.Advertising || p.Connected) continue;
-            if (scanFilter != null && scanFilter.Length > 0 && !p.AdvertisedServices.Any(s => scanFilter.Any(f => Same(f, s)))) continue;
+            if (scanFilter != null && scanFilter.Length > 0 && !p.AdvertisedServices.Any(s => scanFilter.Any(f => SimulatedPeripheral.Same(f, s)))) continue;
             var found = scanFound; var adv = scanAdvertising;
             if (!script.DiscoveredDeviceList.Contains(p.Id))
             {

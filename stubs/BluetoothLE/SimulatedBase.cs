@@ -69,8 +69,6 @@ public class SimulatedBase : SimulatedPeripheral
         }
     }
 
-    static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-
     public override void Write(string service, string characteristic, byte[] data, bool withResponse)
     {
         if (data.Length == 0) return;

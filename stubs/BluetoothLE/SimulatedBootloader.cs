@@ -103,8 +103,6 @@ public class SimulatedBootloader : SimulatedPeripheral
 
     void Reply(byte opcode, byte status) { Notify(SimulatedBase.DfuChar("1"), new[] { Response, opcode, status }); }
 
-    static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
-
     /// <summary>CRC-16/CCITT (start 0xFFFF, polynomial 0x1021), as the init packet carries it.</summary>
     internal static int Crc16(IEnumerable<byte> bytes)
     {
