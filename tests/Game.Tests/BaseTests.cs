@@ -9,8 +9,7 @@ public class BaseTests
     [Fact]
     public void TheBaseAwayShowsTheDisconnectOverlayAndBackItReconnectsAndTheGameGoesOn()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         session.Place(1, 700, 700);
         session.Run("base away", "wait 2");
         Assert.True(Play.Game.platformDisconnected);

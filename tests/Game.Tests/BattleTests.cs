@@ -68,7 +68,7 @@ public class BattleTests
         var session = Play.StartBattle(false, "air", "sea");
         int weight = 0;
         foreach (var block in new[] { 28, 29, 3, 5, 25, 26, 27, 30, 23, 24, 31, 9, 22 })
-            session.Run("tag " + block + " 200", "wait 1", "weight " + (weight += 200), "wait 60");
+            session.Place(block, 200, weight += 200, 60);
         var world = Play.Game.uiManager.uiWorld;
         Assert.True(Play.Game.beastModel.beasts.Count(b => b.element == BeastModel.Element.Air) > world.airSlots.Count);
         Assert.All(Play.Game.beastModel.beasts, b => Assert.NotNull(world.GetUIBeastForBeast(b)));

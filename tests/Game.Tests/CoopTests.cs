@@ -85,8 +85,8 @@ public class CoopTests
     [Fact]
     public void APieceLiftedBeforeItSettlesIsNotPlacedAndAWeightBackInTimeEndsACollapse()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2", "tag 1 700", "wait 1", "weight 700", "wait 0.8");
+        var session = Play.StartCoop();
+        session.Run("tag 1 700", "wait 1", "weight 700", "wait 0.8");
         Assert.True(Play.Game.piecePlacementManager.placementTimerRunning);
         session.Run("weight 0", "wait 1");
         Assert.False(Play.Game.piecePlacementManager.placementTimerRunning);

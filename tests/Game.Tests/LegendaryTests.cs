@@ -11,8 +11,7 @@ public class LegendaryTests
     [Fact]
     public void AWeightMiraclePassesOnAPiecePlacedCleanlyAndFailsOnOneLiftedAndPlacedAgain()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         session.Place(11, 100, 100);
         Assert.Equal(MiracleBehaviour.PlacedCleanly, OnlyMiracle.behaviour);
         Assert.Equal(5, Play.Game.scoreManager.score);
@@ -29,8 +28,7 @@ public class LegendaryTests
     [Fact]
     public void AMiracleAddedInATurnWithJealousyShowsItsStartingStarsThenTheJealousysWithNoDisplayError()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         session.Place(3, 400, 400);
         session.Place(5, 300, 700);
         session.Place(24, 200, 900);
@@ -43,8 +41,7 @@ public class LegendaryTests
     [Fact]
     public void ADistractionMiraclePassesWhenItsFullMoonsArePressedAndFailsWhenOneIsMissed()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         session.Run("tag 9 100", "wait 1", "weight 100");
         // a tap on each full moon as it shows, while the miracle is played and the next piece placed
         void PressFullMoons(float seconds)
@@ -70,8 +67,8 @@ public class LegendaryTests
     [Fact]
     public void AHasteMiraclePassesWhenAPieceIsPlacedInTimeAndFailsWhenItsTicksRunOut()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2", "tag 10 100", "wait 1", "weight 100", "wait 5");
+        var session = Play.StartCoop();
+        session.Run("tag 10 100", "wait 1", "weight 100", "wait 5");
         Assert.Equal(MiracleBehaviour.FullTiming, OnlyMiracle.behaviour);
         Assert.Equal(Miracle.State.Live, OnlyMiracle.state);
         session.Run("tag 1 700", "wait 1", "weight 800");
@@ -84,8 +81,7 @@ public class LegendaryTests
     [Fact]
     public void AnExtinctGhostCrabComesBackAsItsGhost()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         session.Place(24, 300, 300);
         // beside the fabulous Hotbelly the crab is jealous and loses a pop each turn until it is extinct, and comes back
         session.Place(25, 300, 600);
@@ -120,8 +116,7 @@ public class LegendaryTests
     [Fact]
     public void InCoOpEachLegendaryPieceMakesItsBeast()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         var beasts = new[] { "Sea Crab", "Hotbelly", "Anglerfish", "Chameleon", "Flamingo", "Fancy Prance", "Moby Brick" };
         for (int block = 24; block <= 30; block++)
         {
@@ -134,8 +129,7 @@ public class LegendaryTests
     [Fact]
     public void TheCursedCrossCursesTheBeastItMakesAndTheOmnibeastCyclesWhenABeastBecomesFabulous()
     {
-        var session = Play.AtMainMenu();
-        session.Run("call UISplash.OnPressStart", "wait 2");
+        var session = Play.StartCoop();
         int weight = 0;
         foreach (var block in new[] { 1, 2, 31 }) session.Place(block, 300, weight += 300);
         Assert.Contains(Play.Game.beastModel.beasts, b => b.identity.cursed && b.definition.uid == "Land Boulderback-Burrower");
@@ -155,7 +149,7 @@ public class LegendaryTests
         Assert.NotEqual(GameManager.State.LegendaryMinigame, Play.Game.state);
         session.Place(25, 300, 600);
         session.Place(5, 300, 900);
-        session.Run("tag 30 300", "wait 1", "weight 1200", "wait 60");
+        session.Place(30, 300, 1200, 60);
         Assert.True(Play.Shown("CompleteMobyBrickMinigameShowableEvent"));
         Assert.Equal(GameManager.State.GameBeforePiece, Play.Game.state);
         session.Place(6, 300, 1500);

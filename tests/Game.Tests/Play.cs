@@ -54,21 +54,28 @@ static class Play
         return session;
     }
 
-    /// <summary>A co-op game in which two Land beasts have been crossed into one.</summary>
-    public static Session CoopWithACross()
+    /// <summary>From the main menu to the first turn of a co-op game.</summary>
+    public static Session StartCoop()
     {
         var session = AtMainMenu();
         session.Run("call UISplash.OnPressStart", "wait 2");
+        return session;
+    }
+
+    /// <summary>A co-op game in which two Land beasts have been crossed into one.</summary>
+    public static Session CoopWithACross()
+    {
+        var session = StartCoop();
         session.Place(1, 700, 700);
         session.Place(2, 700, 1400);
         session.Place(8, 100, 1500);
         return session;
     }
 
-    /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends.</summary>
-    public static void Place(this Session session, int blockId, int tagWeight, int baseWeight)
+    /// <summary>A piece's tag, then the base weighing it until the placement settles and its sequence ends (within the seconds given).</summary>
+    public static void Place(this Session session, int blockId, int tagWeight, int baseWeight, int seconds = 40)
     {
-        session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait 40");
+        session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait " + seconds);
     }
 
     /// <summary>Whether the condition holds at some moment within the next seconds, looked at every half second.</summary>
