@@ -174,18 +174,18 @@ public class ShowableEventManager
                 break;
             case LegacyShowableEvent.Type.MiracleAdded:
                 se.miracle.AddUI();
-                // the stars a miracle starts with count towards the score; a jealousy's stars arrive with its own event
+                // the stars a miracle starts with count towards the co-op score (a guardian's score is its beasts' alone); a jealousy's stars arrive with its own event
                 int startsWith = GameManager.instance.miracleManager.miraclesStartWith;
                 if (se.miracle.ui != null)
                 {
                     while (se.miracle.ui.displayedStored < startsWith) se.miracle.ui.IncrementDisplayedStored();
                 }
-                uiManager.UpdateScoreDisplay(startsWith, se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
+                if (!GameManager.instance.competitive) uiManager.UpdateScoreDisplay(startsWith, BeastModel.Element.Air);
                 yield return new Delay(uiManager.T(0.5f));
                 break;
             case LegacyShowableEvent.Type.MiracleFailed:
-                // a failed miracle's stars leave the score with it
-                uiManager.UpdateScoreDisplay(-(se.miracle.ui != null ? se.miracle.ui.displayedStored : se.miracle.stored), se.miracle.beneficiaryPlayer != null ? se.miracle.beneficiaryPlayer.region : BeastModel.Element.Air);
+                // a failed miracle's stars leave the co-op score with it
+                if (!GameManager.instance.competitive) uiManager.UpdateScoreDisplay(-(se.miracle.ui != null ? se.miracle.ui.displayedStored : se.miracle.stored), BeastModel.Element.Air);
                 se.miracle.Remove();
                 yield return new Delay(uiManager.T(0.5f));
                 break;

@@ -78,6 +78,18 @@ public class BattleTests
     }
 
     [Fact]
+    public void AMiraclePiecesStarsLeaveItsGuardiansScoreToItsBeasts()
+    {
+        var session = Play.StartBattle(false, "sea", "land");
+        session.Place(1, 200, 200);
+        session.Place(3, 200, 400);
+        session.Place(11, 100, 500);
+        Assert.Single(Play.Game.miracleManager.currentMiracles);
+        Assert.Equal(3, Play.Game.uiManager.uiWorld.competitive.GetGuardian(BeastModel.Element.Land).displayScore);
+        Assert.Empty(Play.Exceptions());
+    }
+
+    [Fact]
     public void TheTopScorersWinAndATieGoesToTheTieBreakPlayer()
     {
         Play.StartBattle(false);
