@@ -11,7 +11,7 @@ public partial class UIWorld
     /// <summary>
     /// A slot of the region that holds no beast yet, of the highest fill priority left, chosen at
     /// random among equals; once every slot holds one, a slot holding the fewest, highest fill
-    /// priority first. Throws when the region has no slots.
+    /// priority first, at a local position apart from the beasts it holds. Throws when the region has no slots.
     /// </summary>
     UIBeastSlot GetFreeSlot(BeastModel.Element element, out Vector3 localPosition)
     {
@@ -34,7 +34,10 @@ public partial class UIWorld
         {
             throw new InvalidOperationException("no slot for " + element);
         }
-        localPosition = Vector3.zero;
+        // a beast that shares the slot stands beside the slot's other beasts, not on one of them
+        var apart = Vector3.zero;
+        while (beasts.Any(b => b.transform.parent == freeSlot.transform && b.transform.localPosition == apart)) apart += Vector3.right * 25;
+        localPosition = apart;
         return freeSlot;
     }
 }

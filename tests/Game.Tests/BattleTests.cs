@@ -72,6 +72,7 @@ public class BattleTests
         var world = Play.Game.uiManager.uiWorld;
         Assert.True(Play.Game.beastModel.beasts.Count(b => b.element == BeastModel.Element.Air) > world.airSlots.Count);
         Assert.All(Play.Game.beastModel.beasts, b => Assert.NotNull(world.GetUIBeastForBeast(b)));
+        Assert.Equal(world.beasts.Count, world.beasts.Select(b => b.transform.position).Distinct().Count());
         session.Run("weight 0", "wait 40");
         Assert.Equal(GameManager.State.End, Play.Game.state);
         Assert.Empty(Play.Exceptions());
