@@ -208,13 +208,14 @@ namespace Player
         /// <summary>A text value of settings.json.</summary>
         public string Setting(string key) { return settings[key].GetString(); }
 
-        /// <summary>Sets the values that settings.json gives the component's type ("Type.field"), as the inspector holds them.</summary>
+        /// <summary>Sets the values that settings.json gives the component's type ("Type.field") or its object of that name
+        /// ("Type(name).field"), as the inspector holds them.</summary>
         public void Configure(UnityEngine.Object target)
         {
             for (var type = target.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-                foreach (var setting in settings.Where(s => s.Key.StartsWith(type.Name + ".")))
+                foreach (var setting in settings.Where(s => s.Key.StartsWith(type.Name + ".") || s.Key.StartsWith(type.Name + "(" + target.name + ").")))
                 {
-                    var field = type.GetField(setting.Key.Substring(type.Name.Length + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                    var field = type.GetField(setting.Key.Substring(setting.Key.LastIndexOf('.') + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                         ?? throw new InvalidDataException("settings.json: no field " + setting.Key);
                     field.SetValue(target, setting.Value.Deserialize(field.FieldType, Options));
                 }

@@ -169,6 +169,11 @@ namespace Player
                     .Concat(gm.theHexManager.GetAffectedBeastsAndRemainingTurns().Select(b => "TheHex " + b.Key.name + " " + b.Value)).ToList();
                 if (effects.Any()) lines.Add("effects: " + string.Join(", ", effects));
             }
+            // the guardian select screen: each guardian, whether chosen, its flavour text and its reply
+            var select = gm.uiManager?.guardianSelect;
+            if (select != null && select.isActiveAndEnabled)
+                lines.Add("guardians: " + string.Join(", ", new[] { select._airToggle, select._landToggle, select._seaToggle }.Select(t => t.name + (t.active ? " (chosen)" : "")
+                    + " \"" + t._flavourText.text + "\"" + (t._guardianRig.GetComponentInChildren<UIGuardianTopSpeechBubble>() is UIGuardianTopSpeechBubble said ? " says \"" + said._text.text + "\"" : ""))));
             // the store demo's text and video
             var demo = gm.uiManager?.storeDemoOverlay;
             if (demo != null && demo.isActiveAndEnabled)

@@ -67,8 +67,9 @@ public class BattleTests
     {
         var session = Play.StartBattle(false, "air", "sea");
         int weight = 0;
-        foreach (var block in new[] { 28, 29, 3, 5, 25, 26, 27, 30, 23, 24, 31, 9, 22 })
-            session.Place(block, 200, weight += 200, 60);
+        // Air's creatures on Air's turns, Sea's on Sea's: the seventh Air beast finds every Air slot taken
+        foreach (var block in new[] { 5, 3, 6, 4, 5, 3, 6, 4, 5, 3, 6, 4, 5 })
+            session.Place(block, 200, weight += 200);
         var world = Play.Game.uiManager.uiWorld;
         Assert.True(Play.Game.beastModel.beasts.Count(b => b.element == BeastModel.Element.Air) > world.airSlots.Count);
         Assert.All(Play.Game.beastModel.beasts, b => Assert.NotNull(world.GetUIBeastForBeast(b)));

@@ -52,6 +52,21 @@ public class ScreenTests
     }
 
     [Fact]
+    public void EachGuardianOnTheSelectScreenShowsItsOwnBioAndItsOwnReplyWhenChosen()
+    {
+        var session = Play.AtMainMenu();
+        session.Run("call UISplash.OnPressChangeMode", "wait 4", "call UISplash.OnPressStart", "wait 3");
+        var select = Play.Game.uiManager.guardianSelect;
+        string[] Texts(string kind, string region) => new[] { 1, 2 }.Select(n => Localizer.Value("menu.guardianSelect." + kind + "." + region + "." + n)).ToArray();
+        foreach (var (toggle, region) in new[] { (select._airToggle, "air"), (select._landToggle, "land"), (select._seaToggle, "sea") })
+        {
+            Assert.Contains(toggle._flavourText.text, Texts("bio", region));
+            session.Run("call UIGuardianToggle(" + toggle.name + ").OnClick", "wait 1");
+            Assert.Contains(toggle._guardianRig.GetComponentInChildren<UIGuardianTopSpeechBubble>()._text.text, Texts("response", region));
+        }
+    }
+
+    [Fact]
     public void TheRulesReferenceShowsAScannedPieceAndTheRulesPageAndClosesBackToTheGame()
     {
         var session = Play.StartBattle(false);
