@@ -280,7 +280,7 @@ public class CardTests
         for (int turn = 0; turn < 5; turn++) Turn(session, blocks[turn], 1500 + 100 * turn, cards[turn]);
         Assert.Equal(1, Play.Game.theHexManager.GetAffectedBeastsAndRemainingTurns()[Beast("Gustwing")]);
         // Air's hand was full at the end of its last turn, so it drew no card
-        Assert.Equal(5, Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air).cardCount);
+        Assert.Equal(3, Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Air).cardCount);
         var airBeasts = Play.Game.beastModel.beasts.Where(b => b.element == BeastModel.Element.Air).ToList();
         Assert.All(airBeasts, b => Assert.InRange(b.pop, 1, 10));
 
@@ -288,5 +288,6 @@ public class CardTests
         Assert.All(airBeasts, b => Assert.True(b.extinct));
         Assert.All(Play.Game.beastModel.beasts.Where(b => b.element == BeastModel.Element.Land), b => Assert.False(b.extinct));
         Assert.Empty(Play.Game.theHexManager.GetAffectedBeastsAndRemainingTurns());
+        Assert.Empty(Play.Exceptions());
     }
 }

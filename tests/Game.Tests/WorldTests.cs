@@ -10,12 +10,13 @@ public class WorldTests
     public void EachGuardianSmitesWithItsOwnRegionsAttack()
     {
         var session = Play.StartBattle(true, "land", "sea");
-        session.Run("wait 2", "card 101", "wait 3", "card 102", "wait 3", "card 115", "wait 3", "card 103", "wait 8");
+        session.Run("wait 2", "card 109", "wait 3", "card 102", "wait 3", "card 115", "wait 3", "card 103", "wait 8");
         var competitive = Play.Game.uiManager.uiWorld.competitive;
         Assert.IsType<UIGuardianAttackLand>(competitive.landGuardian.attack);
         var sea = Assert.IsType<UIGuardianAttackSea>(competitive.seaGuardian.attack);
 
-        // Land places Boulderback; Sea smites it with its jet and places Shellfin
+        // Land plays Thank You Kindly on nothing, leaving room in its hand of three, and places Boulderback; Sea smites it with its jet and places Shellfin
+        session.Run("card 109", "wait 5", "call UICardAreaButton(_confirmButton).OnButtonDown", "wait 34");
         session.Place(1, 700, 700);
         session.Run("card 104", "wait 10", "card 115", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 1", "call UICardAreaButton(_confirmButton).OnButtonDown");
         Assert.True(session.Seen(30, () => sea.isPlaying));
