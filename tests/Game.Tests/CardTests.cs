@@ -27,11 +27,6 @@ public class CardTests
         session.Run("card 116", "wait 10");
     }
 
-    static void Confirm(Session session)
-    {
-        session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 34");
-    }
-
     /// <summary>The current player places a piece and draws a card: the turn ends.</summary>
     static void Turn(Session session, int blockId, int baseWeight, int card)
     {
@@ -74,7 +69,7 @@ public class CardTests
 
         session.Run("card 113", "wait 5");
         Assert.Equal(CardManager.State.Ready, Play.Game.cardManager.state);
-        Confirm(session);
+        session.Confirm();
         Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
         Assert.Contains(Play.Game.persistentCardEffectManager.persistentCardEffects, e => e.cardAction == CardDefinition.CardAction.InYourElement && e.player == air);
         Assert.DoesNotContain(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.InYourElement);
@@ -100,9 +95,9 @@ public class CardTests
         var session = StartBattleWithCards(115, 109, 113, 116);
         Debug.History.Clear();
         session.Run("card 115", "wait 5");
-        Confirm(session);
+        session.Confirm();
         session.Run("card 109", "wait 5");
-        Confirm(session);
+        session.Confirm();
         Assert.Equal(2, Debug.History.Count(l => l == "ShowableEvent [LegacyShowableEvent FailedSelection]"));
         Assert.Empty(Play.Game.playerManager.currentPlayer.cardsInHand);
         Assert.Equal(CardManager.State.Idle, Play.Game.cardManager.state);
@@ -116,7 +111,7 @@ public class CardTests
         var gustwing = Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Gustwing");
 
         session.Run("card 103", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2");
-        Confirm(session);
+        session.Confirm();
         Assert.True(Play.Game.immuneCocoonManager.DoesBeastHaveImmuneCocoon(gustwing));
         int turns = Play.Game.immuneCocoonManager.GetAffectedBeastsAndRemainingTurns()[gustwing];
 
@@ -136,7 +131,7 @@ public class CardTests
     {
         session.Run("card " + card, "wait 5");
         foreach (var uid in beastUids) session.Run("call UIBeast(" + uid + ").OnPointerDown", "wait 1");
-        Confirm(session);
+        session.Confirm();
     }
 
     static Beast Beast(string uid) => Play.Game.beastModel.beasts.Single(b => b.definition.uid == uid);
@@ -207,21 +202,21 @@ public class CardTests
         var stack = Play.Game.stackManager;
 
         session.Run("card 115", "wait 5", "call UIBeast(Gustwing).OnPointerDown", "wait 2", "card 108", "wait 5");
-        Confirm(session);
+        session.Confirm();
         Assert.False(Beast("Gustwing").extinct);
         Assert.True(stack.IsStackEmpty());
 
         session.Run("tag 13 100", "wait 3", "card 109", "wait 5");
-        Confirm(session);
+        session.Confirm();
         Assert.Same(land, stack.AttemptGetPieceStackEntryToPlace().pieceStackEntry.maybeCompetitivePlayerToBenefit);
         session.Run("weight 1500", "wait 40", "card 110", "wait 10");
 
         session.Run("tag 20 100", "wait 3", "card 102", "wait 5");
-        Confirm(session);
+        session.Confirm();
         Assert.NotEqual(PieceManager.Piece.ElementLandSea, stack.AttemptGetPieceStackEntryToPlace().pieceStackEntry.pieceToResolve);
 
         session.Run("card 110", "wait 5");
-        Confirm(session);
+        session.Confirm();
         session.Run("card 113", "wait 10");
         Assert.Equal(BeastModel.Element.Land, Play.Game.playerManager.currentPlayer.region);
         Assert.Contains(air.cardsInHand, c => c.cardDefinition.action == CardDefinition.CardAction.InYourElement);
@@ -235,17 +230,17 @@ public class CardTests
         var land = Play.Game.playerManager.GetPlayerByRegion(BeastModel.Element.Land);
 
         session.Run("card 115", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 2", "card 109", "wait 5");
-        Confirm(session);
+        session.Confirm();
         var stolen = Play.Game.stackManager.AttemptGetTopStackEntry().cardStackEntry;
         Assert.Same(land, stolen.player);
         Assert.Empty(stolen.beastSelections);
         session.Run("call UIBeast(Gustwing).OnPointerDown", "wait 2");
-        Confirm(session);
+        session.Confirm();
         Assert.True(Beast("Gustwing").extinct);
         Assert.False(Beast("Boulderback").extinct);
 
         session.Run("card 113", "wait 5", "card 102", "wait 5");
-        Confirm(session);
+        session.Confirm();
         Assert.NotEqual(CardDefinition.CardAction.InYourElement, Play.Game.stackManager.AttemptGetTopStackEntry().cardStackEntry.action);
     }
 
@@ -255,7 +250,7 @@ public class CardTests
         var session = StartBattleWithCards(114, 104, 113, 115);
         FirstTurns(session);
         session.Run("card 114", "wait 6", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 2", "call UIArtefactSelectButton(CreatureAir2).OnClick", "wait 4");
-        Confirm(session);
+        session.Confirm();
         Assert.Equal(PieceManager.Piece.CreatureAir2, Play.Game.stackManager.AttemptGetPieceStackEntryToPresent().pieceStackEntry.pieceToResolve);
         session.Place(6, 100, 1500);
         Assert.False(Beast("Cloudmoth").extinct);
@@ -263,7 +258,7 @@ public class CardTests
 
         session.Run("card 104", "wait 5", "call UIArtefactScrollSelect.OnShowCarouselButtonPressed", "wait 4",
             "call UIArtefactSelectButton(ElementLandLand).OnClick", "wait 2", "call UIArtefactSelectButton(ElementLandLand).OnClick", "wait 4");
-        Confirm(session);
+        session.Confirm();
         Turn(session, 3, 1600, 112);
         session.Run("tag 19 100", "wait 3");
         Assert.True(Beast("Boulderback").extinct);

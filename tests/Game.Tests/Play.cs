@@ -78,6 +78,12 @@ static class Play
         session.Run("tag " + blockId + " " + tagWeight, "wait 1", "weight " + baseWeight, "wait " + seconds);
     }
 
+    /// <summary>The card being played confirmed: its confirm button held until the card resolves.</summary>
+    public static void Confirm(this Session session)
+    {
+        session.Run("call UICardAreaButton(_confirmButton).OnButtonDown", "wait 34");
+    }
+
     /// <summary>Whether the condition holds at some moment within the next seconds, looked at every half second.</summary>
     public static bool Seen(this Session session, float seconds, Func<bool> condition)
     {

@@ -16,7 +16,8 @@ public class WorldTests
         var sea = Assert.IsType<UIGuardianAttackSea>(competitive.seaGuardian.attack);
 
         // Land plays Thank You Kindly on nothing, leaving room in its hand of three, and places Boulderback; Sea smites it with its jet and places Shellfin
-        session.Run("card 109", "wait 5", "call UICardAreaButton(_confirmButton).OnButtonDown", "wait 34");
+        session.Run("card 109", "wait 5");
+        session.Confirm();
         session.Place(1, 700, 700);
         session.Run("card 104", "wait 10", "card 115", "wait 5", "call UIBeast(Boulderback).OnPointerDown", "wait 1", "call UICardAreaButton(_confirmButton).OnButtonDown");
         Assert.True(session.Seen(30, () => sea.isPlaying));
