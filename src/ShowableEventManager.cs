@@ -209,6 +209,7 @@ public class ShowableEventManager
                 yield return new Delay(destinations.Max(d => d.duration));
                 sfxManager.ResetPitchOffset("DecorationGrow");
                 uiWorld.stars.ClearStars(true);
+                yield return new Delay(uiManager.T(0.3f));
                 if (!skipping)
                 {
                     using (uiWorld.HideAllButForBlock(se.uiBeast))

@@ -118,4 +118,16 @@ public class CoopTests
         Assert.DoesNotContain(migrated.fromMigrate, Play.Game.beastModel.beasts);
         Assert.Equal(migrated.fromMigrate.pop + Play.Game.beastModel.coopMigratedBeastBonus, migrated.startPop);
     }
+
+    [Fact]
+    public void MigrationsThatEndTheirTurnsLeaveTheScoreCircleShowingTheScore()
+    {
+        var session = Play.StartCoop();
+        session.Place(23, 250, 250);
+        session.Place(7, 250, 500);
+        session.Place(7, 250, 750);
+        session.Place(7, 250, 1000);
+        Assert.Equal(19, Play.Game.scoreManager.score);
+        Assert.Empty(Play.Exceptions());
+    }
 }
