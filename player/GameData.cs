@@ -110,7 +110,7 @@ namespace Player
                     def.level = level;
                     return def;
                 })).ToArray();
-            BeastDefinition Beast(string uid) { return uid == null ? null : beasts.Single(b => b.uid == uid); }
+            BeastDefinition Beast(string uid) { return uid == null ? null : byUid[uid]; }
             soundtracks = music.soundtracks.Select(e =>
             {
                 var def = ScriptableObject.CreateInstance<BeastSoundtrackDefinition>();
