@@ -52,6 +52,11 @@ public class BeastFirework : MonoBehaviour
         {
             // The flash is created once and reused across every relaunch.
             _fromAshesFlash = Instantiate(_fromAshesFlashPrefab, transform);
+            _fromAshesFlash.onAppearTweenEnd += () =>
+            {
+                _fromAshesFlash.Disappear(0.1f);
+                SetFirework(_possibleRegions);
+            };
         }
         StartCoroutine(ResetFirework());
     }
@@ -72,13 +77,6 @@ public class BeastFirework : MonoBehaviour
             _explosionParticles.Play();
 
             _fromAshesFlash.Appear(0.1f, 0.1f);
-            // A new handler is added on each explosion, so earlier handlers still run on later
-            // flashes.
-            _fromAshesFlash.onAppearTweenEnd += () =>
-            {
-                _fromAshesFlash.Disappear(0.1f);
-                SetFirework(_possibleRegions);
-            };
 
             GameManager.instance.sfxManager.PlayDefinitionWithName("Firework", 1f);
         };
