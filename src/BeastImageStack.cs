@@ -400,9 +400,9 @@ public class BeastImageStack : MonoBehaviour
                 if (parent != null)
                 {
                     var childCount = parent.childCount;
-                    // The loop walks forward by index over a count taken beforehand. During play,
-                    // Destroy is deferred, so the indices stay valid.
-                    for (int i=0; i<childCount; i++)
+                    // The loop walks backwards by index over a count taken beforehand, so removed
+                    // children do not shift the ones still to be visited.
+                    for (int i=childCount-1; i>=0; i--)
                     {
                         if (parent != null)
                         {
