@@ -186,10 +186,10 @@ public class BeastModel : MonoBehaviour
 	public void AddBeastFromPiece(PieceManager.Piece piece, CompetitivePlayer beneficiaryPlayer)
 	{
 		BeastDefinition beastDefinitionFromPiece = GetBeastDefinitionFromPiece(piece);
-		BeastDefinition definitionToSpawn = PickPossibleSpawn(beastDefinitionFromPiece);
+		BeastDefinition definitionToSpawn = (beastDefinitionFromPiece != null) ? PickPossibleSpawn(beastDefinitionFromPiece) : null;
 		BeastDefinition currentDefintionToSpawn = definitionToSpawn;
-		int startPop = definitionToSpawn.startPop;
-		if (GameManager.instance.competitive)
+		int startPop = (definitionToSpawn != null) ? definitionToSpawn.startPop : 0;
+		if (GameManager.instance.competitive && definitionToSpawn != null)
 		{
 			if (definitionToSpawn.isFromMigrate)
 			{
@@ -466,12 +466,11 @@ public class BeastModel : MonoBehaviour
 		List<Beast> replacingBeasts = (from uib in replacingUIBeasts
 			select uib.beast).ToList();
 		ReplaceBeastSelections(replacedBeasts, replacingBeasts);
-		// Sources whose index got no slot lose their selections. The test uses each migrated
-		// beast's index as the source index, which holds because both lists were filled in the
-		// same order.
+		// Sources whose slot was not taken lose their selections. The test checks each source
+		// against the beasts whose slots were taken.
 		for (int k = 0; k < migratingBeasts.Count; k++)
 		{
-			if (replacedUIBeasts[k] == null)
+			if (!replacedBeasts.Contains(migratingBeasts[k]))
 			{
 				BreakBeastSelections(migratingBeasts[k]);
 			}
