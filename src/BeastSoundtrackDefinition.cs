@@ -254,6 +254,9 @@ public class BeastSoundtrackDefinition : ScriptableObject, System.IEquatable<Bea
         {
             lastDef = ScriptableObject.CreateInstance<BeastSoundtrackDefinition>();
             lastDef.Copy(this);
+            lastDef.chordType = chordType;
+            lastDef.arpeggio = arpeggio;
+            lastDef.currentEffects = currentEffects;
         }
 
         return result;
