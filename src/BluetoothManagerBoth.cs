@@ -586,11 +586,11 @@ public class BluetoothManagerBoth : BluetoothInterface
         byte byte14batchNo = 0;
         byte byte19NFCErrorCode = 0;
         
-        // The first 7 bytes fill uid[0..6] and uid[7] stays zero; after the reversal below that
+        // The first 7 bytes fill uid[1..7] and uid[0] stays zero; after the reversal below that
         // zero becomes the most significant byte, so the 7-byte tag id reads as big-endian in a
         // ulong.
         for (int i = 0; i < 7; i++) {
-            uid[i] = data[i];
+            uid[i + 1] = data[i];
         }
         
         byte0categroy = data[7];
@@ -673,7 +673,7 @@ public class BluetoothManagerBoth : BluetoothInterface
         // Unlike the block-presented packet there is no category byte here: bytes 0-6 are the uid,
         // 7-10 a full 4-byte block id and 11-12 the weight.
         for (int i = 0; i < 7; i++) {
-            uid[i] = data[i];
+            uid[i + 1] = data[i];
         }
         
         for (int i = 0; i < 4; i++) {
