@@ -87,13 +87,17 @@ public class BluetoothManagerProto : BluetoothInterface
 			Logging.LogInfo("BT: subscribing to ", name, ", service ", service, ", characteristic ", characteristic);
 			// Subscribing to RX comes before the ping so the 'S' reply can be received.
 			BluetoothLEHardwareInterface.SubscribeCharacteristic(name, service, characteristic, null, RecievedData);
-			// The ping goes out through the TX characteristic, so if RX is reported before TX the
-			// write uses a TX UUID that has not been stored yet.
-			TestConnection();
+			// The ping goes out through the TX characteristic, so it waits until TX has been found.
+			if(actualTXcharacteristicUUID != null) {
+				TestConnection();
+			}
 		} else if(service.ToLowerInvariant() == advertisedServiceUUID.ToLowerInvariant() &&
 		          characteristic.ToLowerInvariant() == TXcharacteristicUUID.ToLowerInvariant()) {
 			Logging.LogInfo("BT: found TX characteristic ", name, ", service ", service, ", characteristic ", characteristic, "");
 			actualTXcharacteristicUUID = characteristic;
+			if(actualServiceUUID != null) {
+				TestConnection();
+			}
 		} else {
 			Logging.LogInfo("BT: not subscribing to ", name, ", service ", service, ", characteristic ", characteristic);
 		}
@@ -105,6 +109,7 @@ public class BluetoothManagerProto : BluetoothInterface
 
 	public override void Disconnect()
 	{
+		testedConnection = false;
 		StartCoroutine(DisconnectFromBLE());
 	}
 
@@ -143,6 +148,9 @@ public class BluetoothManagerProto : BluetoothInterface
 
 		// deinitialize the bluetooth plugin
 		BluetoothLEHardwareInterface.DeInitialize(null);
+		connected = false;
+		actualServiceUUID = null;
+		actualTXcharacteristicUUID = null;
 		yield return new WaitForSeconds(2);
 	}
 
