@@ -136,7 +136,8 @@ public class CardActionHelper
                             c.action != card.card.action &&
                             c.action != entryToChange.card.action)
                 .Where(c => persistenceManager.cardsSeen.Contains(c.action) ||
-                            !cardManager.unlockableCards.Contains(c.action));
+                            !cardManager.unlockableCards.Contains(c.action))
+                .ToList();
 
             // PickRandom draws from the filtered sequence, so the filter must leave at least one
             // card.
@@ -174,7 +175,7 @@ public class CardActionHelper
 
             // The piece currently waiting to resolve is excluded, so Pure Chaos always changes it
             // when another type is available.
-            var artefactWhitelistForPureChaos = allPieces.Where(p => p != entryToChange.pieceToResolve);
+            var artefactWhitelistForPureChaos = allPieces.Where(p => p != entryToChange.pieceToResolve).ToList();
 
             var newPiece = artefactWhitelistForPureChaos.PickRandom();
             var previousPiece = entryToChange.pieceToResolve;
