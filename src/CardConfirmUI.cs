@@ -422,7 +422,7 @@ public class CardConfirmUI : MonoBehaviour
         _smallSpots.Stop();
         _outwardBigSpots.Play();
         _outwardSmallSpots.Play();
-        _bannerText.gameObject.SetActive(false);
+        _bannerText.gameObject.SetActive(true);
 
         // Hides the card text at once because the fade tweens stop once they finish.
         _titleText.SetAlpha(0f);
