@@ -127,6 +127,7 @@ public class CardUI : MonoBehaviour
     {
         Debug.Log("HideCardPanel " + Time.time);
         this.showing = false;
+        this.stackHolder.gameObject.SetActive(true);
         base.gameObject.SetActive(false);
         if (GameManager.instance.uiManager.uiWorld.backClouds != null)
         {
