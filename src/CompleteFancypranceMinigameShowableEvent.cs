@@ -54,7 +54,7 @@ public class CompleteFancypranceMinigameShowableEvent : BaseSuccessAddBeastShowa
                 beastDestinations = MakeElementDestinations(uiManager, sfxManager, firstEIs, uiManager.T(2.0f), elementalStarsDontIncludeFireStars);
                 // Grouping 2 starts where the latest grouping-1 star lands, so the two waves play
                 // back to back instead of overlapping.
-                beastDestinations.AddRange(MakeElementDestinations(uiManager, sfxManager, secondEIs, beastDestinations.Max(bd => bd.duration), true));
+                beastDestinations.AddRange(MakeElementDestinations(uiManager, sfxManager, secondEIs, beastDestinations.Any() ? beastDestinations.Max(bd => bd.duration) : uiManager.T(2.0f), true));
             }
             else
             {
