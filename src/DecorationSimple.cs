@@ -74,7 +74,7 @@ public class DecorationSimple : DecorationBase
         tween.ClearTweenEndEvents();
         if (gameObject.activeInHierarchy && !showing)
         {
-            tween.onTweenEnd += new BaseTween.OnTweenEnd(() => gameObject.SetActive(false));
+            gameObject.SetActive(false);
         }
         if (showing)
         {
