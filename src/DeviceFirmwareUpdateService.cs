@@ -357,6 +357,7 @@ public class DeviceFirmwareUpdateService
 		};
 		
 		Action initError = () => {
+			hasError = true;
 			gotResponse = true;
 			Debug("error sending initialize DFU and firmware size");
 		};
@@ -413,7 +414,7 @@ public class DeviceFirmwareUpdateService
 		bool gotError = false;
 		// Cleared before sending. It turns true only on the ReceiveFirmwareImage response.
 		validatingFirmware = false;
-		while (nBytesRecieved < config.firmwareData.Length && !gotError && !validatingFirmware) {
+		while (nBytesRecieved < config.firmwareData.Length && !gotError && !validatingFirmware && !hasError) {
 			int nPacketsBeforeReciept = config.nPacketsBeforeReciept;
 			waitingForPacketReciept = true;
 			while(nPacketsBeforeReciept > 0 && startByte < config.firmwareData.Length){
@@ -430,7 +431,7 @@ public class DeviceFirmwareUpdateService
 			Debug ("send progress: " + nBytesRecieved + " of " + config.firmwareData.Length);
 			
 			// wait for reciept notification response, unless validating firmware
-			while(waitingForPacketReciept && !validatingFirmware){
+			while(waitingForPacketReciept && !validatingFirmware && !hasError){
 				yield return null;
 			}
 			
@@ -441,6 +442,11 @@ public class DeviceFirmwareUpdateService
 					+ startByte + " sent)");
 				gotError = hasError = true;
 			}
+		}
+		
+		// the image response may still be on its way after the last receipt
+		while (!validatingFirmware && !gotError && !hasError) {
+			yield return null;
 		}
 		
 		if (validatingFirmware) {
