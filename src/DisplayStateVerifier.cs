@@ -80,10 +80,10 @@ public class DisplayStateVerifier : MonoBehaviour {
 
 
       if (uiBeast.HasAlbericksFuryMarker()) {
-        // Indexing throws KeyNotFoundException if a marker is shown for a beast with no active
-        // Alberick's Fury effect.
-        if (uiBeast.GetAlbericksFuryMarker().GetPips() != albericksFuryAffectedBeastsAndRemainingTurns[uiBeast.beast]) {
-          uiBeast.GetAlbericksFuryMarker().SetPips(albericksFuryAffectedBeastsAndRemainingTurns[uiBeast.beast]);
+        // A beast with no active Alberick's Fury effect counts as 0 remaining turns.
+        int albericksFuryTurns = albericksFuryAffectedBeastsAndRemainingTurns.ContainsKey(uiBeast.beast) ? albericksFuryAffectedBeastsAndRemainingTurns[uiBeast.beast] : 0;
+        if (uiBeast.GetAlbericksFuryMarker().GetPips() != albericksFuryTurns) {
+          uiBeast.GetAlbericksFuryMarker().SetPips(albericksFuryTurns);
           LogVerifyError(new object[] { "inconsistent displayed albericks fury for ", uiBeast });
         }
       }
