@@ -150,7 +150,7 @@ public class GuardianDrawUpPromptManager : MonoBehaviour
 
         text = Localizer.Value(key,typeReplacements);
 
-        Show(currentPlayer, _drawUpType, text);
+        Show(IsDrawingUp() ? _player : currentPlayer, _drawUpType, text);
     }
 
     public void DrawUpCompleted()
@@ -255,10 +255,11 @@ public class GuardianDrawUpPromptManager : MonoBehaviour
         // just updates the guardian and text, so the camera target is not added twice.
         if (_state != State.Showing)
         {
+            if (_state == State.Hidden)
+                uiManager.cameraManager.AddCameraTarget(UICameraManager.CameraTarget.DrawUp, 0.7f);
+
             _state = State.Showing;
             playWithoutCardsOverlay.Show();
-
-            uiManager.cameraManager.AddCameraTarget(UICameraManager.CameraTarget.DrawUp, 0.7f);
         }
 
         uiManager.worldCamera.CutToGuardian(targetGuardian);
