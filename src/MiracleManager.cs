@@ -210,7 +210,7 @@ public class MiracleManager : MonoBehaviour
         // Each narrowing only runs while more than one candidate is left, so it prefers a
         // different behaviour and then a different definition, but never filters the list down to
         // empty. A single match is returned even if it repeats the previous one.
-        if (possibleMiraclesForTurnRange.Count > 1)
+        if (possibleMiraclesForTurnRange.Count > 1 && possibleMiraclesForTurnRange.Any(m => m.behaviour != previousBehaviour))
             possibleMiraclesForTurnRange = possibleMiraclesForTurnRange.Where(m => m.behaviour != previousBehaviour).ToList();
 
         if (possibleMiraclesForTurnRange.Count > 1)
