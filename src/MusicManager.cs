@@ -407,6 +407,7 @@ public class MusicManager: MonoBehaviour {
                         source.pitch = newPitch;
                         yield return new WaitForEndOfFrame ();
                 }
+                source.pitch = pitchTarget;
         }
 
         public IEnumerator FadeSource(AudioSource source, float volumeTarget, float fadeTime, bool stopAtEnd = false, string name = "") {
