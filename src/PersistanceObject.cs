@@ -158,14 +158,12 @@ public class PersistanceObject
 
 	public T GetEnum<T>(string key, T defaultValue)
 	{
-		var enumValues = Enum.GetValues(typeof(T));
-
 		if (values.ContainsKey(key) && values[key].t == PrefValue.ValType.INT)
 		{
-			// The stored int is used as a position in the enum's value list, not as its numeric
-			// value; 2 gives the third declared member, and any position past the end gives the
-			// default.
-			return (T)((enumValues.GetLength(0) > values[key].intVal) ? enumValues.GetValue(values[key].intVal) : defaultValue);
+			// The stored int is the member's numeric value; a value that names no declared member
+			// gives the default.
+			object stored = Enum.ToObject(typeof(T), values[key].intVal);
+			return Enum.IsDefined(typeof(T), stored) ? (T)stored : defaultValue;
 		}
 
 		return defaultValue;
@@ -199,7 +197,7 @@ public class PersistanceObject
 	public void SetEnum(string key, object value)
 	{
 		// Casting through object needs an enum whose underlying type is int; the value is stored
-		// numerically and read back by position in GetEnum.
+		// numerically and read back by that numeric value in GetEnum.
 		values[key] = new PrefValue { intVal = (int)value, t = PrefValue.ValType.INT };
 		Save();
 	}
