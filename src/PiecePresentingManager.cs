@@ -23,8 +23,9 @@ public class PiecePresentingManager : MonoBehaviour
 	{
 		if (_cachedPiece != null)
 		{
-			StartPiecePresented(_cachedPiece);
+			PieceManager.PieceData piece = _cachedPiece;
 			_cachedPiece = null;
+			StartPiecePresented(piece);
 		}
 	}
 
