@@ -30,6 +30,7 @@ public class PrerequisiteActions
     }
 
     object _cachedList = null;
+    Type _cachedEnumType = null;
     /// <summary>
     /// When legendary requirements are not set to respect, every unlock passes without counting
     /// anything.
@@ -73,17 +74,18 @@ public class PrerequisiteActions
     /// </summary>
     public int EvaluateCondition(Condition condition)
     {
-        Type enumType = null;
+        Type enumType = condition.category == Category.FilterByAbove ? _cachedEnumType : null;
         int result = 0;
         bool useCachedList = true;
 
-        // enumType is always null here, so this branch always runs and useCachedList always ends
-        // up false.
+        // enumType carries the previous condition's type only for FilterByAbove; otherwise this
+        // branch runs and useCachedList ends up false.
         if (enumType == null || condition.category != Category.FilterByAbove)
         {
             enumType = GetConditionEnum(condition.category);
             useCachedList = false;
         }
+        _cachedEnumType = enumType;
 
         if (enumType == typeof(TowerConditions))
         {   
