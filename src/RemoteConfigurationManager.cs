@@ -99,17 +99,22 @@ public class RemoteConfigurationManager : MonoBehaviour
             var outboundPromptImageUrl = configurationWrapper.config.outboundPromptConfiguration.imageUrl;
             var imageWww = new WWW(AddCacheBreakerToUrl(outboundPromptImageUrl));
             yield return imageWww;
-            // The texture is created at the downloaded image's size, then filled by
-            // LoadImageIntoTexture.
-            Texture2D texture = new Texture2D(imageWww.texture.width, imageWww.texture.height, TextureFormat.RGBA32, false);
-            imageWww.LoadImageIntoTexture(texture);
-            Rect rec = new Rect(0, 0, texture.width, texture.height);
-            // Centre pivot at 100 pixels per unit, so a 200x100 image spans 2x1 world units.
-            _outboundPromptSprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
+            // A failed download leaves the sprite unset, so the prompt stays hidden while the rest of
+            // the configuration still applies.
+            if (imageWww.error == null || imageWww.error == string.Empty)
+            {
+                // The texture is created at the downloaded image's size, then filled by
+                // LoadImageIntoTexture.
+                Texture2D texture = new Texture2D(imageWww.texture.width, imageWww.texture.height, TextureFormat.RGBA32, false);
+                imageWww.LoadImageIntoTexture(texture);
+                Rect rec = new Rect(0, 0, texture.width, texture.height);
+                // Centre pivot at 100 pixels per unit, so a 200x100 image spans 2x1 world units.
+                _outboundPromptSprite = Sprite.Create(texture, rec, new Vector2(0.5f, 0.5f), 100);
+            }
             imageWww.Dispose();
         }
-        // Stored only after the optional image is ready, so listeners never find show set without
-        // a sprite.
+        // Stored only after the optional image is fetched, so listeners find the sprite in place
+        // whenever the download succeeded.
         _remoteConfiguration = configurationWrapper.config;
 
         if (onConfigurationReady != null)

@@ -49,6 +49,20 @@ public class ServiceTests
     }
 
     [Fact]
+    public void APromptWhoseImageIsMissingStaysHiddenAndTheRestOfTheConfigurationApplies()
+    {
+        var data = Play.DataWith();
+        File.Delete(Path.Combine(data, "remote", "prompt.png"));
+        var session = Play.AtMainMenu(dataFolder: data);
+        session.Run("wait 2");
+        Assert.Null(ShownPrompt());
+        session.Run("call UISplash.OnPressChangeMode", "wait 3");
+        Application.OpenedUrls.Clear();
+        session.Run("call UISplash.OnPressStartTutorial");
+        Assert.Equal(new[] { "https://example.com/battles-tutorial" }, Application.OpenedUrls);
+    }
+
+    [Fact]
     public void ReportingABugFromSettingsSendsTheTicketToTheMailService()
     {
         var session = Play.AtMainMenu();
