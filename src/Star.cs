@@ -278,8 +278,8 @@ public class Star : MonoBehaviour
 				currentCurve.endTangent = GenTangent(currentCurve.end, 0, 3600, 300, 400, useYBounds, useXBounds);
 				break;
 			case TangentHintState.OffScreen:
-				// This sets the start tangent, not the end tangent, using the miracle ranges.
-				currentCurve.startTangent = GenTangent(currentCurve.start, miracleDestAngleMin, miracleDestAngleMax, miracleDestMagMin, miracleDestMagMax, useYBounds, false);
+				// Off-screen ends ignore the x bounds and use the miracle ranges.
+				currentCurve.endTangent = GenTangent(currentCurve.end, miracleDestAngleMin, miracleDestAngleMax, miracleDestMagMin, miracleDestMagMax, useYBounds, false);
 				break;
 			default:
 				throw new System.ArgumentOutOfRangeException();
@@ -456,10 +456,10 @@ public class Star : MonoBehaviour
 		if (fadeInTween.running)
 		{
 			SetAlpha(fadeInTween.Update(Time.time));
-			if (!fadeInTween.running)
+			if (!fadeInTween.running && !tween.running)
 			{
-				// When a fade ends the component is disabled, which stops Update and unregisters
-				// the star.
+				// When a fade ends with no move running, the component is disabled, which stops
+				// Update and unregisters the star.
 				enabled = false;
 			}
 		}
