@@ -81,9 +81,8 @@ public class Stars : MonoBehaviour
         // Sockets are shuffled and repeated endlessly, so more stars than sockets share sockets,
         // and zero total sockets with a positive count would never finish the Take.
         var allSockets = constellation.SelectMany(ss => ss.starSockets).ToList();
-        // Lazy sequence: it is enumerated again by Except below, so the shuffle is redone there
-        // and the "remaining" sockets need not match the ones just used.
-        var sockets = allSockets.Shuffle().RepeatIndefinitely().Take(starCount + antiStarCount + cursedStarCount);
+        // Materialized once, so Except below sees exactly the sockets just used.
+        var sockets = allSockets.Shuffle().RepeatIndefinitely().Take(starCount + antiStarCount + cursedStarCount).ToList();
 
         var i = 0;
         foreach (var socket in sockets)
