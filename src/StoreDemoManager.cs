@@ -342,9 +342,9 @@ public class StoreDemoManager : MonoBehaviour {
             }
         }
 
-        // As many placed pieces as demo steps counts as finished, whichever pieces they are.
+        // At least as many placed pieces as demo steps counts as finished, whichever pieces they are.
         // Example: 6 placed with 6 steps sets scanState to 6.
-        if (len == demoList.Count) {
+        if (len >= demoList.Count) {
             scanState = demoList.Count;
             return;
         }
