@@ -40,17 +40,16 @@ public class StoreDemoVideoContainer : ScriptableObject
 
     private void OnValidate() {
         if (videoTranslations.Length != LANGUAGE_LIST_LENGTH) {
-            videoTranslations = new VideoContainer[LANGUAGE_LIST_LENGTH];
+            Array.Resize(ref videoTranslations, LANGUAGE_LIST_LENGTH);
         }
 
         for (int i = 0; i < LANGUAGE_LIST_LENGTH; i++) {
             // The language label is written back from the enum each time, so slot names cannot
             // drift from the index.
             videoTranslations[i].language = ((GameManager.LanguageName)(i + 1)).ToString();
-            // A clip array of the wrong length is replaced with an empty one, so any clips already
-            // assigned there are lost.
+            // A clip array of the wrong length is resized, so clips already assigned there are kept.
             if (videoTranslations[i].videoClips == null || videoTranslations[i].videoClips.Length != VIDEO_LIST_LENGTH) {
-                videoTranslations[i].videoClips = new VideoClip[VIDEO_LIST_LENGTH];
+                Array.Resize(ref videoTranslations[i].videoClips, VIDEO_LIST_LENGTH);
             }
         }
     }
