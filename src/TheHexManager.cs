@@ -148,7 +148,7 @@ public class TheHexManager : MonoBehaviour
     {
         Beast targetBeast = effect.beast;
 
-        // This query is lazy and runs again for each Select below. The clones are taken after the
+        // This query is lazy and runs again for each Select below. The clones are taken before the
         // damage is applied.
         IEnumerable<Beast> affectedBeasts = GameManager
             .instance
@@ -160,6 +160,9 @@ public class TheHexManager : MonoBehaviour
             .Select(b => GameManager.instance.uiManager.uiWorld.GetUIBeastForBeast(b))
             .ToList();
 
+        Beast targetBeastBefore = targetBeast.Clone();
+        List<Beast> affectedBeastsBefore = affectedBeasts.Select(b => b.Clone()).ToList();
+
         List<int> damages = affectedBeasts
             .Select(b => GameManager.instance.beastModel.ApplyModifiedDamage(b, _damage))
             .ToList();
@@ -167,9 +170,9 @@ public class TheHexManager : MonoBehaviour
         GameManager.instance.uiManager.AddShowableEvent(new DetonateTheHexShowableEvent(
             effect.player,
             GameManager.instance.uiManager.uiWorld.GetUIBeastForBeast(targetBeast),
-            targetBeast.Clone(),
+            targetBeastBefore,
             uiAffectedBeasts,
-            affectedBeasts.Select(b => b.Clone()).ToList(),
+            affectedBeastsBefore,
             damages
         ));
     }
