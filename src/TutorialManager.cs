@@ -1169,6 +1169,7 @@ public class TutorialManager : MonoBehaviour
         if (gmState == GameManager.State.GamePiecePresented)
         {
             ClearEventListeners();
+            GameManager.instance.onSetState -= DismissOverlayOnPresented;
             pausing = false;
             if (state == TutorialState.FireflyIntro)
             {
