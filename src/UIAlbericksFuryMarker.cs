@@ -170,7 +170,7 @@ public class UIAlbericksFuryMarker : MonoBehaviour
 	{
 		_glowAppearTween.Cancel(doEvents: false);
 		_expandTween.Cancel(doEvents: false);
-		_glowDisappearTween.Start(0.3f, 0.0f, 1.0f);
+		_glowDisappearTween.Start(0.3f, 1.0f, 0.0f);
 		_contractTween.Start(0.2f, 0.0f, 1.0f);
 	}
 	
