@@ -59,9 +59,22 @@ public class UIArtefactScrollSelect : MonoBehaviour, IBeginDragHandler, IEndDrag
     public void OnEndDrag(PointerEventData eventData)
     {
         _dragging = false;
-        // Runs the wrap and snap pass once the drag ends, because nothing else triggers it after
-        // release.
+        // Runs the wrap and snap pass from the drag end until the released scroll settles, because
+        // nothing else triggers it after release.
+        StartCoroutine(SettleAfterDrag());
+    }
+
+    private IEnumerator SettleAfterDrag()
+    {
         OnScroll(Vector2.zero);
+        while (!_dragging && _routine == null && _scrollRect.velocity.sqrMagnitude > _snapThreshold)
+        {
+            yield return null;
+            if (!_dragging)
+            {
+                OnScroll(Vector2.zero);
+            }
+        }
     }
 
     public void Show()
@@ -81,6 +94,7 @@ public class UIArtefactScrollSelect : MonoBehaviour, IBeginDragHandler, IEndDrag
 
     private void OnEnable()
     {
+        GameManager.instance.onResetGame -= OnResetGame;
         GameManager.instance.onResetGame += OnResetGame;
         _scrollRect = GetComponent<ScrollRect>();
         // Unrestricted movement is needed because items are moved past the content edges when they
@@ -319,7 +333,12 @@ public class UIArtefactScrollSelect : MonoBehaviour, IBeginDragHandler, IEndDrag
 
         if (stackEntry != null && stackEntry.IsCardStackEntry() && cardManager.IsWaitingForPieceSelection())
         {
-            gameObject.SetActive(true);
+            if (!gameObject.activeSelf)
+            {
+                // Activating runs OnEnable, which calls ResetView again and does the setup.
+                gameObject.SetActive(true);
+                return;
+            }
             _cardStackEntry = stackEntry.cardStackEntry;
 
             string playerName = "<#" + ColorUtility.ToHtmlStringRGB(_cardStackEntry.player.color) + ">" + _cardStackEntry.player.region.GetName() + "!</color> ";
