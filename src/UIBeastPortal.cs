@@ -160,7 +160,7 @@ public class UIBeastPortal : MonoBehaviour {
 
 		if (duration > 0) {
 			var connectedRegionImages = regionGameObjects.SelectMany(go => go.GetComponentsInChildren<SVGImage>());
-			var otherRegionImages = otherRegionGameObjects.SelectMany(go => go.GetComponentsInChildren<SVGImage>());
+			var otherRegionImages = otherRegionGameObjects.SelectMany(go => go.GetComponentsInChildren<SVGImage>()).ToList();
 			var switchTween = new AutoTween(this, duration, 0f, 1f);
 			_tweens.Add(switchTween);
 			switchTween.onTweenUpdate += delegate(float t) {
