@@ -116,7 +116,7 @@ public class UICooperativeGameOver : BaseUIGameOver
 	{
 		base.ShowStats();
 		artefactsPlayed.text = GameManager.instance.pieceManager.piecesPlayed.ToString();
-		beastsAlive.text = GameManager.instance.beastModel.beasts.Count.ToString();
+		beastsAlive.text = GameManager.instance.beastModel.beasts.Count(b => !b.extinct).ToString();
 		collapses.text = GameManager.instance.collapseManager.collapses.ToString();
 	}
 	

@@ -58,6 +58,21 @@ public class CoopTests
     }
 
     [Fact]
+    public void TheGameOverCountsTheBeastsAliveWithoutTheExtinctOnes()
+    {
+        // beside the fabulous Hotbelly the others are jealous and lose a pop each turn: Boulderback dies out
+        var session = Play.StartCoop();
+        session.Place(25, 300, 300);
+        session.Place(1, 300, 600);
+        session.Place(2, 300, 900);
+        session.Place(3, 300, 1200);
+        Assert.True(Play.Game.beastModel.beasts.Single(b => b.definition.uid == "Boulderback").extinct);
+        session.Run("weight 0", "wait 18");
+        Assert.Equal(GameManager.State.End, Play.Game.state);
+        Assert.Equal("3", Play.Game.uiManager.cooperativeGameOver.beastsAlive.text);
+    }
+
+    [Fact]
     public void ATagReadDuringASequenceIsPlayedAfterItAndTheLastPieceWinsTheGame()
     {
         var session = Play.AtMainMenu();
