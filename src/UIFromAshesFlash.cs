@@ -64,7 +64,7 @@ public class UIFromAshesFlash : MonoBehaviour
 			Reset();
 			gameObject.SetActive(false);
 		};
-		// The disappear value is used directly as the scale, so the ease shapes the shrink.
+		// The disappear value is inverted to give the scale, so the ease shapes the shrink.
 		// Whether it reaches 0 depends on the tween.
 		_disappearTween.Start(disappearDuration);
 	}
@@ -147,7 +147,7 @@ public class UIFromAshesFlash : MonoBehaviour
 		}
 		if (_disappearTween.running)
 		{
-			float num3 = _disappearTween.Update();
+			float num3 = 1f - _disappearTween.Update();
 			SetScale(_tendril1, num3, _tendril1MaxScale);
 			SetScale(_tendril2, num3, _tendril2MaxScale);
 			SetScale(_glow, num3, _glowMaxScale);
