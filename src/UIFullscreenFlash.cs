@@ -48,9 +48,9 @@ public class UIFullscreenFlash : MonoBehaviour
 
         _state = State.FadingOut;
 
-        // The tween runs from 0 to 1 and its value is applied as alpha, over the duration passed
+        // The tween runs from 1 to 0 and its value is applied as alpha, over the duration passed
         // through the UI manager's T.
-        _fadeOutTween.Start(GameManager.instance.uiManager.T(_fadeOutDuration), 0, 1);
+        _fadeOutTween.Start(GameManager.instance.uiManager.T(_fadeOutDuration), 1, 0);
         // Subscribed once per fade, so each call's handler fires a single time at the end.
         _fadeOutTween.onTweenEndOnce += OnFadingOutTweenEnd;
     }
