@@ -42,6 +42,8 @@ public class UIGuardianAttackAir : UIGuardianAttack {
             spriteRenderer.SetAlpha(update);
             ParticleSystem.MinMaxCurve minMaxCurve = particles.emission.rateOverTime;
             minMaxCurve.constant = update * 700.0f;
+            ParticleSystem.EmissionModule emission = particles.emission;
+            emission.rateOverTime = minMaxCurve;
             // About one frame in ten swaps to a new random flash sprite.
             if (Random.value < 0.1f) {
                 SetRandomFlash();
