@@ -116,19 +116,10 @@ public class UIGuardianInYourElement : MonoBehaviour {
             if(_isActive) {
                 GameManager.instance.sfxManager.PlayDefinitionWithName("InYourElementHaloCountdownDisappear");
             }
-            // A new handler is added on each level change; once the tween ends the level is
+            // A single handler is kept attached across level changes; once the tween ends the level is
             // clamped to at least 1 so index 0 is the lowest used.
-            _decreaseLevelShrinkTween.onTweenEnd += () => {
-                if (_isActive) {
-                    if (_currentLevel < 1) {
-                        _currentLevel = 1;
-                    }
-                    _halo.vectorGraphics = _haloLevels[_currentLevel - 1];
-                    _haloFlash.vectorGraphics = _haloFlashLevels[_currentLevel - 1];
-                    _decreaseLevelGrowTween.Start(1f, 0f, 1f);
-                    GameManager.instance.sfxManager.PlayDefinitionWithName("InYourElementHaloCountdownAppear");
-                }
-            };
+            _decreaseLevelShrinkTween.onTweenEnd -= OnDecreaseLevelShrinkEnd;
+            _decreaseLevelShrinkTween.onTweenEnd += OnDecreaseLevelShrinkEnd;
         }
         else {
             // In this branch _currentLevel equals the length of the graphics array, so it is the
@@ -140,5 +131,17 @@ public class UIGuardianInYourElement : MonoBehaviour {
 
     void OnCancelUI() {
         GameManager.instance.uiManager.ChangeDuration(_showTween);
+    }
+
+    private void OnDecreaseLevelShrinkEnd() {
+        if (_isActive) {
+            if (_currentLevel < 1) {
+                _currentLevel = 1;
+            }
+            _halo.vectorGraphics = _haloLevels[_currentLevel - 1];
+            _haloFlash.vectorGraphics = _haloFlashLevels[_currentLevel - 1];
+            _decreaseLevelGrowTween.Start(1f, 0f, 1f);
+            GameManager.instance.sfxManager.PlayDefinitionWithName("InYourElementHaloCountdownAppear");
+        }
     }
 }
