@@ -81,7 +81,7 @@ public class UIHotbellyEntrance : MonoBehaviour
   {
     _beastImageStack.PlayAnimation("appear");
     // Fades the logo from opaque to clear over one second while the appear animation plays.
-    _logoFadeTween.Start(1f, 0f, 1f);
+    _logoFadeTween.Start(1f, 1f, 0f);
 
     // Fixed length for the caller to wait on; not tied to the animation actually played.
     return ANIMATION_DURATION;
