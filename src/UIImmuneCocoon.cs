@@ -194,7 +194,7 @@ public class UIImmuneCocoon : MonoBehaviour {
     // 2 pauses: 2,1,0,4,3,2… where 4 and 3 show nothing.
     _highlightIndex = (_highlights.Count + _highlightPausePeriods + _highlightIndex - 1) % (_highlights.Count + _highlightPausePeriods);
     // Only highlights below the countdown light up, so spent shells never glow.
-    if (_highlightIndex < _displayCountdown) {
+    if (_highlightIndex < _displayCountdown && _highlightIndex < _highlights.Count) {
       _highlights[_highlightIndex].SetActive(true);
     }
   }
@@ -210,7 +210,7 @@ public class UIImmuneCocoon : MonoBehaviour {
   void UpdateCountdown(float duration = 0) {
     // Cancel(true) finishes earlier fades at once before new ones start, so a shell is never faded
     // twice.
-    foreach (var tween in _fadeAwayShellTweens) {
+    foreach (var tween in _fadeAwayShellTweens.ToList()) {
       tween.Cancel(true);
     }
     _fadeAwayShellTweens.Clear();
