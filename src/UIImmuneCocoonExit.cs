@@ -20,13 +20,13 @@ public class UIImmuneCocoonExit : MonoBehaviour {
   }
 
   /// <summary>
-  /// Runs on the frame right after Burst too; if Play has not yet emitted, particleCount is zero
-  /// and the object disables itself early.
+  /// Runs on the frame right after Burst too; a system that is still playing counts as alive
+  /// even before it has emitted, so the object stays on.
   /// </summary>
   void Update() {
     bool isEveryParticleSystemDead = true;
     foreach (var p in _burstParticleSystems) {
-      if (p.particleCount > 0) {
+      if (p.IsAlive()) {
         isEveryParticleSystemDead = false;
         break;
       }
