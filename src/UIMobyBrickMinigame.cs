@@ -164,8 +164,8 @@ public class UIMobyBrickMinigame : MonoBehaviour
   Rect GetWorldSpaceRect(RectTransform rt)
   {
     var cornered = rt.rect;
-    cornered.center = rt.TransformPoint(cornered.center);
     cornered.size = rt.TransformVector(cornered.size);
+    cornered.center = rt.TransformPoint(rt.rect.center);
     return cornered;
   }
 
