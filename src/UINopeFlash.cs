@@ -67,10 +67,9 @@ public class UINopeFlash : MonoBehaviour {
     }
     if (_disappearTween.running) {
       float t = _disappearTween.Update();
-      // Alpha follows t directly, so it rises from 0 to 1 over the tween; this fade runs upward,
-      // the opposite of the name.
-      _nopeOverlay.SetAlpha(t);
-      _nopeText.SetAlpha(t);
+      // Alpha follows 1 - t, so it falls from 1 to 0 over the tween.
+      _nopeOverlay.SetAlpha(1 - t);
+      _nopeText.SetAlpha(1 - t);
     }
   }
 
