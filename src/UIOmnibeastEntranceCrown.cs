@@ -156,8 +156,8 @@ public class UIOmnibeastEntranceCrown : MonoBehaviour
     if (_shrinkTween.running)
     {
       var t = _shrinkTween.Update();
-      // Runs from the start scale toward the grown scale.
-      transform.localScale = Vector3.Lerp(_startLocalScale, _grownLocalScale, t);
+      // Runs from the grown scale back toward the start scale.
+      transform.localScale = Vector3.Lerp(_grownLocalScale, _startLocalScale, t);
     }
 
     if (_flashInTween.running)
@@ -169,13 +169,13 @@ public class UIOmnibeastEntranceCrown : MonoBehaviour
     if (_flashOutTween.running)
     {
       var t = _flashOutTween.Update();
-      _flash.transform.localScale = Vector3.Lerp(Vector3.zero, _startFlashLocalScale, t);
+      _flash.transform.localScale = Vector3.Lerp(_startFlashLocalScale, Vector3.zero, t);
     }
 
     if (_fadeOutRaysTween.running)
     {
       var t = _fadeOutRaysTween.Update();
-      _rays.SetAlpha(t);
+      _rays.SetAlpha(1 - t);
     }
   }
 
