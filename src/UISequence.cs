@@ -65,9 +65,12 @@ public class UISequence {
                 return;
             }
             // Waits while the predicate returns true and goes on once it returns false. The
-            // predicate is never cleared, so it is tested again on every later step.
-            if (_waitingForContinue != null && _waitingForContinue()) {
-                return;
+            // predicate is then cleared, so later steps do not test it again.
+            if (_waitingForContinue != null) {
+                if (_waitingForContinue()) {
+                    return;
+                }
+                _waitingForContinue = null;
             }
             try {
                 if (_sequenceCoroutine.MoveNext()) {
