@@ -27,9 +27,8 @@ public class UIStack : MonoBehaviour {
     var index = 0;
     var count = orderedStackEntries.Count();
     StackEntry previousStackEntry = null;
-    // The width is summed over every entry, not only the filtered ones, so any dropped entries
-    // widen the row and shift it off centre.
-    var totalStackWidth = stackEntries.Sum(se => se.IsCardStackEntry() ? _cardStackEntrySpacing : _artefactStackEntrySpacing);
+    // The width is summed over the filtered entries only, so the drawn row stays centred.
+    var totalStackWidth = orderedStackEntries.Sum(se => se.IsCardStackEntry() ? _cardStackEntrySpacing : _artefactStackEntrySpacing);
     // Example: two cards at spacing 100 give a width of 200, so the first entry is placed at x =
     // 100 - 50 = 50 and the second at -50.
     var xPosition = totalStackWidth * 0.5f;
