@@ -27,6 +27,10 @@ public class UIStoreDemo : MonoBehaviour
     public VideoPlayer vdoPlayer;
     public StoreDemoVideoContainer videoData;
     public RenderTexture renderTexture;
+    /// <summary>
+    /// Counts video requests, so tween-outs started by Hide stop only the clip that was current.
+    /// </summary>
+    int videoRequestCount;
 
     public TextPanel textPanel;
     public TextPanel continuePlayingPanel;
@@ -155,6 +159,7 @@ public class UIStoreDemo : MonoBehaviour
     }
        
     public void Show(StoreDemoVideoContainer.VideoList videoID, bool fullscreen = true, bool looping = true) {
+        videoRequestCount++;
         int index = fullscreen ? 0 : 1;
         var panelSet = videoPanels[index];
         // Clears the shared render texture so the previous clip's frame is not shown while the
@@ -234,12 +239,15 @@ public class UIStoreDemo : MonoBehaviour
         // Returns early when disabled, as in a build that is not the store demo.
         if (!enabled) return;
         GameManager.instance.uiManager.storeDemoOverlay.UpdateLastAction();
+        int requestAtHide = videoRequestCount;
         for (int i = 0; i < 2; i++) {
             var panelSet = videoPanels[i];
             panelSet.iris.TweenOut(() => { 
-                // Each panel tween-out stops the shared player, so a clip started right after Hide
-                // may be stopped when the tween finishes.
-                vdoPlayer.Stop();
+                // Each panel tween-out stops the shared player, unless a clip was requested after
+                // Hide.
+                if (videoRequestCount == requestAtHide) {
+                    vdoPlayer.Stop();
+                }
             });
         }
         ToggleMagnifyingGlass(false);
