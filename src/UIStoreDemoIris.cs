@@ -38,7 +38,7 @@ public class UIStoreDemoIris
 		var t = tweenIn;
 		CancelTweens();
 		// Already at full size: both tweens are cancelled and onEnd is never called.
-		if (transform.localScale.sqrMagnitude >= 1f)
+		if (transform.localScale.x >= 1f)
 		{
 			return;
 		}
