@@ -93,8 +93,8 @@ public class UITextSandwich : MonoBehaviour {
                 _bothBottomSmallText.gameObject.SetActive(true);
                 _bothBigText.text = bigTextString;
                 _bothTopSmallText.text = smallTextA;
-                // The bottom also receives smallTextA.
-                _bothBottomSmallText.text = smallTextA;
+                // The bottom receives smallTextB.
+                _bothBottomSmallText.text = smallTextB;
             } else if (smallTextB == string.Empty) {
                 _overBigText.gameObject.SetActive(true);
                 _overSmallText.gameObject.SetActive(true);
