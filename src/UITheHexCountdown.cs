@@ -243,6 +243,7 @@ public class UITheHexCountdown : MonoBehaviour
         foreach (var shockwave in _shockwaves)
         {
             shockwave.SetActive(true);
+            var startRotation = shockwave.transform.localRotation;
             // Cancels the ring's own local rotation so shockwaves point the same way whatever the
             // ring's orientation.
             shockwave.transform.localRotation = Quaternion.Inverse(transform.localRotation) * shockwave.transform.localRotation;
@@ -262,13 +263,14 @@ public class UITheHexCountdown : MonoBehaviour
                 shockwave.transform.localScale = Vector3.Lerp(startScale, endScale, _shockwaveScaleCurve.Evaluate(t));
                 image.SetAlpha(Mathf.Lerp(0f, 1f, _shockwaveFadeCurve.Evaluate(t)));
             };
-            // Restores position, scale and alpha so the shockwave can run again after a Reset.
+            // Restores position, rotation, scale and alpha so the shockwave can run again after a Reset.
             tween.onTweenEnd += () =>
             {
                 _durationals.Remove(tween);
                 shockwave.SetActive(false);
                 shockwave.transform.localPosition = startPosition;
                 shockwave.transform.localScale = startScale;
+                shockwave.transform.localRotation = startRotation;
                 image.SetAlpha(1f);
             };
         }
