@@ -38,6 +38,7 @@ public class WorldCamera : MonoBehaviour
     private float _offset;
     private Camera _cam;
     private bool _lerping;
+    private Coroutine _lerpRoutine;
 
     [Header("Internal")]
     public State _state;
@@ -235,6 +236,12 @@ public class WorldCamera : MonoBehaviour
 
     private void MoveToPosition(Vector3 endPosition, float endOrthSize, float duration)
     {
+        if (_lerpRoutine != null)
+        {
+            StopCoroutine(_lerpRoutine);
+            _lerpRoutine = null;
+            _lerping = false;
+        }
         // A duration of exactly zero is a cut. Any other value runs the coroutine.
         if (duration == 0f)
         {
@@ -245,7 +252,7 @@ public class WorldCamera : MonoBehaviour
         else
         {
             _lerping = true;
-            StartCoroutine(LerpToPosition(endPosition, endOrthSize, duration));
+            _lerpRoutine = StartCoroutine(LerpToPosition(endPosition, endOrthSize, duration));
         }
     }
 
