@@ -914,6 +914,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 		if (gmState == GameManager.State.GamePiecePresented)
 		{
 			ClearEventListeners();
+			GameManager.instance.onSetState -= DismissOverlayOnPresented;
 			pausing = false;
 			// The firefly intro can be closed by the piece being presented while page 1 has the
 			// scan sprite hidden, so it is restored here.
