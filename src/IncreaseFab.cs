@@ -35,8 +35,7 @@ public class IncreaseFab : MonoBehaviour
         animator.SetInteger("state", 2);
         animator.speed = UnityEngine.Random.Range(0.8f, 1.3f);
         stack.SetParts(stack.debugCreateFromBeastDefinition, fabStart);
-        float num = 0f;
-        mandala.transform.localScale = new Vector3(num, num, num);
+        mandala.transform.localScale = Vector3.zero;
     }
 
     private void Update()
@@ -55,23 +54,23 @@ public class IncreaseFab : MonoBehaviour
 
         if (_doIt)
         {
-            float num = (Time.time - startTime) / increaseDuration;
-            if (num > 1f)
+            float progress = (Time.time - startTime) / increaseDuration;
+            if (progress > 1f)
             {
                 // Past the end the run stops next frame, so this frame can reach fabEnd.
                 doIt = false;
             }
 
             // Linear in progress, e.g. halfway from 3 to 21 gives 12.
-            float num2 = num * ((float)fabEnd - (float)fabStart) + (float)fabStart;
+            float fabulousness = progress * (fabEnd - fabStart) + fabStart;
             // Parts are only rebuilt when the whole level changes.
-            if (Mathf.FloorToInt(num2) != stack.fabulousness)
+            if (Mathf.FloorToInt(fabulousness) != stack.fabulousness)
             {
-                stack.SetParts(stack.debugCreateFromBeastDefinition, Mathf.FloorToInt(num2));
+                stack.SetParts(stack.debugCreateFromBeastDefinition, Mathf.FloorToInt(fabulousness));
             }
 
-            float num3 = mandalaScale.Evaluate(num);
-            mandala.transform.localScale = new Vector3(num3, num3, num3);
+            float scale = mandalaScale.Evaluate(progress);
+            mandala.transform.localScale = new Vector3(scale, scale, scale);
         }
     }
 }

@@ -24,13 +24,13 @@ public class ScaleTextForScreenSize : MonoBehaviour
             {
                 dpi = 160f;
             }
-            int num = Screen.currentResolution.height;
+            int height = Screen.currentResolution.height;
             if (this.overrideScale)
             {
-                num = this.overrideHeight;
+                height = this.overrideHeight;
             }
             // 320 dpi at 1920 pixels high gives about 0.167.
-            return dpi / (float)num;
+            return dpi / height;
         }
     }
 
@@ -38,7 +38,7 @@ public class ScaleTextForScreenSize : MonoBehaviour
     private void Start()
     {
         // Lerp clamps the proportion to 0..1, so at 1 only normalScale counts.
-        float num = Mathf.Lerp(this.startScale * this.scaleFactor, this.normalScale, this.proportionFromScreenSize);
-        base.transform.localScale = new Vector3(num, num, num);
+        float scale = Mathf.Lerp(this.startScale * this.scaleFactor, this.normalScale, this.proportionFromScreenSize);
+        base.transform.localScale = new Vector3(scale, scale, scale);
     }
 }

@@ -175,13 +175,13 @@ public class UIBestiaryAncestorButton : MonoBehaviour
 	{
 		// Animations only run while the tile is on screen; the stack is toggled only when
 		// visibility flips, not every frame.
-		bool flag = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
-		if (visible != flag)
+		bool onScreen = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
+		if (visible != onScreen)
 		{
-			visible = flag;
+			visible = onScreen;
 			if (stack != null)
 			{
-				if (flag)
+				if (onScreen)
 				{
 					stack.gameObject.SetActive(value: true);
 					stack.PlayAnimation("idle");
@@ -200,14 +200,13 @@ public class UIBestiaryAncestorButton : MonoBehaviour
 		{
 			// Update returns tween progress and doubles as the divisor below.
 			float delta = scaleTween.Update();
-			float num = scaleCurve.Evaluate(delta);
-			scaler.localScale = new Vector3(num, num, num);
+			float scale = scaleCurve.Evaluate(delta);
+			scaler.localScale = new Vector3(scale, scale, scale);
 			if (stack != null)
 			{
-				float num2 = 1f;
 				// Counter-scales the beast's parent so the beast keeps its size while the frame
 				// scales; at progress 0.5 the parent is set to 2.
-				Vector3 localScale = new Vector3(num2 / delta, num2 / delta, num2 / delta);
+				Vector3 localScale = new Vector3(1f / delta, 1f / delta, 1f / delta);
 				// Progress 0 gives infinity; that frame keeps the previous parent scale.
 				if (!float.IsInfinity(localScale.x) && !float.IsInfinity(localScale.y) && !float.IsInfinity(localScale.z))
 				{
@@ -244,11 +243,11 @@ public class UIBestiaryAncestorButton : MonoBehaviour
 			base.enabled = false;
 			return;
 		}
-		bool flag = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
-		visible = flag;
+		bool onScreen = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
+		visible = onScreen;
 		if (stack != null)
 		{
-			if (flag)
+			if (onScreen)
 			{
 				stack.gameObject.SetActive(value: true);
 				stack.PlayAnimation("idle");

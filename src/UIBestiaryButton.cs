@@ -196,13 +196,13 @@ public class UIBestiaryButton : MonoBehaviour
 	{
 		// Idle animation is paused for off-screen tiles and restarted only when on-screen state
 		// changes.
-		bool flag = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
-		if (visible != flag)
+		bool onScreen = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
+		if (visible != onScreen)
 		{
-			visible = flag;
+			visible = onScreen;
 			if (maybeStack != null)
 			{
-				if (flag)
+				if (onScreen)
 				{
 					maybeStack.gameObject.SetActive(value: true);
 					maybeStack.PlayAnimation("idle");
@@ -219,14 +219,13 @@ public class UIBestiaryButton : MonoBehaviour
 			// Label alpha follows its own curve against tween progress, so text can lag or lead
 			// the scale.
 			label.alpha = textAlphaCurve.Evaluate(delta);
-			float num = scaleCurve.Evaluate(delta);
-			scaler.localScale = new Vector3(num, num, num);
+			float scale = scaleCurve.Evaluate(delta);
+			scaler.localScale = new Vector3(scale, scale, scale);
 			if (maybeStack != null)
 			{
-				float num2 = 1f;
 				// Inverse of progress, to counter the frame's scale on the beast image; progress
 				// 0.25 gives a parent scale of 4.
-				Vector3 localScale = new Vector3(num2 / delta, num2 / delta, num2 / delta);
+				Vector3 localScale = new Vector3(1f / delta, 1f / delta, 1f / delta);
 				// Progress 0 divides to infinity, so that frame leaves the parent scale unchanged.
 				if (!float.IsInfinity(localScale.x) && !float.IsInfinity(localScale.y) && !float.IsInfinity(localScale.z))
 				{
@@ -264,11 +263,11 @@ public class UIBestiaryButton : MonoBehaviour
 			base.enabled = false;
 			return;
 		}
-		bool flag = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
-		visible = flag;
+		bool onScreen = base.gameObject.GetRectTransform().IsOnScreen(bestiaryManager.canvas);
+		visible = onScreen;
 		if (maybeStack != null)
 		{
-			if (flag)
+			if (onScreen)
 			{
 				maybeStack.gameObject.SetActive(value: true);
 				maybeStack.PlayAnimation("idle");

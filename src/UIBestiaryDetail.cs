@@ -168,12 +168,11 @@ public class UIBestiaryDetail : MonoBehaviour
 			{
 				statText.alpha = statsAlphaCurve.Evaluate(delta);
 			}
-			float num = scaleCurve.Evaluate(delta);
-			scaler.localScale = new Vector3(num, num, num);
+			float scale = scaleCurve.Evaluate(delta);
+			scaler.localScale = new Vector3(scale, scale, scale);
 			// Same counter-scale as the tiles, but with base 2: progress 0.5 gives a parent scale
 			// of 4 and progress 1 gives 2.
-			int num2 = 2;
-			Vector3 localScale = new Vector3((float)num2 / delta, (float)num2 / delta, (float)num2 / delta);
+			Vector3 localScale = new Vector3(2f / delta, 2f / delta, 2f / delta);
 			// At progress 0 the division gives infinity, so the previous parent scale is kept.
 			if (!float.IsInfinity(localScale.x) && !float.IsInfinity(localScale.y) && !float.IsInfinity(localScale.z))
 			{
@@ -277,22 +276,22 @@ public class UIBestiaryDetail : MonoBehaviour
 
 	private void SetBackground(BeastDefinitionPersisted beast)
 	{
-		bool flag = beast.state == PersistenceManager.BeastState.NotFound;
+		bool notFound = beast.state == PersistenceManager.BeastState.NotFound;
 		bool isFabulous = beast.isFabulous;
 		switch (beast.beastDefinition.element)
 		{
 		case BeastModel.Element.Air:
 			beastType.color = airColour;
 			// Not-found takes precedence over fabulous for the background.
-			bg.vectorGraphics = (flag ? airEmpty : (isFabulous ? airFabBG : airBG));
+			bg.vectorGraphics = (notFound ? airEmpty : (isFabulous ? airFabBG : airBG));
 			break;
 		case BeastModel.Element.Land:
 			beastType.color = landColour;
-			bg.vectorGraphics = (flag ? landEmpty : (isFabulous ? landFabBG : landBG));
+			bg.vectorGraphics = (notFound ? landEmpty : (isFabulous ? landFabBG : landBG));
 			break;
 		case BeastModel.Element.Sea:
 			beastType.color = seaColour;
-			bg.vectorGraphics = (flag ? seaEmpty : (isFabulous ? seaFabBG : seaBG));
+			bg.vectorGraphics = (notFound ? seaEmpty : (isFabulous ? seaFabBG : seaBG));
 			break;
 		}
 	}
@@ -338,51 +337,51 @@ public class UIBestiaryDetail : MonoBehaviour
 
 	private void PopulateAncestorsForFoundBeast(BeastDefinitionPersisted persistedBeast)
 	{
-		List<BeastDefinition> list = BeastModel.FindAncestors(persistedBeast.beastDefinition);
+		List<BeastDefinition> ancestors = BeastModel.FindAncestors(persistedBeast.beastDefinition);
 		PersistenceManager persistenceManager = GameManager.instance.persistenceManager;
 		// The ancestor row is hidden when there are no buttons, when the beast is its own only
 		// ancestor and not fabulous, and for the two listed crab uids.
-		if (ancestorButtons.Count != 0 && (list.Count != 1 || list[0].uid != persistedBeast.uid || persistedBeast.isFabulous) && persistedBeast.beastDefinition.uid != "Sea Crab" && persistedBeast.beastDefinition.uid != "Sea Crab Dead")
+		if (ancestorButtons.Count != 0 && (ancestors.Count != 1 || ancestors[0].uid != persistedBeast.uid || persistedBeast.isFabulous) && persistedBeast.beastDefinition.uid != "Sea Crab" && persistedBeast.beastDefinition.uid != "Sea Crab Dead")
 		{
 			ancestorsTitle.gameObject.SetActive(value: true);
-			bool flag = false;
+			bool swapToFabNavDownSet = false;
 			for (int i = 0; i < ancestorButtons.Count; i++)
 			{
 				// Buttons and ancestors are paired from the end, so the last ancestor always lands
 				// on the last button; spare buttons at the front are hidden.
-				UIBestiaryAncestorButton uIBestiaryAncestorButton = ancestorButtons[ancestorButtons.Count - 1 - i];
-				int index = list.Count - 1 - i;
+				UIBestiaryAncestorButton ancestorButton = ancestorButtons[ancestorButtons.Count - 1 - i];
+				int index = ancestors.Count - 1 - i;
 				if (index >= 0)
 				{
-					BeastDefinition definition = list[index];
-					uIBestiaryAncestorButton.gameObject.SetActive(value: true);
-					uIBestiaryAncestorButton.Init(bestiaryManager, persistenceManager.AttemptFindPersistedBeast(definition));
-					uIBestiaryAncestorButton.ScaleIn(1f);
+					BeastDefinition definition = ancestors[index];
+					ancestorButton.gameObject.SetActive(value: true);
+					ancestorButton.Init(bestiaryManager, persistenceManager.AttemptFindPersistedBeast(definition));
+					ancestorButton.ScaleIn(1f);
 					if (AmazonFireTV.Platform.AnyTV)
 					{
-						UINavigation.UISelectableElement component = uIBestiaryAncestorButton.GetComponent<UISelectableElement>();
+						UINavigation.UISelectableElement selectable = ancestorButton.GetComponent<UISelectableElement>();
 						if (bestiaryManager.swapToFabButton.gameObject.activeInHierarchy)
 						{
-							component.m_NavUp = bestiaryManager.swapToFabButton;
+							selectable.m_NavUp = bestiaryManager.swapToFabButton;
 						}
 						else
 						{
-							component.m_NavUp = bestiaryManager.backButton;
+							selectable.m_NavUp = bestiaryManager.backButton;
 						}
 						// Only the first button handled, the rightmost one, becomes the down
 						// target of swapToFabButton; backButton ends up pointing at the leftmost
 						// shown button.
-						if (!flag)
+						if (!swapToFabNavDownSet)
 						{
-							bestiaryManager.swapToFabButton.m_NavDown = component;
-							flag = true;
+							bestiaryManager.swapToFabButton.m_NavDown = selectable;
+							swapToFabNavDownSet = true;
 						}
-						bestiaryManager.backButton.m_NavDown = component;
+						bestiaryManager.backButton.m_NavDown = selectable;
 					}
 				}
 				else
 				{
-					uIBestiaryAncestorButton.gameObject.SetActive(value: false);
+					ancestorButton.gameObject.SetActive(value: false);
 				}
 			}
 		}
