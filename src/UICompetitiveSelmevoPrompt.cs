@@ -349,23 +349,23 @@ public class UICompetitiveSelmevoPrompt : MonoBehaviour
 		var replacements = new Dictionary<string, string>();
 		string suffix = null;
 		var requirements = piece.assets.requirements;
-		int num = requirements.TotalRequired() - requirements.TotalTowardsRequirementsMet();
+		int remaining = requirements.TotalRequired() - requirements.TotalTowardsRequirementsMet();
 		switch (piece.type)
 		{
 			case PieceManager.Piece.Hotbelly:
-				replacements.Add("remaining_beasts",$"{num}");
+				replacements.Add("remaining_beasts",$"{remaining}");
 				break;
 			case PieceManager.Piece.MobyBrick:
 				// MobyBrick gets no replacements, so its text has no count.
 				break;
 			case PieceManager.Piece.FancyPrance:
-				replacements.Add("remaining_elements",$"{num}");
+				replacements.Add("remaining_elements",$"{remaining}");
 				break;
 			case PieceManager.Piece.Omnibeast:
-				replacements.Add("remaining_beasts",$"{num}");
+				replacements.Add("remaining_beasts",$"{remaining}");
 				// Only Omnibeast chooses a plural or singular key. A suffix of null leaves the key
 				// unchanged.
-				suffix = (num > 1) ? ".plural" : ".singular";
+				suffix = (remaining > 1) ? ".plural" : ".singular";
 				break;
 		}
 		_legendaryRequirementsFailedText.text = Localizer.Value("battles.selmevoPrompt.LegendaryRequirements." + piece.type.ToString() + suffix, replacements);

@@ -71,20 +71,20 @@ public class UIFightFightFightDustCloud : MonoBehaviour
 	{
 		if (_dustCloudTween.running)
 		{
-			float num = _dustCloudTween.Update();
+			float t = _dustCloudTween.Update();
 			_dustClouds.ForEach(delegate(SVGImage cloud)
 			{
 				// Alpha is the tween value times 10, so it saturates once the value reaches 0.1.
 				// For example, 0.05 gives an alpha of 0.5.
-				cloud.SetAlpha(num * 10f);
+				cloud.SetAlpha(t * 10f);
 			});
 		}
 		if (_dustCloudFadeTween.running)
 		{
-			float num = _dustCloudFadeTween.Update();
+			float t = _dustCloudFadeTween.Update();
 			_dustClouds.ForEach(delegate(SVGImage cloud)
 			{
-				cloud.SetAlpha(1f - num);
+				cloud.SetAlpha(1f - t);
 			});
 		}
 	}

@@ -77,20 +77,20 @@ public class UIFightFightFightSlash : MonoBehaviour
 	{
 		if (_dustParticleTween.running)
 		{
-			float num = _dustParticleTween.Update();
-			base.transform.localPosition = Vector3.Lerp(Vector3.zero, _destination, num);
-			_dustRenderer.SetAlpha(1f - num);
+			float t = _dustParticleTween.Update();
+			base.transform.localPosition = Vector3.Lerp(Vector3.zero, _destination, t);
+			_dustRenderer.SetAlpha(1f - t);
 		}
 		if (_dustFadeTween.running)
 		{
-			float num = _dustFadeTween.Update();
+			float t = _dustFadeTween.Update();
 			// Spikes stay where they are while fading. Other particles keep drifting toward 1.5
 			// times their destination.
 			if (_dustRenderer.vectorGraphics != _spikesAsset)
 			{
-				base.transform.localPosition = Vector3.Lerp(base.transform.localPosition, _destination * 1.5f, num);
+				base.transform.localPosition = Vector3.Lerp(base.transform.localPosition, _destination * 1.5f, t);
 			}
-			_dustRenderer.SetAlpha(1f - num);
+			_dustRenderer.SetAlpha(1f - t);
 		}
 		if (_dustParticleDelayTimer.running)
 		{

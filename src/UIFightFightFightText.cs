@@ -65,10 +65,10 @@ public class UIFightFightFightText : MonoBehaviour
 	{
 		if (_fightTextFadeTween.running)
 		{
-			float num = _fightTextFadeTween.Update();
-			_topFightText.SetAlpha(1f - num);
-			_middleFightText.SetAlpha(1f - num);
-			_bottomFightText.SetAlpha(1f - num);
+			float t = _fightTextFadeTween.Update();
+			_topFightText.SetAlpha(1f - t);
+			_middleFightText.SetAlpha(1f - t);
+			_bottomFightText.SetAlpha(1f - t);
 		}
 	}
 

@@ -125,17 +125,17 @@ public class UIFromAshesFlash : MonoBehaviour
 		transform.localPosition = shakeCoords;
 		if (_tendrilGrowTween.running)
 		{
-			float num = _tendrilGrowTween.Update();
-			SetScale(_tendril1, num, _tendril1MaxScale);
-			SetScale(_tendril2, num, _tendril2MaxScale);
+			float growth = _tendrilGrowTween.Update();
+			SetScale(_tendril1, growth, _tendril1MaxScale);
+			SetScale(_tendril2, growth, _tendril2MaxScale);
 		}
 		if (_tendrilSpinTween.running)
 		{
-			float num2 = _tendrilSpinTween.Update();
-			SetRotation(_tendril1, num2);
+			float spin = _tendrilSpinTween.Update();
+			SetRotation(_tendril1, spin);
 			// A direction of -1 makes the second tendril spin the opposite way. A tween value of 1
 			// is one full turn.
-			SetRotation(_tendril2, num2, -1);
+			SetRotation(_tendril2, spin, -1);
 		}
 		if (_glowGrowTween.running)
 		{
@@ -147,11 +147,11 @@ public class UIFromAshesFlash : MonoBehaviour
 		}
 		if (_disappearTween.running)
 		{
-			float num3 = 1f - _disappearTween.Update();
-			SetScale(_tendril1, num3, _tendril1MaxScale);
-			SetScale(_tendril2, num3, _tendril2MaxScale);
-			SetScale(_glow, num3, _glowMaxScale);
-			SetScale(_flash, num3, _flashMaxScale);
+			float scale = 1f - _disappearTween.Update();
+			SetScale(_tendril1, scale, _tendril1MaxScale);
+			SetScale(_tendril2, scale, _tendril2MaxScale);
+			SetScale(_glow, scale, _glowMaxScale);
+			SetScale(_flash, scale, _flashMaxScale);
 		}
 	}
 
@@ -163,7 +163,7 @@ public class UIFromAshesFlash : MonoBehaviour
 
 	private void SetRotation(Transform item, float rotation, int direction = 1)
 	{
-		Vector3 eulers = new Vector3(0f, 0f, rotation * (float)direction * 360f);
+		Vector3 eulers = new Vector3(0f, 0f, rotation * direction * 360f);
 		item.localRotation = Quaternion.Euler(eulers);
 	}
 

@@ -5,10 +5,9 @@ using UnityEngine;
 /// </summary>
 public class UIGuardianDecorationElement : MonoBehaviour {
     void Awake() {
-        Vector3 vector3 = transform.localPosition;
-        float num = Mathf.Atan2(vector3.y, vector3.x) * 57.29578f;
+        Vector3 position = transform.localPosition;
+        float angle = Mathf.Atan2(position.y, position.x) * Mathf.Rad2Deg;
         // The -90 aligns the sprite's up axis, not its x axis, with the radial direction.
-        Quaternion quaternion = Quaternion.AngleAxis(num - 90f, Vector3.forward);
-        transform.localRotation = quaternion;
+        transform.localRotation = Quaternion.AngleAxis(angle - 90f, Vector3.forward);
     }
 }

@@ -151,38 +151,35 @@ public class UILandAttackBoulder : MonoBehaviour
 	}
 	private List<Vector2> CreateFudgedForDeflectTargetList(List<Vector2> targets)
 	{
-		List<Vector2> list = new List<Vector2>();
-		list.Add(targets[0]);
+		List<Vector2> fudgedTargets = new List<Vector2>();
+		fudgedTargets.Add(targets[0]);
 		for (int i = 1; i < targets.Count - 1; i++)
 		{
-			Vector2 vector = targets[i - 1];
-			Vector2 vector2 = targets[i];
-			float num = Mathf.Sign(vector2.x - vector.x);
+			Vector2 previous = targets[i - 1];
+			Vector2 target = targets[i];
+			float direction = Mathf.Sign(target.x - previous.x);
 			// The angle is 90° tilted by up to 90° against the travel direction, so the point
 			// shifts up and backward by _deflectRadius.
-			float num2 = (float)System.Math.PI / 2f + num * Random.Range(0f, (float)System.Math.PI / 2f);
-			float num3 = _deflectRadius * Mathf.Cos(num2);
-			float num4 = _deflectRadius * Mathf.Sin(num2);
-			vector2.x += num3;
-			vector2.y += num4;
-			list.Add(vector2);
+			float angle = Mathf.PI / 2f + direction * Random.Range(0f, Mathf.PI / 2f);
+			target.x += _deflectRadius * Mathf.Cos(angle);
+			target.y += _deflectRadius * Mathf.Sin(angle);
+			fudgedTargets.Add(target);
 		}
-		list.Add(targets[targets.Count - 1]);
-		return list;
+		fudgedTargets.Add(targets[targets.Count - 1]);
+		return fudgedTargets;
 	}
 	private List<float> CreateDurations()
 	{
-		List<float> list = new List<float>();
+		List<float> durations = new List<float>();
 		for (int i = 0; i < _targets.Count - 1; i++)
 		{
 			float magnitude = (_targets[i + 1] - _targets[i]).magnitude;
-			float num = Random.Range(_crowFliesMinSpeed, _crowFliesMaxSpeed);
+			float speed = Random.Range(_crowFliesMinSpeed, _crowFliesMaxSpeed);
 			// Flight time is distance over a random speed but never below _minimumSegmentTime; for
 			// example 300 units at 600 gives 0.5.
-			float item = Mathf.Max(_minimumSegmentTime, magnitude / num);
-			list.Add(item);
+			durations.Add(Mathf.Max(_minimumSegmentTime, magnitude / speed));
 		}
-		return list;
+		return durations;
 	}
 	private void SetScale(float t)
 	{

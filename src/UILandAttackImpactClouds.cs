@@ -55,13 +55,13 @@ public class UILandAttackImpactClouds : MonoBehaviour
 		{
 			// With overlap 0 each cloud animates only in its own slice of the tween (cloud 1 of 4
 			// uses 0.25 to 0.5); at overlap 1 all clouds span 0 to 1 together.
-			float a = Mathf.Lerp((float)i / (float)_clouds.Count, 0f, _cloudOverlapFactor);
-			float b = Mathf.Lerp((float)(i + 1) / (float)_clouds.Count, 1f, _cloudOverlapFactor);
+			float a = Mathf.Lerp((float)i / _clouds.Count, 0f, _cloudOverlapFactor);
+			float b = Mathf.Lerp((float)(i + 1) / _clouds.Count, 1f, _cloudOverlapFactor);
 			float x = Mathf.Clamp01((value - a) / (b - a));
 			// The curve result scales _maxCloudScale and adds to _minCloudScale, so the peak is
 			// min plus max rather than max.
-			float num = _minCloudScale + _cloudScaleAnimationCurve.Evaluate(x) * _maxCloudScale;
-			_clouds[i].transform.SetScale(num);
+			float scale = _minCloudScale + _cloudScaleAnimationCurve.Evaluate(x) * _maxCloudScale;
+			_clouds[i].transform.SetScale(scale);
 		}
 	}
 }

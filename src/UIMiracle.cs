@@ -630,9 +630,9 @@ public class UIMiracle : MonoBehaviour
         {
             case Miracle.State.BeforeLive:
                 holdButton.transform.localPosition = new Vector3(0, sunYPosDown, 0);
-                foreach (var obj in suns)
+                foreach (var sun in suns)
                 {
-                    obj.SetActive(false);
+                    sun.SetActive(false);
                 }
                 sunBeforeActive.gameObject.SetActive(true);
                 sunButton.SetActive(true);
@@ -648,18 +648,18 @@ public class UIMiracle : MonoBehaviour
                         // the unpressed look shows and the sound stops.
                         if (holdButtonDown && GameManager.instance.state == GameManager.State.GamePiecePresented)
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
                             sunPressed.gameObject.SetActive(true);
                             StartSunHoldSfx();
                         }
                         else
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
 
                             sunUnpressed.gameObject.SetActive(true);
@@ -670,18 +670,18 @@ public class UIMiracle : MonoBehaviour
                     case Miracle.HoldState.Failing:
                         if (holdButtonDown)
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
                             sunFailingPressed.gameObject.SetActive(true);
                             StopSunHoldSfx();
                         }
                         else
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
                             sunFailingUnpressed.gameObject.SetActive(true);
                             sunButton.SetActive(true);
@@ -691,18 +691,18 @@ public class UIMiracle : MonoBehaviour
                     case Miracle.HoldState.Passing:
                         if (holdButtonDown)
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
                             sunPassedPressed.gameObject.SetActive(true);
                             StartSunHoldSfx();
                         }
                         else
                         {
-                            foreach (var obj in suns)
+                            foreach (var sun in suns)
                             {
-                                obj.SetActive(false);
+                                sun.SetActive(false);
                             }
                             sunPassedUnpressed.gameObject.SetActive(true);
                             StopSunHoldSfx();
