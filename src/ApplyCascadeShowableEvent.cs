@@ -72,7 +72,7 @@ public class ApplyCascadeShowableEvent : BaseShowableEvent {
     }
 
     protected virtual IEnumerator OnEnd(
-        UIManager uIManager,
+        UIManager uiManager,
         SfxManager sfxManager,
         IEnumerable<Beast> affectedBeasts,
         IEnumerable<UIBeast> affectedUIBeasts) {

@@ -961,18 +961,18 @@ public class CooperativeTutorialManager : MonoBehaviour
 			ClearEventListeners();
 			state = TutorialState.TryAgain;
 			tutorialSectionsSeen.Add(state);
-			string value2;
+			string lossText;
 			// A loss from an unscanned or wrong piece gets its own message. Any other loss gets
 			// the general one.
 			if (tutorialVolcanoMessage == TutorialVolcanoMessage.NOT_SCANNED || tutorialVolcanoMessage == TutorialVolcanoMessage.WRONG_PIECE)
 			{
-				value2 = Localizer.Value("menu.tutorial.loss.notscanned");
+				lossText = Localizer.Value("menu.tutorial.loss.notscanned");
 			}
 			else
 			{
-				value2 = Localizer.Value("menu.tutorial.loss");
+				lossText = Localizer.Value("menu.tutorial.loss");
 			}
-			GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.TextAndImage, value2, endTryAgainPrefab, DismissOverlayOnClick);
+			GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.TextAndImage, lossText, endTryAgainPrefab, DismissOverlayOnClick);
 		}
 		// The collapse message is always cleared at game end, whichever branch ran.
 		HideVolcanoText();

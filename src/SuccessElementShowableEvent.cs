@@ -235,7 +235,7 @@ public class SuccessElementShowableEvent : BaseShowableEvent
             UIBeast uiBeastToAffect = ei.uiBeast;
             for (int j = 0; j < Mathf.Abs(ei.uncappedChangeDueToElement); j++)
             {
-                float i1 = startTimeOffset + j * uiManager.T(0.5f) + UnityEngine.Random.Range(uiManager.T(-0.166666667f), uiManager.T(0.1666666667f));
+                float duration = startTimeOffset + j * uiManager.T(0.5f) + UnityEngine.Random.Range(uiManager.T(-0.166666667f), uiManager.T(0.1666666667f));
                 int index = j;
                 Star.Variety starVariety =  ei.uncappedChangeDueToElement >= 0 ? Star.Variety.Normal : Star.Variety.Anti;
 
@@ -243,7 +243,7 @@ public class SuccessElementShowableEvent : BaseShowableEvent
                 {
                     uiB = element.transform,
                     count = 1,
-                    duration = i1,
+                    duration = duration,
                     starVariety = starVariety,
                     onInit = (star) => star.SetParticleTrailColor(ei.elementEffect, starVariety),
                     onComplete = star =>

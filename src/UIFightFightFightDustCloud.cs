@@ -47,8 +47,8 @@ public class UIFightFightFightDustCloud : MonoBehaviour
 		_dustClouds.ForEach(delegate(SVGImage cloud)
 		{
 			// Each cloud is placed within 25 units of the centre at z 10.
-			Vector2 vector3 = UnityEngine.Random.insideUnitCircle * 25f;
-			cloud.transform.localPosition = new Vector3(vector3.x, vector3.y, 10f);
+			Vector2 offset = UnityEngine.Random.insideUnitCircle * 25f;
+			cloud.transform.localPosition = new Vector3(offset.x, offset.y, 10f);
 			return;
 		});
 		// The handler runs once, when the main tween finishes, and starts the fade.

@@ -78,12 +78,12 @@ public class UIGuardianAttackLand : UIGuardianAttack {
         }
         // Damage is spread round-robin from the last boulder backwards, e.g. 7 damage over 3
         // boulders gives [2,2,3].
-        int i2 = uiBeasts[uiBeasts.Count - 1].beast.popAfterLastCascade;
-        while (i2 > 0) {
-            for (int i3 = numBoulderTargets.Count - 1; i3 >= 0; i3--) {
-                if (i2 > 0) {
-                    numBoulderTargets[i3]++;
-                    i2--;
+        int remainingDamage = uiBeasts[uiBeasts.Count - 1].beast.popAfterLastCascade;
+        while (remainingDamage > 0) {
+            for (int j = numBoulderTargets.Count - 1; j >= 0; j--) {
+                if (remainingDamage > 0) {
+                    numBoulderTargets[j]++;
+                    remainingDamage--;
                 }
             }
         }
@@ -92,13 +92,13 @@ public class UIGuardianAttackLand : UIGuardianAttack {
         // the volley spans the full window; the rest are random in between.
         float delay1 = InstantiateBoulderWithDelay(targets, uiBeasts, 0.0f, 0, numBoulderTargets[0]);
         float delay2 = InstantiateBoulderWithDelay(targets, uiBeasts, _maxBoulderDelay, 1, numBoulderTargets[_numBoulders - 1]);
-        float b = Mathf.Max(delay1, delay2);
-        for (int i4 = 0; i4 < _numBoulders - 2; i4++) {
-            float delay3 = UnityEngine.Random.Range(0.0f, _maxBoulderDelay);
-            float delay4 = InstantiateBoulderWithDelay(targets, uiBeasts, delay3, i4 + 2, numBoulderTargets[i4 + 1]);
-            b = Mathf.Max(delay4, b);
+        float longestDelay = Mathf.Max(delay1, delay2);
+        for (int i = 0; i < _numBoulders - 2; i++) {
+            float launchDelay = UnityEngine.Random.Range(0.0f, _maxBoulderDelay);
+            float boulderDelay = InstantiateBoulderWithDelay(targets, uiBeasts, launchDelay, i + 2, numBoulderTargets[i + 1]);
+            longestDelay = Mathf.Max(boulderDelay, longestDelay);
         }
-        return b;
+        return longestDelay;
     }
 
     void Clear() {
@@ -113,11 +113,11 @@ public class UIGuardianAttackLand : UIGuardianAttack {
     }
 
     float InstantiateBoulderWithDelay(List<Vector2> targets, List<UIBeast> uiBeasts, float delay, int index, int damage) {
-        UILandAttackBoulder component = Instantiate(_boulderPrefab, transform).GetComponent<UILandAttackBoulder>();
+        UILandAttackBoulder boulder = Instantiate(_boulderPrefab, transform).GetComponent<UILandAttackBoulder>();
         // Each boulder gets a slightly larger z by index so their draw order is fixed.
-        component.transform.position = component.transform.position.WithZ(((index + 2) * 0.01f));
-        _boulders.Add(component);
-        return component.Init(GameManager.instance.uiManager, targets, uiBeasts, delay, damage);
+        boulder.transform.position = boulder.transform.position.WithZ((index + 2) * 0.01f);
+        _boulders.Add(boulder);
+        return boulder.Init(GameManager.instance.uiManager, targets, uiBeasts, delay, damage);
     }
 
     void InstantiateCloud(Vector2 position) {

@@ -86,15 +86,15 @@ public class UILandAttackBoulder : MonoBehaviour
 		{
 			// Positions are relative to the current segment start; popping _targets moves the next
 			// segment start to index 0.
-			Vector2 vector = _targets[0];
+			Vector2 segmentStart = _targets[0];
 			float delta = _movingTween.Update();
-			Vector2 vector2 = vector + _parabolicCurve.GetPosition(delta);
-			base.transform.position = base.transform.position.WithXY(vector2);
+			Vector2 position = segmentStart + _parabolicCurve.GetPosition(delta);
+			base.transform.position = base.transform.position.WithXY(position);
 			if (!_movingTween.running)
 			{
 				// One creature is consumed per landing, so uiBeasts is expected to line up with
 				// the landings.
-				UIBeast uIBeast = _uiBeasts.PopFirst();
+				UIBeast uiBeast = _uiBeasts.PopFirst();
 				// More than two points left means another hop remains; with exactly two the
 				// segment just finished was the last.
 				if (_targets.Count > 2)
@@ -108,9 +108,9 @@ public class UILandAttackBoulder : MonoBehaviour
 				{
 					// Damage is applied only when the creature keeps a positive display pop; a
 					// lethal amount leaves the display unchanged.
-					if (uIBeast.displayPop - _damage > 0)
+					if (uiBeast.displayPop - _damage > 0)
 					{
-						uIBeast.SetPop(uIBeast.displayPop - _damage, false, false, false);
+						uiBeast.SetPop(uiBeast.displayPop - _damage, false, false, false);
 					}
 					_cloudParticleSystem.Stop();
 					_dustParticleSystem.Stop();
