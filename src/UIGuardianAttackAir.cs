@@ -71,8 +71,8 @@ public class UIGuardianAttackAir : UIGuardianAttack {
         Vector2 beastPos = uiBeastToTarget.transform.position.xy();
         // Angle from guardian to beast in degrees; the +180 turns the guardian-minus-beast vector
         // to point at the beast.
-        float atan2 = Mathf.Atan2(guardianPos.y - beastPos.y, guardianPos.x - beastPos.x) * 57.29578f + 180.0f;
-        lightningT.localRotation = Quaternion.Euler(0.0f, 0.0f, atan2);
+        float angle = Mathf.Atan2(guardianPos.y - beastPos.y, guardianPos.x - beastPos.x) * Mathf.Rad2Deg + 180.0f;
+        lightningT.localRotation = Quaternion.Euler(0.0f, 0.0f, angle);
         // The bolt sprite is scaled along x to the world distance, so its unscaled length is taken
         // as one unit.
         lightningT.localScale = new Vector3(Vector2.Distance(guardianPos, beastPos), 1f, 1f);

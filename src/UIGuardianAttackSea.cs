@@ -148,8 +148,8 @@ public class UIGuardianAttackSea : UIGuardianAttack {
         // The world length of the unscaled jet texture, taken from marker positions, turns
         // distance into a cut fraction.
         float rawJetLength = Vector2.Distance(_rawJetMarkerStart.position.xy(), _rawJetMarkerEnd.position.xy());
-        float atan2 = Mathf.Atan2(guardianPos.y - beastPos.y, guardianPos.x - beastPos.x) * 57.29578f + 180.0f;
-        jetFrameT.localRotation = Quaternion.Euler(0, 0, atan2);
+        float angle = Mathf.Atan2(guardianPos.y - beastPos.y, guardianPos.x - beastPos.x) * Mathf.Rad2Deg + 180.0f;
+        jetFrameT.localRotation = Quaternion.Euler(0, 0, angle);
         _distanceToBeast = Vector2.Distance(guardianPos, beastPos);
         // For example, a beast 6 units away with a 4-unit raw jet gives a cut point of 1.5.
         _jetMaterialFullCutPoint = _distanceToBeast / rawJetLength;
