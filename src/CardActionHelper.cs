@@ -147,7 +147,7 @@ public class CardActionHelper
             // the new card.
             entryToChange.ChangeCard(newCard);
 
-            var showableEvent = new ApplyPureChaosToCardShowableEvent(entryToChange, cardWhitelistForPureChaos.ToList(), newCard, previousCard, entryToChange.player);
+            var showableEvent = new ApplyPureChaosToCardShowableEvent(entryToChange, cardWhitelistForPureChaos, newCard, previousCard, entryToChange.player);
             GameManager.instance.uiManager.AddShowableEvent(showableEvent);
         }
         else if (GameManager.instance.stackManager.TopIsPieceStackEntry())
@@ -181,7 +181,7 @@ public class CardActionHelper
             var previousPiece = entryToChange.pieceToResolve;
             entryToChange.ChangePieceToResolve(newPiece);
 
-            var showableEvent = new ApplyPureChaosToArtefactShowableEvent(entryToChange, artefactWhitelistForPureChaos.ToList(), newPiece, previousPiece, entryToChange.maybeCompetitivePlayerToBenefit);
+            var showableEvent = new ApplyPureChaosToArtefactShowableEvent(entryToChange, artefactWhitelistForPureChaos, newPiece, previousPiece, entryToChange.maybeCompetitivePlayerToBenefit);
             GameManager.instance.uiManager.AddShowableEvent(showableEvent);
         }
         else
