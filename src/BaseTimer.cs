@@ -45,8 +45,10 @@ public class BaseTimer : BaseDurational {
   }
 
   protected override void OnEnd() {
-    // Copied first so a handler can subscribe again for the next end without being cleared.
+    // Copied and dropped first so a handler can subscribe again for the next end without being
+    // cleared; onTimerEnd handlers persist.
     OnTimerEnd onEndOnceTemp = onTimerEndOnce;
+    onTimerEndOnce = null;
 
     if (onTimerEnd != null) {
       onTimerEnd();
@@ -55,8 +57,5 @@ public class BaseTimer : BaseDurational {
     if (onEndOnceTemp != null) {
       onEndOnceTemp();
     }
-
-    // Once-handlers are dropped after every end; onTimerEnd handlers persist.
-    onTimerEndOnce = null;
   }
 }

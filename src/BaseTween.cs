@@ -90,9 +90,10 @@ public class BaseTween : BaseDurational
 
     protected override void OnEnd() 
     {
-        // The once-handlers are copied first so that a handler which adds a new once-handler keeps
-        // it for the next run instead of having it cleared below.
+        // The once-handlers are copied and cleared first so that a handler which adds a new
+        // once-handler keeps it for the next run.
         OnTweenEnd onTweenEndOnce = this.onTweenEndOnce;
+        this.onTweenEndOnce = null;
         if(onTweenEnd != null) 
         { 
             onTweenEnd();
@@ -102,8 +103,6 @@ public class BaseTween : BaseDurational
         { 
             onTweenEndOnce();
         }
-
-        this.onTweenEndOnce = null;
     }
 
     // Private

@@ -26,4 +26,28 @@ public class TimerTests
         Engine.Run(1f);
         Assert.True(stopped.running);
     }
+
+    [Fact]
+    public void AOnceHandlerThatStartsItsTimerOrTweenAgainAndSubscribesAgainRunsAtTheNextEnd()
+    {
+        Engine.Reset();
+        int timerEnds = 0, tweenEnds = 0;
+        var timer = new ManualTimer();
+        BaseTimer.OnTimerEnd timerAgain = null;
+        timerAgain = () => { if (++timerEnds == 1) { timer.Start(1f, 1f); timer.onTimerEndOnce += timerAgain; } };
+        timer.Start(1f, 0f);
+        timer.onTimerEndOnce += timerAgain;
+        timer.Update(1f);
+        timer.Update(2f);
+        Assert.Equal(2, timerEnds);
+
+        var tween = new ManualTween();
+        BaseTween.OnTweenEnd tweenAgain = null;
+        tweenAgain = () => { if (++tweenEnds == 1) { tween.Start(1f, 0f, 1f, 1f); tween.onTweenEndOnce += tweenAgain; } };
+        tween.Start(1f, 0f, 1f, 0f);
+        tween.onTweenEndOnce += tweenAgain;
+        tween.Update(1f);
+        tween.Update(2f);
+        Assert.Equal(2, tweenEnds);
+    }
 }
