@@ -215,7 +215,7 @@ public class CooperativeTutorialManager : MonoBehaviour
 		{
 			ClearEventListeners();
 			state = TutorialState.FireflyFeedback;
-			ClearEventListeners();
+			tutorialSectionsSeen.Add(state);
 			GameManager.instance.uiManager.tutorialOverlay.Setup(UITutorialOverlay.Layout.Top, Localizer.Value("menu.tutorial.fireflyResult.cross", new Dictionary<string, string>
 			{
 				{

@@ -686,9 +686,8 @@ public class TutorialManager : MonoBehaviour
         {
             ClearEventListeners();
 
-            // Unlike the migrate variant, this does not record FireflyFeedback in the seen list.
             state = TutorialState.FireflyFeedback;
-            ClearEventListeners();
+            tutorialSectionsSeen.Add(state);
             
             GameManager.instance.uiManager.tutorialOverlay.Setup(
                 UITutorialOverlay.Layout.Bottom,
