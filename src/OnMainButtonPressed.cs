@@ -29,8 +29,8 @@ public class OnMainButtonPressed : MonoBehaviour
             if (mouseEvents != null)
             {
                 // New event data is made for each call so no handler sees state left by another.
-                mouseEvents.OnPointerUp(new PointerEventData(EventSystem.current));
                 mouseEvents.OnPointerDown(new PointerEventData(EventSystem.current));
+                mouseEvents.OnPointerUp(new PointerEventData(EventSystem.current));
                 mouseEvents.OnPointerClick(new PointerEventData(EventSystem.current));
             }
 
