@@ -332,16 +332,16 @@ public class UIBeast : MonoBehaviour
 
     public void Hide()
     {
-        this.gameObject.SetActive(false);
-        
-        // Looks the portal up only after the object is deactivated; GetComponentInParent skips
-        // inactive objects, so it may find none.
+        // Looks the portal up before the object is deactivated; GetComponentInParent skips
+        // inactive objects.
         var portal = this.GetPortal();
         if (portal != null)
         {
             _tempPortal = portal;
             _tempPortal.Hide();
         }
+
+        this.gameObject.SetActive(false);
     }
 
     public void HideExceptParticles()
